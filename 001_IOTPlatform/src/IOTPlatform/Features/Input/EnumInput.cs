@@ -1,0 +1,8 @@
+namespace IOTPlatform
+{
+    public enum EnumInput
+    {
+        input_text,
+        input_image
+    }
+}

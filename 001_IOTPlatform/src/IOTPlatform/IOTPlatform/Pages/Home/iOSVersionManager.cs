@@ -1,0 +1,7 @@
+namespace IOTPlatform.Pages.Home
+{
+	public interface IVersionManager
+	{
+		void Update(string apkurl);
+	}
+}

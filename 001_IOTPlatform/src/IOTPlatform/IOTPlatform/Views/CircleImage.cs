@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace zaldeVia.Views
+{
+    public class CircleImage : Image
+    {
+        public CircleImage()
+        {
+ 
+        }
+    }
+}

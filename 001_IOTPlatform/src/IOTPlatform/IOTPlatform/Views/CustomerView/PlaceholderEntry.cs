@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace IOTPlatform.Views
+{
+    public sealed class PlaceholderEntry : Entry
+    {
+        public PlaceholderEntry()
+        {
+        }
+    }
+}

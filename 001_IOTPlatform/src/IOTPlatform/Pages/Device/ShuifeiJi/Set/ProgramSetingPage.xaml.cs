@@ -1,0 +1,11 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProgramSetingPage : ContentPage, Services.IDataUpdatable
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace IOTPlatform.Pages.Me
+{
+    public delegate void ConfirmHandler(string input);
+
+    public delegate void CancelHandler();
+}

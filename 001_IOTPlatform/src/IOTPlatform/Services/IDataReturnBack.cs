@@ -1,0 +1,7 @@
+namespace IOTPlatform.Services
+{
+    public interface IDataReturnBack
+    {
+        object ObjectDataReturn { get; set; }
+    }
+}

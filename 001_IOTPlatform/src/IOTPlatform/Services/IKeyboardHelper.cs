@@ -1,0 +1,7 @@
+namespace IOTPlatform.Services
+{
+    public interface IKeyboardHelper
+    {
+        void HideKeyboard();
+    }
+}

@@ -1,0 +1,9 @@
+namespace zaldeVia.Services
+{
+    public interface IMessage
+    {
+        void LongAlert(string message);
+        void ShortAlert(string message);
+        void ClickHomeKey();
+    }
+}

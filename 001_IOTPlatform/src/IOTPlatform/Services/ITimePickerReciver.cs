@@ -1,0 +1,9 @@
+using System;
+
+namespace IOTPlatform.Services
+{
+    public interface ITimePickerReciver
+    {
+        event EventHandler<TimePickerDataReceivedEventArgs> DataReceived;
+    }
+}

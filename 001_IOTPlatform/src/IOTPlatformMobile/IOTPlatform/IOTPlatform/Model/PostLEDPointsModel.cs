@@ -1,0 +1,7 @@
+namespace Iiot.Timing.Models
+{
+	public class PostLEDPoints
+	{
+		public int RegionId { get; set; }
+	}
+}

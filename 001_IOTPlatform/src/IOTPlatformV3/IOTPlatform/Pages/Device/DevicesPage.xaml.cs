@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace IOTPlatform.Pages
+{
+    public partial class DevicesPage : ContentPage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace IOTPlatform.Model
+{
+    public class MessagePushAlarm
+    {       
+        public string Content { get; set; }
+
+        public string GroupPath { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace IOTPlatform.Pages.Me
+{
+    public class ShowName
+    {
+        /// <summary>
+        /// 用户名
+        /// </summary>
+        public string Name
+        {
+            get;
+            set;
+        }
+    }
+}

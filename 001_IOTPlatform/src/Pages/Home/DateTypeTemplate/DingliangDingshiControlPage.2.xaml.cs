@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace IOTPlatform.Pages.Home.DateTypeTemplate
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class DingliangDingshiControlPage : ContentPage
+	{
+		public DingliangDingshiControlPage ()
+		{
+			InitializeComponent ();
+		}
+	}
+}

@@ -1,0 +1,77 @@
+namespace IOTPlatform.Pages.Home.DataTypeTemplate {
+	public partial class SXWenShiDaPeng2Page {
+		private object LoadItemTemplate () {
+			var grid =  new Xamarin.Forms.Grid();
+			grid.RowSpacing = 0D;
+			grid.ColumnSpacing = 0D;
+			grid.HeightRequest = 100D;
+			var nameRow =  new Xamarin.Forms.RowDefinition();
+			nameRow.Height = Xamarin.Forms.GridLength.Star;
+			grid.RowDefinitions.Add(nameRow);
+			var iconRow =  new Xamarin.Forms.RowDefinition();
+			iconRow.Height = new Xamarin.Forms.GridLength(20D);
+			grid.RowDefinitions.Add(iconRow);
+			var stateRow =  new Xamarin.Forms.RowDefinition();
+			stateRow.Height = Xamarin.Forms.GridLength.Star;
+			grid.RowDefinitions.Add(stateRow);
+			var timeRow =  new Xamarin.Forms.RowDefinition();
+			timeRow.Height = Xamarin.Forms.GridLength.Star;
+			grid.RowDefinitions.Add(timeRow);
+			var dividerRow =  new Xamarin.Forms.RowDefinition();
+			dividerRow.Height = new Xamarin.Forms.GridLength(1D);
+			grid.RowDefinitions.Add(dividerRow);
+			var contentColumn =  new Xamarin.Forms.ColumnDefinition();
+			contentColumn.Width = Xamarin.Forms.GridLength.Star;
+			grid.ColumnDefinitions.Add(contentColumn);
+			var dividerColumn =  new Xamarin.Forms.ColumnDefinition();
+			dividerColumn.Width = new Xamarin.Forms.GridLength(1D);
+			grid.ColumnDefinitions.Add(dividerColumn);
+			var tapGesture =  new Xamarin.Forms.TapGestureRecognizer();
+			tapGesture.NumberOfTapsRequired = 1;
+			tapGesture.Tapped += text_Click;
+			grid.GestureRecognizers.Add(tapGesture);
+			var nameLabel =  new Xamarin.Forms.Label();
+			nameLabel.SetValue(Xamarin.Forms.Grid.RowProperty, (object)0);
+			nameLabel.SetValue(Xamarin.Forms.Grid.ColumnProperty, (object)0);
+			nameLabel.SetValue(Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+			nameLabel.SetBinding(Xamarin.Forms.Label.TextProperty, "Name");
+			nameLabel.SetValue(Xamarin.Forms.Label.TextColorProperty, (object)Xamarin.Forms.Color.Black);
+			grid.Children.Add(nameLabel);
+			var modeImage =  new Xamarin.Forms.Image();
+			modeImage.SetValue(Xamarin.Forms.Grid.RowProperty, (object)1);
+			modeImage.SetValue(Xamarin.Forms.Grid.ColumnProperty, (object)0);
+			modeImage.SetValue(Xamarin.Forms.Image.SourceProperty, new Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("bz_auto_gray.png"));
+			grid.Children.Add(modeImage);
+			var stateLabel =  new Xamarin.Forms.Label();
+			stateLabel.SetValue(Xamarin.Forms.Grid.RowProperty, (object)2);
+			stateLabel.SetValue(Xamarin.Forms.Grid.ColumnProperty, (object)0);
+			stateLabel.SetValue(Xamarin.Forms.Label.TextProperty, (object)"停");
+			stateLabel.SetValue(Xamarin.Forms.View.HorizontalOptionsProperty, (object)Xamarin.Forms.LayoutOptions.Center);
+			stateLabel.SetValue(Xamarin.Forms.Label.TextColorProperty, (object)Xamarin.Forms.Color.Gray);
+			stateLabel.SetValue(Xamarin.Forms.Label.FontAttributesProperty, new Xamarin.Forms.FontAttributesConverter().ConvertFromInvariantString("Bold"));
+			stateLabel.FontSize = 14D;
+			grid.Children.Add(stateLabel);
+			var timeLabel =  new Xamarin.Forms.Label();
+			timeLabel.SetValue(Xamarin.Forms.Grid.RowProperty, (object)3);
+			timeLabel.SetValue(Xamarin.Forms.Grid.ColumnProperty, (object)0);
+			timeLabel.SetBinding(Xamarin.Forms.Label.TextProperty, "UpdateTime");
+			timeLabel.FontSize = 12D;
+			timeLabel.SetValue(Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+			grid.Children.Add(timeLabel);
+			var verticalDivider =  new Xamarin.Forms.StackLayout();
+			verticalDivider.SetValue(Xamarin.Forms.Grid.RowProperty, (object)0);
+			verticalDivider.SetValue(Xamarin.Forms.Grid.ColumnProperty, (object)1);
+			verticalDivider.SetValue(Xamarin.Forms.Grid.RowSpanProperty, (object)4);
+			verticalDivider.SetValue(Xamarin.Forms.View.MarginProperty, new Xamarin.Forms.Thickness(0D, 10D, 0D, 10D));
+			verticalDivider.SetValue(Xamarin.Forms.VisualElement.BackgroundColorProperty, (object)new Xamarin.Forms.Color(0.9176470637321472D, 0.9215686321258545D, 0.9215686321258545D, 1D));
+			grid.Children.Add(verticalDivider);
+			var horizontalDivider =  new Xamarin.Forms.StackLayout();
+			horizontalDivider.SetValue(Xamarin.Forms.Grid.RowProperty, (object)4);
+			horizontalDivider.SetValue(Xamarin.Forms.Grid.ColumnProperty, (object)0);
+			horizontalDivider.SetValue(Xamarin.Forms.Grid.ColumnSpanProperty, (object)2);
+			horizontalDivider.SetValue(Xamarin.Forms.VisualElement.BackgroundColorProperty, (object)new Xamarin.Forms.Color(0.9176470637321472D, 0.9215686321258545D, 0.9215686321258545D, 1D));
+			grid.Children.Add(horizontalDivider);
+			return grid;
+		}
+	}
+}

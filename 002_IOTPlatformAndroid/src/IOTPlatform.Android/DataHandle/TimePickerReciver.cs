@@ -1,0 +1,9 @@
+namespace IOTPlatform.Droid.DataHandle
+{
+    public class TimePickerReciver
+    {
+        public TimePickerReciver()
+        {
+        }
+    }
+}

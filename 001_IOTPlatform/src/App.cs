@@ -11,12 +11,12 @@ namespace IOTPlatform
 
             if (string.IsNullOrEmpty(UserConfig.Token))
             {
-                MainPage = new LoginPagePopup();
+                MainPage = new NavigationPage(new LoginPage());
             }
             else
             {
-                MainPage = new MainPageTabbed();
-                Services.SignalRService.OpenConnect();
+                MainPage = new MainTabbedPage();
+                _ = new LoginPage().StartHubAsync();
             }
         }
 

@@ -68,7 +68,7 @@ namespace Iiot.Api
     public class AmapLocationResult<T>
     {
         public int Status { get; set; }
-        public IOTPlatform.Api.Models.AmapLocationModel Regeocode { get; set; }
+        public RegeocodeModel Regeocode { get; set; }
         public string Info { get; set; }
         public string Infocode { get; set; }
     }

@@ -1,4 +1,5 @@
 using IOTPlatform.Api.Models;
+using Iiot.Api.Models;
 using System.ComponentModel;
 
 namespace IOTPlatform.Model

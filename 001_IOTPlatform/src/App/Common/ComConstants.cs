@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 
 namespace IOTPlatform.Common
@@ -161,6 +162,37 @@ namespace IOTPlatform.Common
         /// </summary>
         public const string AutoUpdate = "AutoUpdate";
         #endregion
+
+        /// <summary>
+        /// 服务器地址：设置了环境变量 IOTPLATFORM_SERVER 时，用它替换地址中的主机（它带端口时也替换端口）
+        /// </summary>
+        public static string ServerUrl(string url)
+        {
+            string server = Environment.GetEnvironmentVariable("IOTPLATFORM_SERVER");
+            if (string.IsNullOrEmpty(server))
+            {
+                return url;
+            }
+            Uri to = new Uri(server);
+            UriBuilder builder = new UriBuilder(url) { Scheme = to.Scheme, Host = to.Host };
+            if (!to.IsDefaultPort || server.TrimEnd('/').EndsWith(":" + to.Port))
+            {
+                builder.Port = to.Port;
+            }
+            return builder.Uri.ToString();
+        }
+
+        /// <summary>
+        /// 推送点位消息类型：开关量为布尔包，模拟量为浮点包
+        /// </summary>
+        public enum MessageType
+        {
+            Digital,
+            Analog,
+            TempPack,
+            BoolPack = Digital,
+            DoublePack = Analog
+        }
     }
 
 }

@@ -42,7 +42,7 @@ namespace IOTPlatform.Pages
             bgStack.BackgroundColor = new Color(0, 0, 0, 0.7);
 
             // 显示网页
-            cus_wkview.WebURL = "http://203.0.113.10:6021/PrivatePolycy";
+            cus_wkview.WebURL = Common.ComConstants.ServerUrl("http://203.0.113.10:6021/PrivatePolycy");
         }
 
         protected override async void OnAppearing()
@@ -111,9 +111,9 @@ namespace IOTPlatform.Pages
         private async Task LoginAsync()
         {
             if (m_csOrZs)
-                ApiClient.GetInstance().Url = "http://203.0.113.11:5001/";    // 正式服务器
+                ApiClient.GetInstance().Url = Common.ComConstants.ServerUrl("http://203.0.113.11:5001/");    // 正式服务器
             else
-                ApiClient.GetInstance().Url = "http://203.0.113.12:5001/";   // 测试服务器
+                ApiClient.GetInstance().Url = Common.ComConstants.ServerUrl("http://203.0.113.12:5001/");   // 测试服务器
 
             // check username and password
             try

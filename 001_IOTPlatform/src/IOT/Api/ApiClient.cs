@@ -4,12 +4,9 @@ using System.Net.Http;
 using System.Threading.Tasks;
 
 using IOTPlatform.Services;
-using IOTPlatform.Exceptions.Network;
 using System.Net.Http.Headers;
 using IOTPlatform.Api.Models;
 
-using Iiot.Model;
-using IOTPlatform.Exceptions.Security;
 using Iiot.Api.Models;
 
 namespace Iiot.Api

@@ -1,10 +1,6 @@
-using IOTPlatform.Api.helper;
 using IOTPlatform.Api.Models;
 using IOTPlatform.Common;
-using IOTPlatform.Controls;
-using IOTPlatform.Helpers;
 using IOTPlatform.Model;
-using IOTPlatform.Popup;
 using IOTPlatform.Services;
 using IOTPlatform.ViewModels;
 using IOTPlatform.Views;

@@ -1,7 +1,5 @@
 using IOTPlatform.Model;
-using IOTPlatform.Models;
 using IOTPlatform.Pages;
-using IOTPlatform.Service;
 using IOTPlatform.Services;
 using Iiot.Timing.Models;
 using System;

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using IOTPlatform.Api.Models;
+using Iiot.Api.Models;
 using IOTPlatform.Services;
 
 namespace Iiot.Api

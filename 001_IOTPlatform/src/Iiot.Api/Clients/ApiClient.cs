@@ -5,8 +5,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using IOTPlatform.Api.Models;
-using IOTPlatform.Api.Models.Account;
-using IOTPlatform.Api.Serializers;
 using IOTPlatform.Services;
 using Plugin.Media.Abstractions;
 using Iiot.Timing.Models;

@@ -1,6 +1,6 @@
-using IOTPlatform.Platforms;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IOTPlatform.Droid.Impl.AppPackageInfo))]
 namespace IOTPlatform.Droid.Impl
 {
     public class AppPackageInfo : IAppInfos

@@ -16,11 +16,10 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
-using Xamarin;
 
 namespace Iiot.Api
 {
-    public sealed class ApiClient
+    public sealed partial class ApiClient
     {
 
         private int m_uid = 0;

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using Iiot.Api;
+using Iiot.Api.Models;
 using Iiot.Timing.Models;
 using IOTPlatform.Api.Models;
 using IOTPlatform.Common;
@@ -9,6 +10,7 @@ using IOTPlatform.Droid.Impl;
 using IOTPlatform.Model;
 using IOTPlatform.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IOTPlatform.Droid.Impl.DescriablizeJson))]
 namespace IOTPlatform.Droid.Impl
 {
     class DescriablizeJson : IDescriablize

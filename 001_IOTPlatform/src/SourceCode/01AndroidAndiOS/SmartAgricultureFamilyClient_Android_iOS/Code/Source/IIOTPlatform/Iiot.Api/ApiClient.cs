@@ -15,7 +15,6 @@ namespace Iiot.Api
 {
     public sealed partial class ApiClient
     {
-        private static readonly ApiClient s_instance = new ApiClient();
 
         public async Task<Result> PutWaterFertilizerTriggerAsync(int deviceId, string tId, SFJTrigger trigger)
         {

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace IOTPlatform.Pages
+{
+    public class MainTabbedRegionPage : TabbedPage
+    {
+        public MainTabbedRegionPage()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+    }
+}

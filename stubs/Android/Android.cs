@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace Android.OS
 {
-    public class Bundle
+    public partial class Bundle
     {
     }
 }
@@ -242,7 +242,7 @@ namespace Android.Content
         }
     }
 
-    public class Context
+    public partial class Context
     {
         public const string InputMethodService = "input_method";
 
@@ -329,7 +329,7 @@ namespace Android.App
 
 namespace Android.Views
 {
-    public class View
+    public partial class View
     {
         public object WindowToken => null;
     }

@@ -28,6 +28,7 @@ namespace StubDevice
         public string Start()
         {
             HttpWatch.Start();
+            DialogHost.Clear();
             Xamarin.Forms.Device.MainThreadContext = m_ui;
             var asm = Assembly.Load("IOTPlatform.Android");
             var launcher = asm.GetTypes().First(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true);
@@ -90,7 +91,7 @@ namespace StubDevice
         {
             string name = rest, arg = "";
             int sp = rest.IndexOf(' ');
-            if (sp > 0 && verb != "tap" && verb != "answer" && verb != "tab")
+            if (sp > 0 && verb != "tap" && verb != "answer" && verb != "tab" && verb != "toggle")
             {
                 name = rest.Substring(0, sp);
                 arg = rest.Substring(sp + 1);
@@ -98,9 +99,13 @@ namespace StubDevice
             switch (verb)
             {
                 case "tap": return Tap(rest);
+                case "scan":
+                    return ZXing.Mobile.MobileBarcodeScanner.Read(rest) ? null : "the camera is not open";
                 case "answer":
                     return DialogHost.Pending == null ? "no dialog is open" : DialogHost.Answer(rest) ? null : "no such answer: " + rest;
                 case "back":
+                    if (ZXing.Mobile.MobileBarcodeScanner.Read(null))
+                        return null;
                     if (DialogHost.Pending != null)
                     {
                         DialogHost.Pending.Answer(DialogHost.Pending.Cancel);
@@ -108,6 +113,16 @@ namespace StubDevice
                     }
                     Application.Current.SendBackButtonPressed();
                     return null;
+                case "gps":
+                    {
+                        var fix = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        if (fix.Length != 2 || !double.TryParse(fix[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double lat)
+                            || !double.TryParse(fix[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double lng))
+                            return "gps needs <lat> <lon>";
+                        Com.Amap.Api.Location.AMapLocationClient.Latitude = lat;
+                        Com.Amap.Api.Location.AMapLocationClient.Longitude = lng;
+                        return null;
+                    }
                 case "tab":
                     {
                         var tabs = Screen.Path().OfType<TabbedPage>().LastOrDefault();
@@ -124,6 +139,12 @@ namespace StubDevice
             {
                 case "type":
                     if (element is InputView input) { input.SendTyped(arg); return null; }
+                    break;
+                case "slide":
+                    if (element is Slider slider && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out double v)) { slider.SendDrag(v); return null; }
+                    break;
+                case "enter":
+                    if (element is Entry entry) { entry.SendCompleted(); return null; }
                     break;
                 case "item":
                     if (!int.TryParse(arg, out int n)) return "item needs a number";
@@ -142,6 +163,9 @@ namespace StubDevice
                     break;
                 case "time":
                     if (element is TimePicker tp && TimeSpan.TryParseExact(arg, "hh\\:mm", CultureInfo.InvariantCulture, out var t)) { tp.Time = t; return null; }
+                    // a time wheel drawn natively (the app's CustomTimePicker): the wheel hands the app its ReciveTime
+                    if (element.GetType().GetProperty("ReciveTime") is { } wheel && wheel.PropertyType == typeof(TimeSpan)
+                        && TimeSpan.TryParseExact(arg, "hh\\:mm", CultureInfo.InvariantCulture, out var w)) { wheel.SetValue(element, w); return null; }
                     break;
                 default:
                     return "unknown command: " + verb;
@@ -151,10 +175,60 @@ namespace StubDevice
 
         static Element Find(string name)
         {
+            var scoped = System.Text.RegularExpressions.Regex.Match(name, @"^(\S+)\[(\d+)\]\s+(.+)$");
+            if (scoped.Success)
+                return FindInItem(scoped.Groups[1].Value, int.Parse(scoped.Groups[2].Value), scoped.Groups[3].Value);
             var all = Screen.Visible().ToList();
+            var nth = System.Text.RegularExpressions.Regex.Match(name, @"^(.+)#(\d+)$");
+            if (nth.Success)
+            {
+                // "text#k": the k-th element with that x:Name, text, image or type
+                string key = nth.Groups[1].Value;
+                return all.Where(e => e.XName == key || Screen.TextOf(e) == key || (e is Image img && img.Source?.ToString() == key)
+                    || (e is ImageButton ib && ib.Source?.ToString() == key) || e.GetType().Name == key).Skip(int.Parse(nth.Groups[2].Value) - 1).FirstOrDefault();
+            }
             return all.FirstOrDefault(e => e.XName == name)
                 ?? all.FirstOrDefault(e => Screen.TextOf(e) == name)
-                ?? all.FirstOrDefault(e => Screen.TextOf(e)?.Contains(name) == true);
+                ?? all.FirstOrDefault(e => Screen.TextOf(e)?.Contains(name) == true)
+                ?? all.FirstOrDefault(e => e is Image img && img.Source?.ToString() == name)
+                ?? all.FirstOrDefault(e => e is ImageButton ib && ib.Source?.ToString() == name)
+                ?? all.FirstOrDefault(e => e.GetType().Name == name);
+        }
+
+        /// <summary>
+        /// "list[n] target": inside the n-th item of the list named list, the element whose x:Name or text
+        /// is target, or the first (target#k: the k-th) element of that type, e.g. "lvwPoints[1] Switch#2".
+        /// </summary>
+        static Element FindInItem(string listName, int index, string target)
+        {
+            var list = Screen.Visible().FirstOrDefault(e => e.XName == listName);
+            Element root = null;
+            if (list is ListView listView && index < listView.Items.Count)
+                root = listView.RealizedCells.FirstOrDefault(c => ReferenceEquals(c.BindingContext, listView.Items[index]));
+            else if (list is CollectionView collection && index < collection.RealizedViews.Count)
+                root = collection.RealizedViews[index];
+            if (root == null)
+                return null;
+            var all = Descendants(root).ToList();
+            int hash = target.LastIndexOf('#');
+            int nth = hash > 0 && int.TryParse(target.Substring(hash + 1), out int k) ? k : 1;
+            string type = nth > 1 || hash > 0 ? target.Substring(0, hash) : target;
+            return all.FirstOrDefault(e => e.XName == target)
+                ?? all.FirstOrDefault(e => Screen.TextOf(e) == target)
+                ?? all.Where(e => e.GetType().Name == type).Skip(nth - 1).FirstOrDefault()
+                ?? all.FirstOrDefault(e => Screen.TextOf(e)?.Contains(target) == true);
+        }
+
+        static IEnumerable<Element> Descendants(Element e)
+        {
+            foreach (var child in e.LogicalChildren)
+            {
+                if (child is VisualElement v && !v.IsVisible)
+                    continue;
+                yield return child;
+                foreach (var d in Descendants(child))
+                    yield return d;
+            }
         }
 
         static string Tap(string name)

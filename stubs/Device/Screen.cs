@@ -73,6 +73,12 @@ namespace StubDevice
                 string kind = d.Kind == DialogKind.Alert ? "alert" : d.Kind == DialogKind.ActionSheet ? "sheet" : "prompt";
                 sb.AppendLine($"[{kind}] {d.Title} | {d.Message} | {string.Join(" / ", d.Buttons)}");
             }
+            if (ZXing.Mobile.MobileBarcodeScanner.IsScanning)
+                sb.AppendLine("[camera] scanning (scan <text>)");
+            while (Xamarin.Essentials.PhoneDialer.Screen.TryDequeue(out var call))
+                sb.AppendLine(call);
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
+                sb.AppendLine($"[popup] {popup.Title ?? popup.GetType().Name}");
             while (Android.Widget.Toast.Screen.TryDequeue(out var line))
                 sb.AppendLine(line);
             return sb.ToString();
@@ -88,6 +94,18 @@ namespace StubDevice
                 sb.Append(new string(' ', depth * 2)).AppendLine(line);
                 depth++;
             }
+            // a view drawn natively by its renderer: the map's markers and polygons, the chart's bars, the web view's address
+            if (e is VisualElement ve && Xamarin.Forms.Platform.Android.Platform.GetRenderer(ve)?.View is Android.Views.ViewGroup native)
+            {
+                foreach (var map in native.Children.OfType<Com.Amap.Api.Maps.TextureMapView>())
+                    foreach (var mapLine in map.Map.Describe())
+                        sb.Append(new string(' ', depth * 2)).AppendLine(mapLine);
+                foreach (var chart in native.Children.OfType<Android.Views.ViewGroup>().SelectMany(c => c.Children).OfType<MikePhil.Charting.Charts.BarChart>())
+                    foreach (var barLine in chart.Describe())
+                        sb.Append(new string(' ', depth * 2)).AppendLine(barLine);
+                foreach (var web in native.Children.OfType<Android.Webkit.WebView>().Where(w => w.Url != null))
+                    sb.Append(new string(' ', depth * 2)).AppendLine($"[web] {web.Url}" + (Android.Webkit.CookieManager.Instance.GetCookie(web.Url) is string cookie ? " (cookie " + cookie.Split('=')[0] + ")" : ""));
+            }
             if (e is Label || e is FormattedString)
                 return;
             if (e is ListView list)
@@ -97,6 +115,8 @@ namespace StubDevice
                 {
                     int i = IndexOf(items, cell.BindingContext);
                     sb.Append(new string(' ', depth * 2)).AppendLine(i >= 0 ? $"[{i}]" : "[group]");
+                    if (cell is TextCell textCell)
+                        sb.Append(new string(' ', depth * 2 + 2)).AppendLine($"TextCell \"{textCell.Text}\"");
                     foreach (var child in cell.LogicalChildren)
                         Print(sb, child, depth + 1);
                 }
@@ -147,15 +167,17 @@ namespace StubDevice
                 case ActivityIndicator ai: return ai.IsRunning ? $"ActivityIndicator{name} running" : null;
                 case ListView lv: return $"ListView{name} ({lv.Items.Count} items)";
                 case CollectionView cv: return $"CollectionView{name} ({cv.Items.Count} items)";
-                case Image img: return name == "" && tap == "" ? null : $"Image{name} \"{img.Source}\"{tap}";
+                case Image img: return name == "" && tap == "" && !(img.Parent is View pv && pv.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ? null : $"Image{name} \"{img.Source}\"{tap}";
                 case Layout _:
                 case BoxView _:
                 case Span _:
                 case FormattedString _:
                 case Cell _:
                     return name == "" && tap == "" ? null : $"{e.GetType().Name}{name}{tap}";
+                case WebView wv: return $"WebView{name} \"{wv.Source}\"";
                 case View _:
-                    return $"{e.GetType().Name}{name}{tap}";
+                    var url = e.GetType().GetProperty("WebURL")?.GetValue(e) as string;
+                    return url == null ? $"{e.GetType().Name}{name}{tap}" : $"{e.GetType().Name}{name} \"{url}\"{tap}";
                 default:
                     return null;
             }

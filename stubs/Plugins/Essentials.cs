@@ -54,4 +54,23 @@ namespace Xamarin.Essentials
             }
         }
     }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException() { }
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+
+    /// <summary>The phone's dialer: the call it was asked for is shown on the screen.</summary>
+    public static class PhoneDialer
+    {
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<string> Screen = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public static void Open(string number)
+        {
+            if (string.IsNullOrWhiteSpace(number))
+                throw new ArgumentNullException(nameof(number));
+            Screen.Enqueue("[call] " + number);
+        }
+    }
 }

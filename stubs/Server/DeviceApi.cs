@@ -141,7 +141,7 @@ namespace StubServer
         }
 
         /// <summary>A type group's device types: its children's, or its own when it has no children.</summary>
-        private static HashSet<int> TypesOf(JObject group, List<JObject> groups)
+        internal static HashSet<int> TypesOf(JObject group, List<JObject> groups)
         {
             var children = groups.Where(g => g.Value<long>("parentId") == Store.Id(group)).ToList();
             if (children.Count == 0)

@@ -48,6 +48,7 @@ namespace StubServer
             {
                 // The machine reports its new state a moment after it took the command.
                 _ = m_push.PointChangedLaterAsync(point);
+                _ = LinkApi.PointChangedAsync(m_store, m_push, point);
             }
             return result;
         }
@@ -92,6 +93,7 @@ namespace StubServer
                     o["updateTime"] = now;
                 });
                 store.Update(Store.Devices, Store.Id(device), o => o["lastTime"] = now);
+                DetailApi.RecordValue(store, changed);
                 return SetValueResult.Done;
             });
             point = changed;

@@ -14,10 +14,10 @@ namespace StubServer
     public static class ServerHost
     {
         /// <summary>The ports the app's code names, all on 127.0.0.1.</summary>
-        public static readonly int[] Ports = { 5001, 5006, 6021, 7003, 7004, 8005 };
+        public static readonly int[] Ports = { 80, 443, 5001, 5006, 6021, 7003, 7004, 8005 };
 
         /// <summary>Paths under /api/ that need no token.</summary>
-        private static readonly string[] s_open = { "/api/user/login", "/api/v1/app-updates" };
+        private static readonly string[] s_open = { "/api/user/login", "/api/v1/app-updates", "/api/lapp" };
 
         /// <summary>
         /// Builds the server listening on <paramref name="urls"/> (e.g. "http://127.0.0.1:5001";
@@ -51,6 +51,17 @@ namespace StubServer
             app.Use(RequireTokenAsync);
             UserApi.Map(app);
             DeviceApi.Map(app);
+            TypeApi.Map(app);
+            DetailApi.Map(app);
+            HomeApi.Map(app);
+            MeApi.Map(app);
+            TimingApi.Map(app);
+            RoundApi.Map(app);
+            LinkApi.Map(app);
+            ByTypeApi.Map(app);
+            SfjApi.Map(app);
+            MapApi.Map(app);
+            MessageApi.Map(app);
             app.MapHub<RealHub>("/real");
             return app;
         }

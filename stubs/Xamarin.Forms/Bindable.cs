@@ -98,6 +98,9 @@ namespace Xamarin.Forms
         public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
+        /// <summary>The UI thread's dispatcher (Device's main thread).</summary>
+        public IDispatcher Dispatcher => DeviceDispatcher.Instance;
+
         public object BindingContext
         {
             get => _bindingContext;

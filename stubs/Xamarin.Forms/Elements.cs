@@ -77,8 +77,9 @@ namespace Xamarin.Forms
         public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
 
-        /// <summary>The x:Name given to this element in XAML (null if none).</summary>
-        public string XName { get; set; }
+        /// <summary>The x:Name given to this element in XAML, else its StyleId (null if none).</summary>
+        public string XName { get => _xName ?? StyleId; set => _xName = value; }
+        string _xName;
 
         public Element Parent
         {

@@ -292,7 +292,10 @@ namespace Xamarin.Forms
         internal virtual IEnumerable<Element> Decorations() => Enumerable.Empty<Element>();
     }
 
-    public class ListView : ItemsViewBase
+    /// <summary>ListView's base in Forms (ItemsView&lt;Cell&gt;).</summary>
+    public abstract class ItemsView<TVisual> : ItemsViewBase where TVisual : BindableObject { }
+
+    public class ListView : ItemsView<Cell>
     {
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
             propertyChanged: (b, o, n) => ((ListView)b).OnSelectedItemChanged(n));
@@ -569,7 +572,9 @@ namespace Xamarin.Forms
         public int LastVisibleItemIndex { get; set; }
     }
 
-    public class CollectionView : ItemsViewBase
+    public abstract class ItemsView : ItemsViewBase { }
+
+    public class CollectionView : ItemsView
     {
         public static readonly BindableProperty ItemsLayoutProperty = BindableProperty.Create(nameof(ItemsLayout), typeof(IItemsLayout), typeof(CollectionView), LinearItemsLayout.Vertical);
         public static readonly BindableProperty ItemSizingStrategyProperty = BindableProperty.Create(nameof(ItemSizingStrategy), typeof(ItemSizingStrategy), typeof(CollectionView), ItemSizingStrategy.MeasureAllItems);

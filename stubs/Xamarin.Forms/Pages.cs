@@ -135,6 +135,8 @@ namespace Xamarin.Forms.Internals
             Opened?.Invoke(d);
         }
         internal static void Close(PendingDialog d) { lock (_open) _open.Remove(d); }
+        /// <summary>A device that starts has no dialog open (those of an app run before are gone).</summary>
+        public static void Clear() { lock (_open) _open.Clear(); }
     }
 }
 

@@ -8,6 +8,19 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
+    public interface IDispatcher
+    {
+        bool IsInvokeRequired { get; }
+        void BeginInvokeOnMainThread(Action action);
+    }
+
+    sealed class DeviceDispatcher : IDispatcher
+    {
+        public static readonly DeviceDispatcher Instance = new DeviceDispatcher();
+        public bool IsInvokeRequired => Device.IsInvokeRequired;
+        public void BeginInvokeOnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
+    }
+
     public static class Device
     {
         public const string iOS = "iOS";

@@ -526,6 +526,8 @@ namespace Xamarin.Forms
         public void SendClicked()
         {
             if (!IsEnabled) return;
+            SendPressed();
+            SendReleased();
             var cmd = Command;
             if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
@@ -573,6 +575,14 @@ namespace Xamarin.Forms
         public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
     }
 
+    public class EasingTypeConverter : TypeConverter
+    {
+        public override object ConvertFromInvariantString(string value) =>
+            typeof(Easing).GetField(value?.Trim() ?? "", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.IgnoreCase)?.GetValue(null)
+            ?? throw new InvalidOperationException($"Cannot convert \"{value}\" into Xamarin.Forms.Easing");
+    }
+
+    [TypeConverter(typeof(EasingTypeConverter))]
     public class Easing
     {
         readonly Func<double, double> _f;

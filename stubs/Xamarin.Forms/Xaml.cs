@@ -375,7 +375,7 @@ namespace Xamarin.Forms.Xaml
                 {
                     var a = el.Attributes().FirstOrDefault(x => x.Name.NamespaceName == "" && string.Equals(x.Name.LocalName, ps[i].Name, StringComparison.OrdinalIgnoreCase));
                     if (a == null) { ok = false; break; }
-                    vals[i] = ps[i].ParameterType == typeof(Type) ? ResolveTypeName(a.Value, el) : TypeConversion.FromString(a.Value, ps[i].ParameterType);
+                    vals[i] = ps[i].ParameterType == typeof(Type) ? ResolveTypeName(a.Value.StartsWith("{x:Type ") ? a.Value.Substring(8).TrimEnd('}').Trim() : a.Value, el) : TypeConversion.FromString(a.Value, ps[i].ParameterType);
                 }
                 if (!ok) continue;
                 foreach (var p in ps) consumed.Add(p.Name.ToLowerInvariant());

@@ -60,7 +60,7 @@ public class LoginTests : IClassFixture<AppFixture>
             phone.Run("type entAccount admin");
             phone.Run("type entPassword 123456");
             phone.Run("toggle chkRememberPassword");
-            Assert.StartsWith("== MainTabbedPage ==", phone.Run("tap 登录"));
+            Assert.Contains("[tabs] *首页*", phone.Run("tap 登录"));
 
             // the hub is up: a switch goes through SetValue and changes the point on the server
             int status = -10;
@@ -76,7 +76,7 @@ public class LoginTests : IClassFixture<AppFixture>
         // the next start fills the account and password and logs in again
         using (var phone = m_app.NewPhone(dataDir))
         {
-            Assert.StartsWith("== MainTabbedPage ==", phone.Start());
+            Assert.Contains("[tabs] *首页*", phone.Start());
         }
     }
 }

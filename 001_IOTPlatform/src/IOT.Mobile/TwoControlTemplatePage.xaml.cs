@@ -223,7 +223,7 @@ namespace IOTPlatform.Pages.Home
                             DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("设备正在操作");
                             return;
                         }
-                        ApiResult result = await ApiClient.GetInstance().SetPointValueAsync(point.PointId, point.BooleanValue ? "0" : "1");
+                        Result result = await ApiClient.GetInstance().SetPointValueAsync(point.PointId, point.BooleanValue ? "0" : "1");
                         if (result.Status == 0)
                         {
                             Interlocked.Increment(ref m_switchCount);
@@ -289,7 +289,7 @@ namespace IOTPlatform.Pages.Home
                             DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("设备正在操作");
                             return;
                         }
-                        ApiResult result = await ApiClient.GetInstance().SetPointValueAsync(point.PointIdTwo, point.BooleanValueTwo ? "0" : "1");
+                        Result result = await ApiClient.GetInstance().SetPointValueAsync(point.PointIdTwo, point.BooleanValueTwo ? "0" : "1");
                         if (result.Status == 0)
                         {
                             Interlocked.Increment(ref m_switchCount);

@@ -393,13 +393,13 @@ namespace IOTPlatform.Pages.Me
             float b = 0.0f;
 
             var valueA = this.entry_a.Text;
-            if ((valueA != null) && valueA.IsNumeric())
+            if ((valueA != null) && BitUtils.IsNumeric(valueA))
             {
                 a = Convert.ToSingle(valueA);
             }
 
             var valueB = this.entry_b.Text;
-            if ((valueB != null) && valueB.IsNumeric())
+            if ((valueB != null) && BitUtils.IsNumeric(valueB))
             {
                 b = Convert.ToSingle(valueB);
             }

@@ -3,8 +3,18 @@ using Xamarin.Forms;
 
 namespace IOTPlatform.Pages.Home.DataTypeTemplate
 {
+    using Device = Xamarin.Forms.Device;
+
     public partial class ChuShuiGuanPage : ContentPage
     {
+        private Label lblTitle;
+        private CustomWKWebView cus_wkview;
+        private StackLayout Stack_Layout, stack_control, bgStack, pop_view;
+        private Grid grid_auto, sw_bushuifa, sw_paiwufa, sw_fangshuifa, sw_zengyabeng, sw_panglufa;
+        private BoxView groupView;
+        private CustomEntry Entry_Number;
+        private Button Entry_Confirm, Entry_Cancel;
+
         private static readonly Color ClearColor = Color.FromHex("#00000000");
         private static readonly Color PanelColor = Color.FromHex("#F5F5F5");
         private static readonly Color DividerColor = Color.FromHex("#EAEBEB");
@@ -26,14 +36,10 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
             imageStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = ClearColor });
             resources.Add(imageStyle);
 
-            var normalLoader = new NormalTemplateLoader { root = this };
-            var normalTemplate = new DataTemplate(normalLoader.LoadDataTemplate);
-            normalLoader.parentValues = new object[] { normalTemplate, resources, this };
+            var normalTemplate = new DataTemplate(LoadDataTemplate);
             resources.Add("nomalTemplate", normalTemplate);
 
-            var boolLampLoader = new BoolLampImageTemplateLoader { root = this };
-            var boolLampImageTemplate = new DataTemplate(boolLampLoader.LoadDataTemplate);
-            boolLampLoader.parentValues = new object[] { boolLampImageTemplate, resources, this };
+            var boolLampImageTemplate = new DataTemplate(LoadDataTemplate);
             resources.Add("boollampImageTemplate", boolLampImageTemplate);
 
             var selector = new ChuShuiGuanDataTemplateSelector

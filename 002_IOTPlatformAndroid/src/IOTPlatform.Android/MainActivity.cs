@@ -1,3 +1,4 @@
+using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -9,7 +10,9 @@ namespace IOTPlatform.Droid
     [Activity(Label = "IOTPlatform", MainLauncher = true)]
     public class MainActivity : FormsAppCompatActivity
     {
-        public static Context Current { get; private set; }
+        public static MainActivity Current { get; private set; }
+
+        public event EventHandler<PermissionEventArgs> PermissionCallBack;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using IOTPlatform.Pages.Me;
 using Xamarin.Forms;
 
 namespace IOTPlatform.Common
@@ -13,6 +15,14 @@ namespace IOTPlatform.Common
         /// null
         /// </summary>
         public const string NOEXIST = "其他";
+
+        /// <summary>
+        /// 首页设备类型分组名称
+        /// </summary>
+        public const string DevType_First = "温湿度";
+        public const string DevType_Second = "控制器";
+        public const string DevType_Third = "采集器";
+        public const string DevType_Four = "PLC设备";
         /// <summary>
         /// url
         /// </summary>
@@ -122,6 +132,12 @@ namespace IOTPlatform.Common
         /// 报警等级_严重
         /// </summary>
         public readonly static Color Color_Seriou = Color.FromRgb(255, 0, 0);
+        /// <summary>
+        /// PLC状态文字颜色：绿（运行）、灰（停止）、红（故障）
+        /// </summary>
+        public readonly static Color Text_color_lvse = Color.FromRgb(0, 176, 80);
+        public readonly static Color Text_color_huise = Color.FromRgb(128, 128, 128);
+        public readonly static Color Text_color_hongse = Color.FromRgb(255, 0, 0);
 
         /// <summary>
         /// 自动刷新秒数，服务端刷新间隔2分
@@ -161,6 +177,11 @@ namespace IOTPlatform.Common
         /// AutoUpdate
         /// </summary>
         public const string AutoUpdate = "AutoUpdate";
+
+        /// <summary>
+        /// 轮灌倒计时消息
+        /// </summary>
+        public const string MsgCenter_timeDownPage = "TimeDown";
         #endregion
 
         /// <summary>
@@ -193,6 +214,106 @@ namespace IOTPlatform.Common
             BoolPack = Digital,
             DoublePack = Analog
         }
+
+        /// <summary>
+        /// 水肥机网关条件选择类型
+        /// </summary>
+        public enum SFJGatwayConditionType
+        {
+            GatewayType,
+            LinkType,
+            Gateway
+        }
+
+        /// <summary>
+        /// 水肥机网关类别
+        /// </summary>
+        public static readonly List<ConditionName> SFJ_Gateway_TypeList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "控制网关" },
+            new ConditionName { Id = 1, Name = "采集网关" }
+        };
+
+        /// <summary>
+        /// 水肥机网关与触摸屏的链接方式
+        /// </summary>
+        public static readonly List<ConditionName> SFJ_Gateway_LinkTypeList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "本地" },
+            new ConditionName { Id = 1, Name = "无线云端" }
+        };
+
+        /// <summary>
+        /// 水肥机普通程序定时方式
+        /// </summary>
+        public static readonly List<string> SFJ_Program_TimingList = new List<string> { "按周", "单日", "双日", "每天" };
+
+        /// <summary>
+        /// 水肥机程序触发条件
+        /// </summary>
+        public static readonly List<ConditionName> SFJ_ConditionList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "定时" },
+            new ConditionName { Id = 1, Name = "湿度" },
+            new ConditionName { Id = 2, Name = "光照" },
+            new ConditionName { Id = 3, Name = "温度" },
+            new ConditionName { Id = 4, Name = "水位" }
+        };
+
+        /// <summary>
+        /// 水肥机地块状态
+        /// </summary>
+        public static readonly List<ConditionName> SFJ_Land_StatusList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "湿度过低" },
+            new ConditionName { Id = 1, Name = "湿度过高" },
+            new ConditionName { Id = 2, Name = "正在灌溉" }
+        };
+
+        /// <summary>
+        /// 水肥机触发器条件
+        /// </summary>
+        public static readonly Dictionary<int, ConditionName> SFJ_Alarm_dictValues = new Dictionary<int, ConditionName>
+        {
+            { 0, new ConditionName { Id = 0, Name = "开关OFF" } },
+            { 1, new ConditionName { Id = 1, Name = "开关ON" } },
+            { 2, new ConditionName { Id = 2, Name = "数值小于A" } },
+            { 3, new ConditionName { Id = 3, Name = "数值大于A" } },
+            { 4, new ConditionName { Id = 4, Name = "数值大于A且小于B" } },
+            { 5, new ConditionName { Id = 5, Name = "数值小于A或大于B" } },
+            { 6, new ConditionName { Id = 6, Name = "数值等于A" } },
+            { 7, new ConditionName { Id = 7, Name = "累积值到A" } }
+        };
+
+        /// <summary>
+        /// 联动控制触发条件
+        /// </summary>
+        public static readonly Dictionary<int, ConditionName> Link_dictValues = new Dictionary<int, ConditionName>
+        {
+            { 0, new ConditionName { Id = 0, Name = "下雨关阀" } },
+            { 1, new ConditionName { Id = 1, Name = "低于A开阀，高于B关阀" } }
+        };
+
+        /// <summary>
+        /// LED屏型号
+        /// </summary>
+        public static readonly Dictionary<string, string> LED_Model = new Dictionary<string, string>
+        {
+            { "Color1", "单色" },
+            { "Color2", "双色" },
+            { "Color3", "全彩" }
+        };
+
+        /// <summary>
+        /// 水肥机报警级别
+        /// </summary>
+        public static readonly Dictionary<int, ConditionName> SFJ_Alarm_Levels = new Dictionary<int, ConditionName>
+        {
+            { 0, new ConditionName { Id = 0, Name = Name_low } },
+            { 1, new ConditionName { Id = 1, Name = Name_middle } },
+            { 2, new ConditionName { Id = 2, Name = Name_high } },
+            { 3, new ConditionName { Id = 3, Name = Name_Seriou } }
+        };
     }
 
 }

@@ -272,7 +272,7 @@ namespace IOTPlatform.Pages
                 {
                     if (m_descriablize.TryDescriablizeTimeDownMessage(message, out MessagePushTimeDown timeDownModel))
                     {
-                        MessagingCenter.Send(this, "TimeDown", timeDownModel);
+                        MessagingCenter.Send(this, IOTPlatform.Common.ComConstants.MsgCenter_timeDownPage, timeDownModel);
                     }
                 });
 
@@ -398,9 +398,9 @@ namespace IOTPlatform.Pages
                 {
                     if (await base.DisplayAlert("提示", "新版本已发布，是否更新升级?", "立即更新", "以后再说"))
                     {
-                        switch (Device.RuntimePlatform)
+                        switch (Xamarin.Forms.Device.RuntimePlatform)
                         {
-                            case Device.iOS:
+                            case Xamarin.Forms.Device.iOS:
                                 {
                                     // IOS更新
                                     if (DependencyService.Get<IAppInfos>().AppPackageName.Contains("内测"))
@@ -413,7 +413,7 @@ namespace IOTPlatform.Pages
                                     }
                                 }
                                 break;
-                            case Device.Android:
+                            case Xamarin.Forms.Device.Android:
                                 {
                                     // 升级添加消息接收
                                     AddNotify();
@@ -483,7 +483,7 @@ namespace IOTPlatform.Pages
         {
             MessagingCenter.Subscribe<LoginPage, double>(this, "AppUpdate", (sender, value) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -519,7 +519,7 @@ namespace IOTPlatform.Pages
 
             MessagingCenter.Subscribe<LoginPage, bool>(this, "file_return", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     if (model)
                     {

@@ -493,6 +493,68 @@ public async Task<PageResult<HistAlarm>> GetAlarmHistAsync(int pageIndex, int pa
             return new Result { Status = -10, Msg = "网络异常" };
         }
 
+        public async Task<Result> ModifyDeviceInstallerAsync(int id, string installer)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+
+                var content = new MultipartFormDataContent
+                {
+                    {  new StringContent(installer),"installer"}
+                };
+
+                var response = await m_nomalClient.PutAsync($"api/v1/devices/{id}/installer", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    var response_content = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(response_content);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+
+            }
+            catch { }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> ModifyDeviceInstallTimeAsync(int id, string installTime)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+
+                var content = new MultipartFormDataContent
+                {
+                    {  new StringContent(installTime),"installTime"}
+                };
+
+                var response = await m_nomalClient.PutAsync($"api/v1/devices/{id}/install-time", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    var response_content = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(response_content);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+
+            }
+            catch { }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
         public async Task<Result> ModifyDeviceSortAsync(int id, int sort)
         {
             try

@@ -33,7 +33,7 @@ namespace Iiot.Api
             multipartContent.Add(streamContent);
             try
             {
-                var response = await this.m_nomalClient.PostAsync($"http://203.0.113.10:5006/User/UpLoadFile?id={Uid}", multipartContent);
+                var response = await this.m_nomalClient.PostAsync(IOTPlatform.Common.ComConstants.ServerUrl($"http://203.0.113.10:5006/User/UpLoadFile?id={Uid}"), multipartContent);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     var jsonVar = await response.Content.ReadAsStringAsync();

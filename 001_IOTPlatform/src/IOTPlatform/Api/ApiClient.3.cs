@@ -104,7 +104,7 @@ namespace Iiot.Api
                 string userName = "demo_user";
                 string pwd = "<PASSWORD>";
 
-                var requestUrl = "http://open.telemetry.example/open/getTelemeterInterval?startAt=" + start + "&endAt=" + end + "&imei=" + imei + "&username=" + userName + "&password=" + pwd;
+                var requestUrl = IOTPlatform.Common.ComConstants.ServerUrl("http://open.telemetry.example/open/getTelemeterInterval?startAt=" + start + "&endAt=" + end + "&imei=" + imei + "&username=" + userName + "&password=" + pwd);
                 var response = await mthreePartClient.GetAsync(requestUrl);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

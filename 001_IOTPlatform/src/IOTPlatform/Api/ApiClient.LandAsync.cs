@@ -32,7 +32,7 @@ namespace Iiot.Api
                     {"lon",$"{lon}" }
                 };
                 var content = new FormUrlEncodedContent(data);
-                var msg = await mthreePartClient.PostAsync("http://aliv8.data.moji.com/whapi/json/aliweather/forecast15days", content);
+                var msg = await mthreePartClient.PostAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://aliv8.data.moji.com/whapi/json/aliweather/forecast15days"), content);
                 if (msg.StatusCode == HttpStatusCode.OK)
                 {
                     var res = await msg.Content.ReadAsStringAsync();
@@ -74,7 +74,7 @@ namespace Iiot.Api
                     {"lon",$"{lon}" }
                 };
                 var content = new FormUrlEncodedContent(data);
-                var msg = await mthreePartClient.PostAsync("http://aliv8.data.moji.com/whapi/json/aliweather/shortforecast", content);
+                var msg = await mthreePartClient.PostAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://aliv8.data.moji.com/whapi/json/aliweather/shortforecast"), content);
                 if (msg.StatusCode == HttpStatusCode.OK)
                 {
                     var res = await msg.Content.ReadAsStringAsync();
@@ -116,7 +116,7 @@ namespace Iiot.Api
                     {"lon",$"{lon}" }
                 };
                 var content = new FormUrlEncodedContent(data);
-                var msg = await mthreePartClient.PostAsync("http://aliv8.data.moji.com/whapi/json/aliweather/alert", content);
+                var msg = await mthreePartClient.PostAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://aliv8.data.moji.com/whapi/json/aliweather/alert"), content);
                 if (msg.StatusCode == HttpStatusCode.OK)
                 {
                     var res = await msg.Content.ReadAsStringAsync();
@@ -470,7 +470,7 @@ namespace Iiot.Api
         {
             try
             {
-                HttpResponseMessage responseMessage = await mthreePartClient.GetAsync("http://203.0.113.10:8005/pest/image/" + imei);
+                HttpResponseMessage responseMessage = await mthreePartClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:8005/pest/image/" + imei));
                 if (responseMessage.StatusCode == HttpStatusCode.OK)
                 {
                     string json = await responseMessage.Content.ReadAsStringAsync();
@@ -506,12 +506,12 @@ namespace Iiot.Api
             {
                 //判断图片数量
                 string param = "pest/image/" + imei + "/count?startTime=" + start + "&endTime="+end;
-                HttpResponseMessage responseMessage = await m_nomalClient.GetAsync("http://203.0.113.10:8005/" + param);
+                HttpResponseMessage responseMessage = await m_nomalClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:8005/" + param));
                 if (responseMessage.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await responseMessage.Content.ReadAsStringAsync();
                     int count = Convert.ToInt32(json);
-                    HttpResponseMessage responseMessage2 = await m_nomalClient.GetAsync($"http://203.0.113.10:8005/pest/images/{imei}/?pageNum={1}&pageSize={20}&startTime={start}&endTime={end}");
+                    HttpResponseMessage responseMessage2 = await m_nomalClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl($"http://203.0.113.10:8005/pest/images/{imei}/?pageNum={1}&pageSize={20}&startTime={start}&endTime={end}"));
                     if (responseMessage2.StatusCode == HttpStatusCode.OK)
                     {
                         string json2 = await responseMessage2.Content.ReadAsStringAsync();
@@ -544,7 +544,7 @@ namespace Iiot.Api
             {
                 mthreePartClient = new HttpClient(m_iosHandler);
             }
-            HttpResponseMessage responseMessage = await mthreePartClient.PostAsync("https://iots.shingsou.com/facade/singleGprsInfoQueryIccid", new StringContent(str));
+            HttpResponseMessage responseMessage = await mthreePartClient.PostAsync(IOTPlatform.Common.ComConstants.ServerUrl("https://iots.shingsou.com/facade/singleGprsInfoQueryIccid"), new StringContent(str));
             if (responseMessage.StatusCode == HttpStatusCode.OK)
             {
                 string json = await responseMessage.Content.ReadAsStringAsync();

@@ -351,6 +351,10 @@ namespace Iiot.Api
                         { new StringContent(speed.ToString()), "speed" },
                     };
 
+                if (mthreePartClient == null)
+                {
+                    mthreePartClient = new HttpClient(m_iosHandler);
+                }
                 var response = await this.mthreePartClient.PostAsync(m_ysUrl + "device/ptz/start", mutContent);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -388,6 +392,10 @@ namespace Iiot.Api
                         { new StringContent(appSecret), "appSecret" }
                     };
               
+                if (mthreePartClient == null)
+                {
+                    mthreePartClient = new HttpClient(m_iosHandler);
+                }
                 var response = await this.mthreePartClient.PostAsync(m_ysUrl + "token/get", mutContent);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -429,6 +437,10 @@ namespace Iiot.Api
                         { new StringContent(direction.ToString()), "direction" }
                     };
               
+                if (mthreePartClient == null)
+                {
+                    mthreePartClient = new HttpClient(m_iosHandler);
+                }
                 var response = await this.mthreePartClient.PostAsync(m_ysUrl + "device/ptz/stop", mutContent);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -476,7 +488,7 @@ namespace Iiot.Api
                         { new StringContent(channel), "channel" },
                         { new StringContent(url), "url" }
                     };
-                var response = await m_nomalClient.PostAsync($"videos", mutContent);
+                var response = await m_nomalClient.PostAsync($"api/v1/videos", mutContent);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     var result = await response.Content.ReadAsStringAsync();

@@ -7,6 +7,10 @@ namespace IOTPlatform.Pages
         public MainTabbedPage()
         {
             NavigationPage.SetHasNavigationBar(this, false);
+            Children.Add(new HomePage());
+            Children.Add(new MapPage());
+            Children.Add(new MessagePage());
+            Children.Add(new UserPage());
         }
     }
 }

@@ -7,6 +7,8 @@ namespace IOTPlatform.Pages
         public MainTabbedRegionPage()
         {
             NavigationPage.SetHasNavigationBar(this, false);
+            Children.Add(new HomeRegionPage());
+            Children.Add(new MessagePage());
         }
     }
 }

@@ -470,6 +470,32 @@ namespace Iiot.Api
         }
 
 
+        //添加LED设备区域的设备组
+        public async Task<Result> PostLEDRegionsGroups(int id, int regionId, List<int> pointIds)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                MultipartFormDataContent multipartFormData = new MultipartFormDataContent();
+                foreach (int pointId in pointIds)
+                {
+                    multipartFormData.Add(new StringContent(pointId.ToString()), "pointIds");
+                }
+
+                var httpResponse = await m_nomalClient.PostAsync($"api/v1/leds/{id}/regions/{regionId}/groups", multipartFormData);
+
+                if (httpResponse.StatusCode == HttpStatusCode.OK)
+                {
+                    var strJson = await httpResponse.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(strJson);
+                }
+            }
+            catch { }
+
+            return new Result() { Status = -10, Msg = "网络异常" };
+        }
+
+
         //修改LED设备区域点阵信息
         public async Task<Result> PutLEDRegionPoints(int id, int region, int ledPointId, PostLEDPoint point)
         {
@@ -958,7 +984,7 @@ namespace Iiot.Api
 
                 var content = new FormUrlEncodedContent(keyValuePairs);
 
-                var httpResponse = await mthreePartClient.PostAsync("https://aliv8.data.moji.com/whapi/json/aliweather/condition", content);
+                var httpResponse = await mthreePartClient.PostAsync(IOTPlatform.Common.ComConstants.ServerUrl("https://aliv8.data.moji.com/whapi/json/aliweather/condition"), content);
 
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
                 {

@@ -3,6 +3,8 @@ using Xamarin.Forms;
 
 namespace IOTPlatform.Pages.Me
 {
+    using Device = Xamarin.Forms.Device;
+
     /// <summary>
     /// 添加触发条件页面
     /// </summary>
@@ -335,6 +337,95 @@ namespace IOTPlatform.Pages.Me
             rootLayout.Children.Add(conditionStack, new Rectangle(0.5, 0.5, 0.7, 0.7), AbsoluteLayoutFlags.All);
 
             Content = rootLayout;
+
+            Xamarin.Forms.Internals.INameScope nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            void RegisterName(string name, Element element)
+            {
+                nameScope.RegisterName(name, element);
+                if (element.StyleId == null)
+                    element.StyleId = name;
+            }
+            RegisterName("btnSave", btnSave);
+            RegisterName("lbl_entryName", lbl_entryName);
+            RegisterName("one_entry_ld1", one_entry_ld1);
+            RegisterName("one_entry_ld2", one_entry_ld2);
+            RegisterName("stack_condition", stack_condition);
+            RegisterName("lbl_condition", lbl_condition);
+            RegisterName("entry_a", entry_a);
+            RegisterName("entry_b", entry_b);
+            RegisterName("check_alert", check_alert);
+            RegisterName("lbl_alert", lbl_alert);
+            RegisterName("check_open", check_open);
+            RegisterName("lbl_open", lbl_open);
+            RegisterName("check_app", check_app);
+            RegisterName("check_mesg", check_mesg);
+            RegisterName("check_email", check_email);
+            RegisterName("StackSort", StackSort);
+            RegisterName("lbl_alert_content", lbl_alert_content);
+            RegisterName("stackDeviceModel", stackDeviceModel);
+            RegisterName("sw_liandong", sw_liandong);
+            RegisterName("stack_param", stack_param);
+            RegisterName("entry_ld1", entry_ld1);
+            RegisterName("entry_ld2", entry_ld2);
+            RegisterName("ldparam_line", ldparam_line);
+            RegisterName("stack_type", stack_type);
+            RegisterName("lbl_liandong_kz", lbl_liandong_kz);
+            RegisterName("sw_liandong_value", sw_liandong_value);
+            RegisterName("bgStack", bgStack);
+            RegisterName("groupView", groupView);
+            RegisterName("groupStack", groupStack);
+            RegisterName("dev_listview", dev_listview);
+            RegisterName("pointStack", pointStack);
+            RegisterName("point_listview", point_listview);
+            RegisterName("conditionStack", conditionStack);
+            RegisterName("condition_listview", condition_listview);
+        }
+
+        private sealed class DeviceItemTemplate
+        {
+            internal AddTriggerPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid { Padding = new Thickness(10, 0, 10, 0), RowSpacing = 0 };
+                var name = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center };
+                name.SetBinding(Label.TextProperty, "Name");
+                grid.Children.Add(name, 0, 0);
+                var comCode = new Label { FontSize = 14, VerticalOptions = LayoutOptions.Center };
+                comCode.SetBinding(Label.TextProperty, "ComCode");
+                grid.Children.Add(comCode, 0, 1);
+                return new ViewCell { View = grid };
+            }
+        }
+
+        private sealed class PointItemTemplate
+        {
+            internal AddTriggerPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var stack = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(10, 0, 10, 0) };
+                var name = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center };
+                name.SetBinding(Label.TextProperty, "Name");
+                stack.Children.Add(name);
+                var value = new Label { FontSize = 14, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.EndAndExpand };
+                value.SetBinding(Label.TextProperty, "Value");
+                stack.Children.Add(value);
+                return new ViewCell { View = stack };
+            }
+        }
+
+        private sealed class ConditionItemTemplate
+        {
+            internal AddTriggerPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var name = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
+                name.SetBinding(Label.TextProperty, "Name");
+                return new ViewCell { View = name };
+            }
         }
     }
 }

@@ -634,7 +634,7 @@ namespace IOTPlatform.Pages
             if (person)
             {
                 var scanner = new MobileBarcodeScanner();
-                Result result = await scanner.Scan();
+                ZXing.Result result = await scanner.Scan();
 
                 if (result != null)
                 {

@@ -58,7 +58,7 @@ namespace IOTPlatform.Pages.Device
 
                         try
                         {
-                            if (m_pointTionary.TryGetValue(model.DeviceId, out var item))
+                            if (m_pointTionary.TryGetValue(model.PointId, out var item))
                             {
                                 item.Value = model.Value;
                                 item.UpdateTime = model.Time;

@@ -97,6 +97,7 @@ namespace IOTPlatform.Pages.Home
                                 Name = point.Name,
                                 Code = point.ComCode,
                                 SignalType = point.SignalType,
+                                RwMode = point.RwMode,
                                 DevImage = point.Image,
                                 OffAlm = point.OffAlm,
                                 DeviceTypeId = typeId,

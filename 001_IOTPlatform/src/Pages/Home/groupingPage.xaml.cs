@@ -73,7 +73,7 @@ namespace IOTPlatform.Pages.Home
             try
             {
                 var ret = await ApiClient.GetInstance().GetDeviceGroupAsync();
-                if (ret.Status == EntityStatus.Ok)
+                if (ret.Status == 0)
                 {
                     m_root = new DevGroup(ret.Result);
                     this.SetCurrentGroup(m_root);

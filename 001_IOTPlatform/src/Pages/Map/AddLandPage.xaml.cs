@@ -10,6 +10,8 @@ using IOTPlatform.Services;
 
 namespace IOTPlatform.Pages.Map
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddLandPage : ContentPage
     {

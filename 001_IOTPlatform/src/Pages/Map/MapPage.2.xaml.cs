@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IOTPlatform.DataAccess.Repository;
 using IOTPlatform.DataLogic;
 using IOTPlatform.Services;
 using IOTPlatform.Api.Models;

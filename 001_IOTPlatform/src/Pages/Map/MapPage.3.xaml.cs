@@ -1,5 +1,3 @@
-using IOTPlatform.Data;
-using IOTPlatform.MapModule;
 using IOTPlatform.Pages.Device;
 using IOTPlatform.Services;
 using IOTPlatform.ViewModels;
@@ -9,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MapPage : ContentPage, IDataUpdatable
     {
         private DataTemplate CreateDevTypeItemTemplate()

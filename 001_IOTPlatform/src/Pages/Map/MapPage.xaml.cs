@@ -15,7 +15,6 @@ using zaldeVia.Services;
 using IOTPlatform.Services;
 using static IOTPlatform.Pages.Device.MapLandSearchPage;
 using Iiot.Api.Models;
-using CollectionViewExperiments;
 using IOTPlatform.Model;
 using System.Threading;
 using System.IO;
@@ -32,6 +31,7 @@ namespace IOTPlatform.Pages
         public MapPage()
         {
             InitializeComponent();
+            dev_pop_devtype.ItemTemplate = CreateDevTypeItemTemplate();
 
             DeviceSetting.GetInstance().NeedFreshMap = true;
             bgStack.BackgroundColor = new Color(0, 0, 0, 0.7);

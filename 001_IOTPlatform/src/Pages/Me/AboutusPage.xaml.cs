@@ -1,4 +1,3 @@
-using IOTPlatform.Resources;
 using IOTPlatform.ViewModels;
 using System;
 using Xamarin.Forms;

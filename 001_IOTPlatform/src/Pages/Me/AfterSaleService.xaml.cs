@@ -1,6 +1,3 @@
-using IOTPlatform.DataHelper;
-using IOTPlatform.ViewModel;
-using IOTPlatform.ViewModel.MeViewModel;
 using Xamarin.Forms;
 
 namespace IOTPlatform.Pages.Me
@@ -15,7 +12,7 @@ namespace IOTPlatform.Pages.Me
             InputImageModel inputImage = item as InputImageModel;
             if (inputImage != null)
             {
-                if (inputImage.TypeId == EnumInput.EditInput)
+                if (inputImage.TypeId == EnumInput.input_text)
                 {
                     return HasInputTemplate;
                 }

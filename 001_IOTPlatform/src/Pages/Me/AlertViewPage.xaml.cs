@@ -38,7 +38,7 @@ namespace IOTPlatform.Pages.Me
             IsViewShow = false;
             if (vButton == Confirm)
             {
-                DelegateConfirm.BeginInvoke("",DoConfirmsyncCallBack,sender);
+                DelegateConfirm?.Invoke("");
             }
         }
         void DoConfirmsyncCallBack(IAsyncResult result) {

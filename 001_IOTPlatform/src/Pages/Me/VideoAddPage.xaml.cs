@@ -11,6 +11,8 @@ using IOTPlatform.Utils;
 
 namespace IOTPlatform.Pages.Me
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VideoAddPage : ContentPage
     {

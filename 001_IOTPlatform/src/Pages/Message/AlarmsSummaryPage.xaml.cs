@@ -55,7 +55,7 @@ namespace IOTPlatform.Pages.Message
                                 Status=item.Status,
                                 AckName=item.AckName,
                                 AckContent=item.AckContent,                              
-                                AckTime = Convert.ToDateTime(item.AckTime).ToString("yyyy-MM-dd HH:mm:ss")                               
+                                AckTime = string.IsNullOrEmpty(item.AckTime) ? string.Empty : Convert.ToDateTime(item.AckTime).ToString("yyyy-MM-dd HH:mm:ss")                               
                             };
                             datas.Add(msgItem);
                         }

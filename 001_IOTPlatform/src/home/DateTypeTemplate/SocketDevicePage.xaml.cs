@@ -1,6 +1,5 @@
 using zaldeVia.Services;
 using Iiot.Api;
-using IOTPlatform.DataAccess;
 using IOTPlatform.DataLogic;
 using IOTPlatform.Model;
 using System;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomWKWebView), typeof(IOTPlatform.Droid.Renderer.AndroidWebViewRenderer))]
 namespace IOTPlatform.Droid.Renderer
 {
     public class AndroidWebViewRenderer: Xamarin.Forms.Platform.Android.ViewRenderer<CustomWKWebView, Android.Webkit.WebView>
@@ -91,8 +92,8 @@ namespace IOTPlatform.Droid.Renderer
             //检查本地是否存在token，如果存在，请求使用token,如过不存在直接加载
             if (string.IsNullOrEmpty(Iiot.Api.ApiClient.GetInstance().Token))
             {
-                m_webView.SetWebViewClient(new CustomWebViewClient("http://203.0.113.10:6021/PrivatePolycy"));
-                m_webView.LoadUrl("http://203.0.113.10:6021/PrivatePolycy");
+                m_webView.SetWebViewClient(new CustomWebViewClient(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:6021/PrivatePolycy")));
+                m_webView.LoadUrl(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:6021/PrivatePolycy"));
             }
             else
             {
@@ -127,7 +128,7 @@ namespace IOTPlatform.Droid.Renderer
             {
                 return;
             }
-            var domainstr = "http://203.0.113.11:5001/real";
+            var domainstr = IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.11:5001/real");
             CookieSyncManager.CreateInstance(MainActivity.Current);
             CookieManager cookieManager = CookieManager.Instance;
             cookieManager.SetAcceptCookie(true);

@@ -4,8 +4,6 @@ using Iiot.Api.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Services;
-using IOTPlatform.Pages.CommonControl;
 using FormsVideoLibrary;
 
 namespace IOTPlatform.Pages.Device

@@ -1,4 +1,3 @@
-using IOTPlatform.Api.Apis;
 using IOTPlatform.Api.Models;
 using System.ComponentModel;
 using Xamarin.Forms;

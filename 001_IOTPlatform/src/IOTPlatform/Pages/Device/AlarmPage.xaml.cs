@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using Iiot.Api;
 
 using IOTPlatform.Api.Models;
-using IOTPlatform.Models;
 using zaldeVia.Services;
 using IOTPlatform.DataLogic;
 

@@ -4,7 +4,6 @@ using Iiot.Api.Models;
 using zaldeVia.Services;
 using IOTPlatform.Common;
 using IOTPlatform.DataLogic;
-using IOTPlatform.Extensions;
 using IOTPlatform.Pages.Device.Setting;
 using IOTPlatform.Services;
 using Xamarin.Forms;

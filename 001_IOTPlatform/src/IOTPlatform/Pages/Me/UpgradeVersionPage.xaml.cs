@@ -1,14 +1,12 @@
 using System;
 using System.Linq;
-using zaldeVia.Helpers;
-using zaldeVia.Models;
-using zaldeVia.Pages;
 using zaldeVia.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Me
 {
+    using Device = Xamarin.Forms.Device;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UpgradeVersionPage : ContentPage { 
         bool b_showProgress = false;

@@ -1,5 +1,3 @@
-using IOTPlatform.MachineFeature;
-using Iiot.Api.Services;
 using Xamarin.Forms;
 using Iiot.Api.Models;
 using Xamarin.Essentials;

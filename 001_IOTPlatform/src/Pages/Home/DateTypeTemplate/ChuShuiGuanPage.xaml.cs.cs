@@ -1,5 +1,3 @@
-using IOTPlatform.Pages.Home.Dialog;
-using IOTPlatform.Socket;
 using IOTPlatform.Views;
 using Microsoft.AspNetCore.SignalR.Client;
 using Rg.Plugins.Popup.Services;

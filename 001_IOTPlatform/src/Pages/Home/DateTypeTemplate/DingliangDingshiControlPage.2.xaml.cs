@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home.DateTypeTemplate
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DingliangDingshiControlPage : ContentPage
 	{
 		public DingliangDingshiControlPage ()

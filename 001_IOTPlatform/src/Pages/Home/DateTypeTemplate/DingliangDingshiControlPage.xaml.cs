@@ -14,10 +14,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Device = Xamarin.Forms.Device;
 
 namespace IOTPlatform.Pages.Home.DateTypeTemplate
 {
+    using Device = Xamarin.Forms.Device;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DingliangDingshiControlPage : ContentPage
     {

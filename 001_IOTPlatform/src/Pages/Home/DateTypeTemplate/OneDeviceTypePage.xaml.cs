@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home.DateTypeTemplate
 {
+    using Device = Xamarin.Forms.Device;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OneDeviceTypePage : ContentPage
     {

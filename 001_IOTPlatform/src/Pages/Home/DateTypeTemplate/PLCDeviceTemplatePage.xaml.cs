@@ -27,7 +27,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
         private readonly int m_typeId;
 
-        private readonly ConcurrentDictionary<int, TwoWayDianciList> m_dictionary = new ConcurrentDictionary<int, TwoWayDianciList>();
+        private readonly ConcurrentDictionary<int, TwoWayControlList> m_dictionary = new ConcurrentDictionary<int, TwoWayControlList>();
 
         private int m_dataLoad = 0;
 
@@ -69,7 +69,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                         {
                             try
                             {
-                                if (m_dictionary.TryGetValue(model.DeviceId, out TwoWayDianciList item))
+                                if (m_dictionary.TryGetValue(model.DeviceId, out TwoWayControlList item))
                                 {
                                     item.Value = model.Value;
 
@@ -134,7 +134,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
                     m_dictionary.Clear();
 
-                    TwoWayDianciList viewModel = new TwoWayDianciList();
+                    TwoWayControlList viewModel = new TwoWayControlList();
 
                     int number = 0;
 
@@ -142,7 +142,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                     {
                         var item = received[i];
 
-                        viewModel = new TwoWayDianciList()
+                        viewModel = new TwoWayControlList()
                         {
                             Id = item.Id,
                             Name = item.Name,
@@ -185,7 +185,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
         private void LvwDevices_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            TwoWayDianciList item = e.SelectedItem as TwoWayDianciList;
+            TwoWayControlList item = e.SelectedItem as TwoWayControlList;
 
             if (item != null)
             {

@@ -1,9 +1,6 @@
-using IOTPlatform.Control;
-using IOTPlatform.Helper;
 using IOTPlatform.Model;
 using IOTPlatform.Pages.Device;
 using IOTPlatform.Views;
-using IOTPlatform.ViewModel;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Xamarin.Forms;

@@ -17,6 +17,7 @@ using IOTPlatform.DataLogic;
 
 namespace IOTPlatform.Pages.Home
 {
+    using Device = Xamarin.Forms.Device;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TwoControlFanKuiDevicePage : ContentPage
     {

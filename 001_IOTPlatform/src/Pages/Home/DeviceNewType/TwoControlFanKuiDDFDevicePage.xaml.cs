@@ -6,18 +6,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using Iiot.Api;
 using Iiot.Api.Models;
-using IOTPlatform.DataLogic.Http;
 using IOTPlatform.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home
 {
+	using Device = Xamarin.Forms.Device;
 	/// <summary>
 	/// 2路DDF反控设备页面
 	/// </summary>
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class TwoControlFanKuiDDFDevicePage
+	public partial class TwoControlFanKuiDDFDevicePage : ContentPage
 	{
 		#region Fields
 		private bool m_disposed;

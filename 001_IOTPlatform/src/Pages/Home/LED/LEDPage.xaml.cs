@@ -65,7 +65,7 @@ namespace IOTPlatform.Pages.Home.LED
                 SetCurrentGroup(m_root);
                 if (m_current != null)
                 {
-                    await DealwithData($"grouppath like'{m_current.Path?.Replace("'", "''")}%25'");
+                    await DealwithData($"grouppath like'{m_current.Path?.Replace("'", "''")}%'");
                 }
             }
             catch (Exception)
@@ -189,7 +189,7 @@ namespace IOTPlatform.Pages.Home.LED
         {
             if (m_current != null)
             {
-                await DealwithData($"grouppath like'{m_current.Path?.Replace("'", "''")}%25'");
+                await DealwithData($"grouppath like'{m_current.Path?.Replace("'", "''")}%'");
                 bgStack.IsVisible = false;
                 groupStack.IsVisible = false;
                 groupView.IsVisible = false;
@@ -241,7 +241,7 @@ namespace IOTPlatform.Pages.Home.LED
                     bgStack.IsVisible = false;
                     groupStack.IsVisible = false;
                     groupView.IsVisible = false;
-                    await DealwithData($"grouppath like'{m_current.Path?.Replace("'", "''")}%25'");
+                    await DealwithData($"grouppath like'{m_current.Path?.Replace("'", "''")}%'");
                 }
             }
         }

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Iiot.Api;
 using IOTPlatform.DataLogic;
-using IOTPlatform.UserControlForm;
 
 namespace IOTPlatform.Pages.Me.UserInfo
 { 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Me.ShuiFei
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChumoPingPLCPage : ContentPage
     {
         private DataTemplate CreateValueItemTemplate()

@@ -1,5 +1,4 @@
 using Iiot.Api;
-using Iiot.Api.Modles.Response;
 using IOTPlatform.Pages.Me.Setting;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using IOTPlatform.Model;
+using IOTPlatform.Api.Models;
 
 namespace IOTPlatform.Pages.Message
 {
@@ -10,7 +11,7 @@ namespace IOTPlatform.Pages.Message
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            return (item as MsgListItemModel)?.Status == 1 ? AckedTemplate : UnAckTemplate;
+            return ((item as MsgListItemModel)?.Status == 1 || (item as HistAlarm)?.Status == 1) ? AckedTemplate : UnAckTemplate;
         }
     }
 }

@@ -54,13 +54,13 @@ namespace Iiot.Api
 
         private LoginPage m_loginPage;
 
-        private readonly string m_UsetImagePath = "http://203.0.113.10:5006/images/user/icon/";
+        private readonly string m_UsetImagePath = IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:5006/images/user/icon/");
         public string UserImagePath
         {
             get { return m_UsetImagePath; }
         }
 
-        private readonly string m_ysUrl = "https://open.ys7.com/api/lapp/";
+        private readonly string m_ysUrl = IOTPlatform.Common.ComConstants.ServerUrl("https://open.ys7.com/api/lapp/");
 
         private string m_url = string.Empty;
 
@@ -480,7 +480,7 @@ namespace Iiot.Api
         {
             try
             {
-                var response = await mthreePartClient.GetAsync($"https://restapi.amap.com/v3/geocode/regeo?key=YOUR_AMAP_KEY&location={lng},{lat}&output=JSON&radius=1000");
+                var response = await mthreePartClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl($"https://restapi.amap.com/v3/geocode/regeo?key=YOUR_AMAP_KEY&location={lng},{lat}&output=JSON&radius=1000"));
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     var str = await response.Content.ReadAsStringAsync();

@@ -19,6 +19,7 @@ using Entry = MikePhil.Charting.Data.Entry;
 using Matrix = Android.Graphics.Matrix;
 using RelativeLayout = Android.Widget.RelativeLayout;
 
+[assembly: ExportRenderer(typeof(ChartView), typeof(IOTPlatform.Droid.Renderer.BarChartRenderer))]
 namespace IOTPlatform.Droid.Renderer
 {
     //自定义图表标记，显示选中点的时间和数值

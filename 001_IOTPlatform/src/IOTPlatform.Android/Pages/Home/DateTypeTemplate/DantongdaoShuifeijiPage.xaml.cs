@@ -127,7 +127,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate {
         /// <returns></returns>
         private bool CheckCurrentState(bool bcheckHandleAuto = false) {
             bool bRet = false;
-            if(BindingContext is WenshiDapeng1Model retModel) {
+            if(BindingContext is DantongdaoShuifeijiModel retModel) {
                 var modelList = retModel.NormalModel;
                 if(modelList.Count > 0) {
                     PointDataModel remoteModel = modelList[0];
@@ -255,7 +255,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate {
             var grid = sender as Grid;
             if (grid != null) {
 
-                var model = grid.BindingContext as WenshiDapeng1Model;
+                var model = grid.BindingContext as DantongdaoShuifeijiModel;
                 if (model != null) {
                     PointDataModel point = null;
                     if (grid == grid_auto) {

@@ -145,7 +145,7 @@ namespace IOTPlatform.Pages.Device {
             if (await BitUtils.CheckPerssion())
             {
                 var scanner = new MobileBarcodeScanner();
-                Result result = await scanner.Scan();
+                ZXing.Result result = await scanner.Scan();
                 if (result != null)
                 {
                     await Scan(result.Text);

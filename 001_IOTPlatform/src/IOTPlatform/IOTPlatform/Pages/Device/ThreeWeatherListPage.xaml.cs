@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Iiot.Api;
 using System.IO.IsolatedStorage;
-using GalaSoft.MvvmLight.Messaging;
 
 namespace IOTPlatform.Pages.Device
 {

@@ -1,4 +1,3 @@
-using IOTPlatform.Helper;
 using IOTPlatform.Model;
 using Xamarin.Forms;
 

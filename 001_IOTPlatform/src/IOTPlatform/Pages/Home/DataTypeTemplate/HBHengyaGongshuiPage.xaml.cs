@@ -14,7 +14,6 @@ using IOTPlatform.Services;
 using IOTPlatform.Utils;
 using IOTPlatform.Views;
 using Xamarin.Forms;
-using static Xamarin.Essentials.Permissions;
 
 namespace IOTPlatform.Pages.Home.DataTypeTemplate
 {

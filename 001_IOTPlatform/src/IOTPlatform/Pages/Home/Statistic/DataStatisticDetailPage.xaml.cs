@@ -14,6 +14,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home.Statistic
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataStatisticDetailPage : ContentPage
     {
@@ -338,6 +340,7 @@ namespace IOTPlatform.Pages.Home.Statistic
             }
             else
             {
+                one_entry_ld2.Unfocus();
                 bgStack.IsVisible = false;
                 conditionStack.IsVisible = false;
                 groupView.IsVisible = false;

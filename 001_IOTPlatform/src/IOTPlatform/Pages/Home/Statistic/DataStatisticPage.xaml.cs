@@ -13,6 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home.Statistic
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataStatisticPage : ContentPage, IDataUpdatable
     {

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IOTPlatform.Model;
-using IOTPlatform.Command;
 using IOTPlatform.Common;
 
 namespace IOTPlatform.Pages.Me.ShuiFei
@@ -20,7 +19,6 @@ namespace IOTPlatform.Pages.Me.ShuiFei
     }
 
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChumoPingPLCPage : ContentPage
     {
         private View CreatePointItemView()

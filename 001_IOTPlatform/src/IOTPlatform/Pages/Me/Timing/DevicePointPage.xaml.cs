@@ -1,6 +1,7 @@
 using Iiot.Api;
 using Iiot.Api.Models;
 using Iiot.Timing.Models;
+using Point = Iiot.Timing.Models.Point;
 using IOTPlatform.DataLogic;
 using IOTPlatform.Model;
 using zaldeVia.Services;
@@ -52,7 +53,6 @@ namespace IOTPlatform.Pages.Me
                         m_dataList.Clear();
                         DeviceBrif[] devices = re.Result;
                         _ = devices.Length;
-                        _ = ApiClient.GetInstance().DeviceImagePath;
                         foreach (DeviceBrif dev in devices)
                         {
                             if (m_listPoin.Count != 0)

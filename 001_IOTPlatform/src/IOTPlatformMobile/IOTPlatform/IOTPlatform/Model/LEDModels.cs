@@ -95,6 +95,8 @@ namespace IOTPlatform.Model
 		public string SignalString { get; set; }
 		public string SignalTest { get; set; }
 		public string UpdateTime { get; set; }
+		public int Id2 { get; set; }
+		public int OrderNo { get; set; }
 
 		public bool BooleanValue { get; set; }
 		public bool BooleanValueTwo { get; set; }

@@ -1,13 +1,10 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IOTPlatform.Models;
-using IOTPlatform.PhotoLib;
 using IOTPlatform.Views;
 
 
 namespace IOTPlatform.Pages.Home.DataTypeTemplate
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DantongdaoShuifeijiPage : ContentPage
     {
         private static readonly Color SeparatorColor = Color.FromHex("#EAEBEB");

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Iiot.Api;
-using zaldeVia.Pages;
 
 using IOTPlatform.Model;
 using IOTPlatform.Api.Models;

@@ -1,24 +1,13 @@
 #region Using Directives
 
 using System;
-using static IOTPlatform.Controller.FrmMessageNotice;
-using IOTPlatform.Controller;
 using Microsoft.AspNetCore.SignalR.Client;
-using IOTPlatform.DATA;
-using GalaSoft.MvvmLight.Command;
 using System.Runtime.CompilerServices;
-using IOTPlatform.Pages.Wode;
-using GalaSoft.MvvmLight.Messaging;
-using IOTPlatform.Pages.Wode.Controller;
 using Xamarin.Forms;
 using IOTPlatform.Model;
-using IOTPlatform.Controller.Communication;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
-using zaldeVia.ViewModels.PopupVM;
 using Rg.Plugins.Popup.Services;
-using IOTPlatform.DATA.Country;
-using zaldeVia.Views;
 
 #endregion
 

@@ -14,6 +14,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Device.ShuifeiJi
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BengFangSetingPage : ContentPage
     {

@@ -1,24 +1,16 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IOTPlatform.Models;
-using IOTPlatform.Pages.Water;
-using IOTPlatform.Pages.MyTabbedPage;
 using IOTPlatform.Utils;
 using ZXing;
 using IOTPlatform.Services;
 using Rg.Plugins.Popup.Services;
-using AudioPlayerService;
 using IOTPlatform.Pages.Home;
 using IOTPlatform.Pages.Device;
 using Plugin.Media.Abstractions;
-using IOTPlatform.Models.Video;
-using IOTPlatform.Pages.Video;
-using IOTPlatform.Pages.User;
 
 namespace IOTPlatform.Pages.Device.ShuifeiJi.set
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceControlPage : ContentPage
     {
         private void InitializeComponent()
@@ -161,6 +153,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
             //设备类型栏
             type_lands = new CollectionView
             {
+                StyleId = "type_lands",
                 Margin = new Thickness(10, 10, 10, 0),
                 ItemSizingStrategy = ItemSizingStrategy.MeasureFirstItem,
                 BackgroundColor = new Color(0, 0, 0, 0),
@@ -180,6 +173,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
 
             lvw_devices = new ListView(ListViewCachingStrategy.RecycleElement)
             {
+                StyleId = "lvw_devices",
                 ItemTemplate = templateSelector,
                 HasUnevenRows = true,
                 SelectionMode = ListViewSelectionMode.Single

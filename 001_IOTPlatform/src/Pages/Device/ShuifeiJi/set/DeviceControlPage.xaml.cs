@@ -1,10 +1,7 @@
-using Com.Iiot.Shared.Models.Json;
-using DeviceServerCommandInterfaceHostCLR.Utility;
 using zaldeVia.Services;
 using Iiot.Api;
 using IOTPlatform.Model;
 using IOTPlatform.Pages.Setting;
-using Iiot.Api.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

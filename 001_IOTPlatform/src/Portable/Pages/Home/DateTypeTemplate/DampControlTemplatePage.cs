@@ -6,14 +6,12 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using IOTPlatform.Network;
-using IOTPlatform.Models;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Services;
 
 namespace IOTPlatform.Pages.Home.DateTypeTemplate
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    using Device = Xamarin.Forms.Device;
     public partial class DampControlTemplatePage : ContentPage
     {
         private Label lblTitle;
@@ -30,7 +28,6 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
         {
             InitializeComponent();
 
-            logininfo = StorageUtils.GetLoginInfo();
             indicator.IsVisible = false;
         }
 

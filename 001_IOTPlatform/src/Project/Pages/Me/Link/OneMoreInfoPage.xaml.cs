@@ -15,6 +15,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Me.Link
 {
+    using Device = Xamarin.Forms.Device;
+
 	/// <summary>
 	/// 联动控制-更多信息-首页
 	/// </summary>

@@ -1,5 +1,4 @@
 using IOTPlatform.Model;
-using IOTPlatform.Pages.CopyFunction;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -9,8 +8,6 @@ using System.Threading.Tasks;
 using zaldeVia.Services;
 using Iiot.Api;
 using Iiot.Api.Models;
-using IOTPlatform.ApiService;
-using IOTPlatform.Resources;
 using IOTPlatform.ViewModels;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -55,7 +52,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
         private async Task RequestProtocal()
         {
-            EntityResult<Device> result = await ApiClient.GetInstance().GetDeviceAsync(m_deviceId);
+            EntityResult<Iiot.Api.Models.Device> result = await ApiClient.GetInstance().GetDeviceAsync(m_deviceId);
             if (result != null && result.Status == 0)
             {
                 m_protocal = result.Result.Protocol;

@@ -7,6 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Me
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TriggerDetailPage : ContentPage
     {
@@ -94,31 +96,8 @@ namespace IOTPlatform.Pages.Me
                 await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
                 return;
             }
-            try
-            {
-                if (m_selectTrigger == null) return;
-                if (await DisplayAlert(string.Empty, "是否要删除预警设置?", "是", "否"))
-                {
-                    Iiot.Api.Result ret = await Iiot.Api.ApiClient.GetInstance().DelTriggerAsync(m_selectTrigger.Id);
-                    if (ret.Status == 0)
-                    {
-                        Device.BeginInvokeOnMainThread(() => {
-                            Navigation.PopAsync();
-                            DependencyService.Get<IMessage>().ShortAlert("删除成功");
-                        });
-                    }
-                    else
-                    {
-                        await Navigation.PopAsync();
-                        DependencyService.Get<IMessage>().ShortAlert(ret.Msg);
-                    }
-                 
-                }
-            }
-            catch (Exception)
-            {
-                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
-            }
+            if (m_selectTrigger == null) return;
+            ShowAlertDialog();
         }
 
         private void ShowAlertDialog()

@@ -496,7 +496,7 @@ namespace IOTPlatform.Pages.Device
 
                             //查看设备是否已经入表
 
-                            EntityResult<Iiot.Api.Models.DeviceMeta> resultTest = await ApiClient.GetInstance().GetDeviceAsync(info.Id);
+                            EntityResult<Iiot.Api.Models.Device> resultTest = await ApiClient.GetInstance().GetDeviceAsync(info.Id);
 
                             if (resultTest.Status == 0)
                             {

@@ -13,9 +13,9 @@ using Xamarin.Forms.Xaml;
 namespace IOTPlatform.Pages.Me.RoundPlans
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class AddRoudPlansPage : ContentPage
+    public partial class AddRoundPlansPage : ContentPage
     {
-        public AddRoudPlansPage()
+        public AddRoundPlansPage()
         {
             InitializeComponent();
             bgStack.BackgroundColor = new Color(0, 0, 0, 0.7);
@@ -216,7 +216,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans
             if (m_ResultId != 0)
             {
                 await Navigation.PopAsync();
-                await Navigation.PushAsync(new RoudInfoPage(m_ResultId));
+                await Navigation.PushAsync(new RoundInfoPage(m_ResultId));
             }
             else
             {
@@ -246,7 +246,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans
                     {
                         m_ResultId = resultTypr.Result;
                         await Navigation.PopAsync();
-                        await Navigation.PushAsync(new RoudInfoPage(m_ResultId));
+                        await Navigation.PushAsync(new RoundInfoPage(m_ResultId));
                     }
                     else
                     {

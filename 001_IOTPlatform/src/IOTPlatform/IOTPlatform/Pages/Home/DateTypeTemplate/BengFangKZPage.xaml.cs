@@ -11,7 +11,6 @@ using Xamarin.Forms;
 
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Plugin.SimpleAudioPlayer;
 
 using zaldeVia.Services;
 using IOTPlatform.Model;

@@ -1,5 +1,6 @@
 namespace IOTPlatform.Pages.Home
 {
+    using Device = Xamarin.Forms.Device;
     using System;
     using System.Linq;
     using System.Threading;

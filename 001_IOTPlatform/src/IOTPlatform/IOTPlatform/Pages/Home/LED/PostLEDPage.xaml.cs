@@ -63,7 +63,7 @@ namespace IOTPlatform.Pages.Home.LED
         {
             if (ApiClient.GetInstance().Level > 3)
             {
-                _ = await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
+                await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
                 return;
             }
             try

@@ -3,9 +3,6 @@ namespace IOTPlatform.Pages
     using IOTPlatform.Pages.Device;
     using System;
     using System.Linq;
-    using IOT.Request;
-    using IOT.Request.Model;
-    using IOT.Request.ViewModel;
     using Microsoft.AspNetCore.SignalR.Client;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -13,7 +10,6 @@ namespace IOTPlatform.Pages
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeRegionPage : ContentPage
     {
         private void InitializeComponent()
@@ -505,6 +501,7 @@ namespace IOTPlatform.Pages
             // Regions
             land_regions = new CollectionView
             {
+                StyleId = "land_regions",
                 Margin = new Thickness(10, 0, 10, 0),
                 ItemSizingStrategy = ItemSizingStrategy.MeasureFirstItem,
                 BackgroundColor = transparent,
@@ -523,6 +520,7 @@ namespace IOTPlatform.Pages
 
             sub_region = new CollectionView
             {
+                StyleId = "sub_region",
                 ItemSizingStrategy = ItemSizingStrategy.MeasureAllItems,
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
                 SelectionMode = SelectionMode.Single,

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight;
-using IOTPlatform.Pages.Device.ShuifeiJi.Slave.Service;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IOTPlatform.Validation;
 using Iiot.Timing.Models;
 using IOTPlatform.Pages;
 

@@ -16,6 +16,8 @@ using Plugin.SimpleAudioPlayer;
 
 namespace IOTPlatform.Pages.Map
 {
+    using Device = Xamarin.Forms.Device;
+
     /// <summary>
     /// 添加地块信息界面
     /// </summary>

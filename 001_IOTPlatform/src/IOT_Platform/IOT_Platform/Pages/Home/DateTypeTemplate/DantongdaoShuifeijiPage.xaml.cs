@@ -4,8 +4,19 @@ using Xamarin.Forms.Internals;
 
 namespace IOTPlatform.Pages.Home.DataTypeTemplate
 {
+    using Device = Xamarin.Forms.Device;
+
     public partial class DantongdaoShuifeijiPage : ContentPage
     {
+        private Label lblTitle, lbl_model;
+        private CustomWKWebView cus_wkview;
+        private StackLayout Stack_Layout, stack_control, bgStack, pop_view, stack_list;
+        private Grid grid_auto, grid_auto_model, grid_damp, grid_water, grid_shuifeiji;
+        private BoxView groupView;
+        private CustomEntry Entry_Number;
+        private Button Entry_Confirm, Entry_Cancel;
+        private ListView type_listview;
+
         private void InitializeComponent()
         {
             var panelBackground = Color.FromRgb(245, 245, 245);
@@ -24,19 +35,13 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
             imageStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = new Color(0, 0, 0, 0) });
             resources.Add(imageStyle);
 
-            var normalTemplate = new DataTemplate();
-            var normalTemplateLoader = new afd { parentValues = new object[] { normalTemplate, resources, this }, root = this };
-            ((IDataTemplate)normalTemplate).LoadTemplate = normalTemplateLoader.LoadDataTemplate;
+            var normalTemplate = CreateDataItemTemplate();
             resources.Add("nomalTemplate", normalTemplate);
 
-            var boolLampImageTemplate = new DataTemplate();
-            var boolLampImageTemplateLoader = new afe { parentValues = new object[] { boolLampImageTemplate, resources, this }, root = this };
-            ((IDataTemplate)boolLampImageTemplate).LoadTemplate = boolLampImageTemplateLoader.LoadDataTemplate;
+            var boolLampImageTemplate = CreateDataItemTemplate();
             resources.Add("boollampImageTemplate", boolLampImageTemplate);
 
-            var writeTemplate = new DataTemplate();
-            var writeTemplateLoader = new aff { parentValues = new object[] { writeTemplate, resources, this }, root = this };
-            ((IDataTemplate)writeTemplate).LoadTemplate = writeTemplateLoader.LoadDataTemplate;
+            var writeTemplate = CreateDataItemTemplate();
             resources.Add("writeTemplate", writeTemplate);
 
             var templateSelector = new DantongdaoSFJDataTemplateSelector
@@ -455,9 +460,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
                 RowHeight = 45
             };
             type_listview.ItemSelected += DataType_listView_ItemSelected;
-            var listItemTemplate = new DataTemplate();
-            var listItemTemplateLoader = new afg { parentValues = new object[] { listItemTemplate, type_listview, stack_list, rootLayout, this }, root = this };
-            ((IDataTemplate)listItemTemplate).LoadTemplate = listItemTemplateLoader.LoadDataTemplate;
+            var listItemTemplate = CreateNameCellTemplate();
             type_listview.ItemTemplate = listItemTemplate;
             stack_list.Children.Add(type_listview);
             rootLayout.Children.Add(stack_list);

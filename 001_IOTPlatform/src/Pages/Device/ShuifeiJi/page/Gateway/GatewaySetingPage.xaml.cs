@@ -12,6 +12,8 @@ using zaldeVia.Services;
 
 namespace IOTPlatform.Pages.Setting
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GatewaySetingPage : ContentPage, IDataUpdatable
     {

@@ -8,6 +8,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace IOTPlatform.Pages.Setting
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LandSetingPage : ContentPage, IDataUpdatable
     {

@@ -1,4 +1,3 @@
-using IOTPlatform.Modle;
 using IOTPlatform.Pages.Device.ShuifeiJi.set;
 using IOTPlatform.Services;
 using IOTPlatform.Views;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Device.@set
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SFJDataStatisticPage : ContentPage, IDataUpdatable
     {
         Button btnSave;
@@ -25,19 +23,6 @@ namespace IOTPlatform.Pages.Device.@set
         BoxView groupView;
         StackLayout typeStack;
         ListView type_listview;
-
-        public SFJDataStatisticPage()
-        {
-            InitializeComponent();
-
-            NavigationPage.SetHasNavigationBar(this, false);
-            NavigationPage.SetHasBackButton(this, false);
-            bgStack.IsVisible = false;
-            typeStack.IsVisible = false;
-            type_listview.IsVisible = false;
-            start_day.Date = DateTime.Now.AddMonths(-1);
-            end_day.Date = DateTime.Now;
-        }
 
         private void InitializeComponent()
         {
@@ -152,6 +137,7 @@ namespace IOTPlatform.Pages.Device.@set
             Grid.SetColumn(entryStack, 1);
             type_entry = new CustomEntry
             {
+                StyleId = "type_entry",
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 WidthRequest = 80,
                 Margin = new Thickness(5),
@@ -202,6 +188,8 @@ namespace IOTPlatform.Pages.Device.@set
 
             start_day = new DatePicker
             {
+
+                StyleId = "start_day",
                 Format = "yyyy-MM-dd",
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Center,
@@ -223,6 +211,8 @@ namespace IOTPlatform.Pages.Device.@set
 
             end_day = new DatePicker
             {
+
+                StyleId = "end_day",
                 Format = "yyyy-MM-dd",
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Center,
@@ -292,6 +282,7 @@ namespace IOTPlatform.Pages.Device.@set
             AbsoluteLayout.SetLayoutFlags(listStack, AbsoluteLayoutFlags.All);
             lv_statistic = new ListView(ListViewCachingStrategy.RecycleElement)
             {
+                StyleId = "lv_statistic",
                 HasUnevenRows = true,
                 ItemTemplate = statisticDataTemplateSelector,
                 BackgroundColor = lineColor,
@@ -366,6 +357,8 @@ namespace IOTPlatform.Pages.Device.@set
 
             type_listview = new ListView
             {
+
+                StyleId = "type_listview",
                 Margin = new Thickness(0, 10, 0, 0),
                 IsVisible = true,
                 BackgroundColor = Color.White,
@@ -378,123 +371,6 @@ namespace IOTPlatform.Pages.Device.@set
             rootLayout.Children.Add(typeStack);
 
             Content = rootLayout;
-        }
-
-        private void IbtnBack_Click(object sender, EventArgs e)
-        {
-            Navigation.PopAsync(true);
-        }
-        
-        private async void BtnSave_Clicked(object sender, EventArgs e)
-        {
-            var entity = await App.client.Post<SFJGetStatisticDataDto, ObservableCollection<StatisticModel>>(HttpMethod.Post, @"api/GetStatisticData", new SFJGetStatisticDataDto()
-            {
-                equipmentId = App.currentSFJModel.equipmentId,
-                start = start_day.Date.ToString("yyyy-MM-dd") + " 00:00:00",
-                end = end_day.Date.ToString("yyyy-MM-dd") + " 23:59:59",
-                deviceType = 1
-            });
-            if (!(bool)entity)
-            {
-                await this.DisplayAlert("提示", (string)entity, "确定", null);
-                return;
-            }
-            ObservableCollection<StatisticModel> li = entity.EntityModel;
-
-            if (li == null)
-            {
-                li = new ObservableCollection<StatisticModel>();
-            }
-            ObservableCollection<StatisticModel> li_new = new ObservableCollection<StatisticModel>();
-            for (var i = 1; i < App.currentEnumValues.Count; i++)
-            {
-                StatisticModel one = new StatisticModel();
-                one.name = App.currentEnumValues[i].name;
-                li_new.Add(one);
-            }
-
-            foreach (var one in li_new)
-            {
-                // 开始时间
-                if (SFJIndex.statisticData_start_day == null)
-                {
-                    one.start_data = "0";
-                }
-                else
-                {
-                    var start_time = SFJIndex.statisticData_start_day.aim1.Find(i => i.name == one.name);
-                    if (start_time == null)
-                    {
-                        SFJIndex.statisticData_start_day.aim1.Add(new StatisticModel() { aim2 = 0, name = one.name, aim3 = 0, width = 0, start_data = one.start_data, end_data = one.start_data });
-                        one.start_data = "0";
-                    }
-                    else
-                    {
-                        one.start_data = start_time.start_data;
-                    }
-                }
-
-                var liOne = li.FirstOrDefault(i => i.name == one.name);
-                if (liOne == null)
-                {
-                    one.end_data = one.start_data;
-                    if (SFJIndex.statisticData_start_day != null)
-                    {
-                        one.aim2 = SFJIndex.statisticData_start_day.aim1.Find(i => i.name == one.name).aim2;
-                        one.aim3 = SFJIndex.statisticData_start_day.aim1.Find(i => i.name == one.name).aim3;
-                    }
-                    continue;
-                }
-                else
-                {
-                    one.end_data = liOne.end_data;
-                    one.aim2 = liOne.aim2;
-                    one.aim3 = liOne.aim3;
-                    one.width = Math.Round((Convert.ToDouble(one.end_data) - Convert.ToDouble(one.start_data)), 2);
-                }
-
-            }
-
-            lv_statistic.ItemsSource = li_new;
-            if (li_new == null || li_new.Count == 0)
-            {
-                lbl_Sum.Text = "0";
-            }
-            else
-            {
-                lbl_Sum.Text = li_new[0].width.ToString();
-            }
-
-        }
-
-        private void lv_trigger_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            (sender as ListView).SelectedItem = null;
-        }
-
-        void entry_Focused(object sender, FocusEventArgs e)
-        {
-            bgStack.IsVisible = true;
-            typeStack.IsVisible = true;
-            type_listview.IsVisible = true;
-            type_listview.ItemsSource = App.currentEnumValues;
-        }
-
-        private void SlBackground_Tapped(object sender, EventArgs e)
-        {
-            bgStack.IsVisible = false;
-            typeStack.IsVisible = false;
-            type_listview.IsVisible = false;
-        }
-
-        private void type_listview_ItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            DeviceStatusEnum type = e.Item as DeviceStatusEnum;
-            type_entry.Text = type.name;
-            type_entry.IsVisible = true;
-            bgStack.IsVisible = false;
-            typeStack.IsVisible = false;
-            type_listview.IsVisible = false;
         }
     }
 }

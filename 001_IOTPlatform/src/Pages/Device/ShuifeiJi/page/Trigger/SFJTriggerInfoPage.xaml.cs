@@ -2,9 +2,7 @@ using zaldeVia.Services;
 using Iiot.Api;
 using Iiot.Api.Models;
 using IOTPlatform.Api;
-using IOTPlatform.Api.DataRequest;
 using IOTPlatform.Api.Models;
-using IOTPlatform.Api.Models.Enum;
 using IOTPlatform.Common;
 using IOTPlatform.Pages.Me;
 using IOTPlatform.Services;
@@ -17,6 +15,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Device.ShuifeiJi.set
 {
+    using Device = Xamarin.Forms.Device;
+
     /// <summary>
     /// 水肥机触发器详情
     /// </summary>

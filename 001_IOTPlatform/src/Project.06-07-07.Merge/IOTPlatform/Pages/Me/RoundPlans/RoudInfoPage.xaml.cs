@@ -15,8 +15,9 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Me.RoundPlans
 {
+    using Device = Xamarin.Forms.Device;
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class RoudInfoPage : ContentPage
+	public partial class RoundInfoPage : ContentPage
 	{
 		private bool m_disposed;
 		private readonly int   m_id;
@@ -29,7 +30,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans
 		private readonly List<RoundGroups> m_groupList = new List<RoundGroups>();
         private readonly CountDownViewModel m_countDownModel = new CountDownViewModel();
 
-        public RoudInfoPage(int id)
+        public RoundInfoPage(int id)
 		{
 			InitializeComponent();
 			

@@ -11,6 +11,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home.Statistic
 {
+    using Device = Xamarin.Forms.Device;
+
     /// <summary>
     /// 统计-用电量明细
     /// </summary>

@@ -1,4 +1,3 @@
-using ZaldeViaEngine.Utility;
 using zaldeVia.Services;
 using Iiot.Api;
 using IOTPlatform.Api.Models;
@@ -313,7 +312,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
             try
             {
                 m_deviceTypeModels.Clear();
-                ArrayResult<IOTPlatform.Api.Models.DeviceType> result = await ApiClient.GetInstance().GetWaterFertilizerAsync(m_devId);
+                ArrayResult<Iiot.Api.Models.DeviceType> result = await ApiClient.GetInstance().GetWaterFertilizerAsync(m_devId);
                 if (result.Status == 0 && result.Result != null)
                 {
                     IOTPlatform.Model.DeviceTypeModel deviceTypeModel;
@@ -788,7 +787,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
             var item = e.SelectedItem as IOTPlatform.Model.DeviceTypeList;
             if (item != null)
             {
-                Navigation.PushAsync(new DevicePage(item.TypeId, item.Id, item.Name));
+                Navigation.PushAsync(new DevicePage(item.DeviceTypeId, item.Id, item.Name));
                 return;
             }
             var item2 = e.SelectedItem as IOTPlatform.Model.TwoKZDeviceTypeList;

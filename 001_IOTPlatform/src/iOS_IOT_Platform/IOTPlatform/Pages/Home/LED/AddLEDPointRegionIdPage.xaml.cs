@@ -7,7 +7,6 @@ using Iiot.Api;
 using System.Threading.Tasks;
 using IOTPlatform.Services;
 using IOTPlatform.Model;
-using IOTPlatform.PopView.Pages;
 using Rg.Plugins.Popup.Services;
 using System.Linq;
 using System.Collections.Concurrent;

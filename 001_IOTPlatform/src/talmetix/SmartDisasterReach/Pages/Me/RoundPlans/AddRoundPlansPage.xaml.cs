@@ -2,14 +2,11 @@ using Microsoft.AspNetCore.SignalR.Client;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IOTPlatform.Models;
 using IOTPlatform.Views;
-using Plugin.SimpleAudioPlayer;
 using Rg.Plugins.Popup.Services;
 
 namespace IOTPlatform.Pages.Me.RoundPlans
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddRoundPlansPage : ContentPage
     {
         private static readonly Color SeparatorColor = Color.FromHex("#EAEBEB");
@@ -24,6 +21,8 @@ namespace IOTPlatform.Pages.Me.RoundPlans
         private Entry lblCycleTimes;
         private Label lblBingingGateway;
         private Entry lblInterval;
+        private StackLayout Interval_layout;
+        private Label Interval_label;
         private StackLayout OperationStack;
         private StackLayout customView;
         private CustomTimePicker new_timepicker;
@@ -33,11 +32,6 @@ namespace IOTPlatform.Pages.Me.RoundPlans
         private ImageButton ibtnGroupBack;
         private Label lblParentGroup;
         private ListView type_listview;
-
-        public AddRoundPlansPage()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -190,15 +184,27 @@ namespace IOTPlatform.Pages.Me.RoundPlans
             var intervalRow = CreateFormRow();
             intervalRow.Children.Add(CreateCaption("间隔时间"));
             lblInterval = CreateInput("请输入间隔时间（分钟）");
+            lblInterval.IsVisible = false;
             intervalRow.Children.Add(lblInterval);
-            intervalRow.Children.Add(new Label
+            Interval_layout = new StackLayout
+            {
+                HorizontalOptions = LayoutOptions.EndAndExpand,
+                Margin = new Thickness(0, 0, 15, 0),
+                WidthRequest = 200
+            };
+            var intervalTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            intervalTap.Tapped += TapOpenTime_Tapped;
+            Interval_layout.GestureRecognizers.Add(intervalTap);
+            Interval_label = new Label
             {
                 FontSize = 14,
                 TextColor = Color.Black,
-                Text = "分钟",
+                Text = "0 分钟",
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.EndAndExpand
-            });
+            };
+            Interval_layout.Children.Add(Interval_label);
+            intervalRow.Children.Add(Interval_layout);
             formStack.Children.Add(intervalRow);
             formStack.Children.Add(CreateSeparator(8));
 
@@ -375,7 +381,12 @@ namespace IOTPlatform.Pages.Me.RoundPlans
                 IsVisible = true
             };
             type_listview.ItemTapped += DataType_listView_ItemSelected;
-            type_listview.ItemTemplate = new DataTemplate(new ListItemTemplate { root = this }.LoadDataTemplate);
+            type_listview.ItemTemplate = new DataTemplate(() =>
+            {
+                var cell = new TextCell { TextColor = Color.Black };
+                cell.SetBinding(TextCell.TextProperty, "Name");
+                return cell;
+            });
             typeGroupStack.Children.Add(type_listview);
             root.Children.Add(typeGroupStack);
 

@@ -11,6 +11,7 @@ using IOTPlatform.Views;
 using Iiot.Api;
 using Iiot.Api.Models;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using IOTPlatform.Common;
 using IOTPlatform.Services;
 using zaldeVia.Services;
@@ -487,7 +488,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 var model2 = model.OneFengjiFzControlModel;
                                 if (g1 == sw_zz_1)
                                 {
-                                    if (model2.BooleanValue)
+                                    if (model2?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -496,7 +497,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 }
                                 else
                                 {
-                                    if (model1.BooleanValue)
+                                    if (model1?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -510,7 +511,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 var model2 = model.TwoFengjiFzControlModel;
                                 if (g1 == sw_zz_2)
                                 {
-                                    if (model2.BooleanValue)
+                                    if (model2?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -519,7 +520,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 }
                                 else
                                 {
-                                    if (model1.BooleanValue)
+                                    if (model1?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -533,7 +534,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 var model2 = model.OneFengjiWaifanFzControlModel;
                                 if (g1 == sw_zz_3)
                                 {
-                                    if (model2.BooleanValue)
+                                    if (model2?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -542,7 +543,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 }
                                 else
                                 {
-                                    if (model1.BooleanValue)
+                                    if (model1?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -556,7 +557,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 var model2 = model.TwoFengjiWaifanFzControlModel;
                                 if (g1 == sw_zz_4)
                                 {
-                                    if (model2.BooleanValue)
+                                    if (model2?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;
@@ -565,7 +566,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                 }
                                 else
                                 {
-                                    if (model1.BooleanValue)
+                                    if (model1?.BooleanValue == true)
                                     {
                                         DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
                                         return;

@@ -480,13 +480,13 @@ namespace IOTPlatform.Pages
                         Navigation.PushAsync(new OneDeviceTypePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 6:
-                        Navigation.PushAsync(new DeviceTypePage(group.Name, group.DeviceTypeId), false);
+                        Navigation.PushAsync(new Home.DeviceTypePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 7:
                         Navigation.PushAsync(new CJTypeDevicePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 8:
-                        Navigation.PushAsync(new DeviceTypePage(group.Name, group.DeviceTypeId), false);
+                        Navigation.PushAsync(new Home.DeviceTypePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 9:
                         Navigation.PushAsync(new TwoControlTemplatePage(group.Name, group.DeviceTypeId), false);
@@ -495,7 +495,7 @@ namespace IOTPlatform.Pages
                         Navigation.PushAsync(new FourCollectionDatePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 13:
-                        Navigation.PushAsync(new DeviceTypePage(group.Name, group.DeviceTypeId), false);
+                        Navigation.PushAsync(new Home.DeviceTypePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 14:
                         Navigation.PushAsync(new FourCollectionDatePage(group.Name, group.DeviceTypeId), false);
@@ -560,10 +560,10 @@ namespace IOTPlatform.Pages
                         Navigation.PushAsync(new SocketDevicePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 43: //感应器系列
-                        Navigation.PushAsync(new DeviceTypePage(group.Name, group.DeviceTypeId), false);
+                        Navigation.PushAsync(new Home.DeviceTypePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 44: //环境数据采集器
-                        Navigation.PushAsync(new DeviceTypePage(group.Name, group.DeviceTypeId), false);
+                        Navigation.PushAsync(new Home.DeviceTypePage(group.Name, group.DeviceTypeId), false);
                         break;
                     case 45: //电梯
                         Navigation.PushAsync(new TwoControlLightPage(group.Name, group.DeviceTypeId), false);

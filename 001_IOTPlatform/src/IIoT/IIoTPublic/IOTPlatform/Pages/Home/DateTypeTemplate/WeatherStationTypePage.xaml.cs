@@ -12,7 +12,6 @@ namespace IOTPlatform.Pages.Home
 
     using zaldeVia.Services;
     using IOTPlatform.Model;
-    using GalaSoft.MvvmLight.Messaging;
     using IOTPlatform.Pages.Device.MeasuringPoint;
     using IOTPlatform.Pages.Home.DateTypeTemplate;
     using IOTPlatform.Pages.Home.DataTypeTemplate;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using IOTPlatform.DataLogic;
 using IOTPlatform.Pages.Me.Timing;
-using IOTPlatform.Utility;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IOTPlatform.Model;

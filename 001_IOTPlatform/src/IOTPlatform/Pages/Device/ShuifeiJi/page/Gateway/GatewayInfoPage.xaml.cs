@@ -2,7 +2,6 @@ using zaldeVia.Services;
 using IOTPlatform.Common;
 using IOTPlatform.Model;
 using IOTPlatform.Pages.Me;
-using IOTPlatform.Pages.Popview;
 using IOTPlatform.Services;
 using Iiot.Api;
 using System;
@@ -11,6 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Setting
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GatewayInfoPage : ContentPage
     {

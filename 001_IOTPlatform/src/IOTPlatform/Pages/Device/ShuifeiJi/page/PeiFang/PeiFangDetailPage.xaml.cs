@@ -9,8 +9,10 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PeiFangDetailPage
+    public partial class PeiFangDetailPage : ContentPage
     {
         private int m_deviceId;
         private Api.Models.Formula m_currentFormula = null;

@@ -10,7 +10,6 @@ using zaldeVia.Services;
 using IOTPlatform.Api.Models;
 using IOTPlatform.Services;
 using IOTPlatform.Pages.Me;
-using IOTPlatform.Pages.Device.ShuifeiJi.customize;
 using IOTPlatform.Views;
 using IOTPlatform.Model;
 using IOTPlatform.Utils;

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using IOTPlatform.CocBluetooth;
 using System.Timers;
 
 namespace IOTPlatform.Pages.Setting

@@ -1,7 +1,6 @@
 using Iiot.Api;
 using zaldeVia.Services;
 using IOTPlatform.Api.Models;
-using IOTPlatform.Pages.Device.PLCTiming;
 using IOTPlatform.Pages.Me.Setting;
 using IOTPlatform.Utils;
 using System;

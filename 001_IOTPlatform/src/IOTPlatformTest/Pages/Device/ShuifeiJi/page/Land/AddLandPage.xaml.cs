@@ -1,7 +1,6 @@
 using Iiot.Api;
 using zaldeVia.Services;
 using IOTPlatform.Api.Models;
-using IOTPlatform.Resources;
 using IOTPlatform.Services;
 using IOTPlatform.Utils;
 using Rg.Plugins.Popup.Extensions;

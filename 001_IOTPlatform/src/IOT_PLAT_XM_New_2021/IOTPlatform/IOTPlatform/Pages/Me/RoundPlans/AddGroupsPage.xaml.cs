@@ -9,6 +9,7 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Me.RoundPlans
 {
+    using Device = Xamarin.Forms.Device;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddGroupsPage : ContentPage
     {

@@ -16,6 +16,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Home.DataTypeTemplate
 {
+	using Device = Xamarin.Forms.Device;
+
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SXWenShiDaPeng2Page : ContentPage
 	{

@@ -1,5 +1,4 @@
 using Iiot.Api;
-using Ios.Model.Storage;
 using IOTPlatform.Api.Models;
 using IOTPlatform.DataLogic;
 using IOTPlatform.Pages.Device;

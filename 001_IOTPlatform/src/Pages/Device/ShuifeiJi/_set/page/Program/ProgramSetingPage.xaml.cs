@@ -1,7 +1,6 @@
 using zaldeVia.Services;
 using Iiot.Api;
 using IOTPlatform.Api.Models;
-using IOTPlatform.App;
 using IOTPlatform.Model;
 using IOTPlatform.Pages.Device.ShuifeiJi.page;
 using IOTPlatform.Pages.Setting;
@@ -18,6 +17,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
 {
+    using Device = Xamarin.Forms.Device;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProgramSetingPage : ContentPage, IDataUpdatable
     {
@@ -31,6 +32,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
 
             bgStack.BackgroundColor = new Color(0, 0, 0, 0.7);
             m_deviceId = devId;
+            IsDataReUpdate = true;
         }
         /// <summary>
         /// 翻页的时候，更新数据

@@ -2,7 +2,6 @@ using zaldeVia.Services;
 using GalaSoft.MvvmLight;
 using Iiot.Api;
 using IOTPlatform.Api.Models;
-using IOTPlatform.Pages.Device.ShuifeiJi.Slave.Service;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,3 @@
-using GalaSoft.MvvmLight.Ioc;
-using IOTPlatform.Modal;
-using IOTPlatform.Pages.Common;
-using IOTPlatform.ViewModels;
 using IOTPlatform.Views;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -10,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IOTPlatform.Pages.Setting
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddProgramLGPage : ContentPage, Services.IDataUpdatable
     {
         private void __InitComponentRuntime() {

@@ -8,17 +8,11 @@ using Xamarin.Forms.Xaml;
 
 using zaldeVia.Services;
 
-using Iiot.V6.Model;
-using Iiot.V6.Tools;
 using IOTPlatform.DataLogic;
-using IOTPlatform.DataAccess;
-using IOTPlatform.Device;
 using IOTPlatform.Pages.Device;
 
 using System.IdentityModel.Tokens.Jwt;
 
-using GalaSoft.MvvmLight.Views;
-using IOTPlatform.ViewModel;
 using Iiot.Api;
 using Iiot.Api.Models;
 using Device = Xamarin.Forms.Device;

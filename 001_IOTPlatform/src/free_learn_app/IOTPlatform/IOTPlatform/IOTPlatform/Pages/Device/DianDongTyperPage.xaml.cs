@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using zaldeVia.Services;
-using IOTPlatform.ExpandClass;
 using Iiot.Api;
 using Iiot.Api.Models;
 using Rg.Plugins.Popup.Extensions;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using IOTPlatform.DataLogic;
-using IOTPlatform.Models;
 using Iiot.Api;
 using IOTPlatform.Services;
 

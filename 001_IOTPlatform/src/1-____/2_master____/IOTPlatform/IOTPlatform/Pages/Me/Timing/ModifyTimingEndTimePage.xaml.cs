@@ -1,5 +1,4 @@
 using Iiot.Api;
-using zaldeVia.Utils;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

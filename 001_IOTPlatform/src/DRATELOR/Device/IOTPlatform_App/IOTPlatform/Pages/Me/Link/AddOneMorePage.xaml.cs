@@ -1,15 +1,5 @@
-using IOTPlatform.Models;
-using IOTPlatform.Pages.Controls;
-using IOTPlatform.Util;
-using IOTPlatform.ViewModel;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Linq;
-using IOTPlatform.VM;
-using Rg.Plugins.Popup.Extensions;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -18,30 +8,8 @@ namespace IOTPlatform.Pages.Me.Link
     /// <summary>
     /// 添加控制器
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddOneMorePage : ContentPage
     {
-        /// <summary>
-        /// 控制器列表
-        /// </summary>
-        ObservableCollection<LinkDevGroup> controller_all = new ObservableCollection<LinkDevGroup>();
-        /// <summary>
-        /// 控制器
-        /// </summary>
-        List<LinkDevGroup> point_click = new List<LinkDevGroup>();
-        /// <summary>
-        /// 所有设备
-        /// </summary>
-        List<string> deviceNames = new List<string>();
-        /// <summary>
-        /// 设备选择确定或者取消按钮
-        /// </summary>
-        AlertCell alertCell;
-        /// <summary>
-        /// 选择状态点击按钮事件
-        /// </summary>
-        public event StateClick stateClick;
-
         private Button btnSave;
         private Entry lbl_entryName;
         private StackLayout stack_condition;
@@ -65,11 +33,6 @@ namespace IOTPlatform.Pages.Me.Link
         private StackLayout conditionStack;
         private ListView condition_listview;
 
-
-        public AddOneMorePage()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -536,518 +499,94 @@ namespace IOTPlatform.Pages.Me.Link
             rootLayout.Children.Add(conditionStack);
 
             Content = rootLayout;
+
+            Xamarin.Forms.Internals.INameScope nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            void RegisterName(string name, Element element)
+            {
+                nameScope.RegisterName(name, element);
+                if (element.StyleId == null)
+                    element.StyleId = name;
+            }
+            RegisterName("btnSave", btnSave);
+            RegisterName("lbl_entryName", lbl_entryName);
+            RegisterName("stack_condition", stack_condition);
+            RegisterName("lbl_condition", lbl_condition);
+            RegisterName("device_entry_ld1", device_entry_ld1);
+            RegisterName("entry_a", entry_a);
+            RegisterName("entry_b", entry_b);
+            RegisterName("check_app", check_app);
+            RegisterName("check_mesg", check_mesg);
+            RegisterName("check_email", check_email);
+            RegisterName("lvwPoint", lvwPoint);
+            RegisterName("bgStack", bgStack);
+            RegisterName("groupView", groupView);
+            RegisterName("groupStack", groupStack);
+            RegisterName("dev_listview", dev_listview);
+            RegisterName("pointStack", pointStack);
+            RegisterName("more_point_listview", more_point_listview);
+            RegisterName("stack_btn", stack_btn);
+            RegisterName("Entry_Confirm", Entry_Confirm);
+            RegisterName("Entry_Cancel", Entry_Cancel);
+            RegisterName("conditionStack", conditionStack);
+            RegisterName("condition_listview", condition_listview);
         }
 
-        public AddOneMorePage(LinkAgeItem linkAgeItem)
+        private ViewCell LoadConditionTemplate()
         {
-            InitializeComponent();
-            if (stateClick == null)
-            {
-                stateClick = new StateClick(EntryClick);
-            }
-            if (linkAgeItem != null)
-            {
-                this.Title = "联动";
-                ConditionListView.Add("数字");
-                ConditionListView.Add("开关");
-                if (linkAgeItem.Enabled == "1")
-                {
-                    check_app.IsChecked = true;
-                }
-                else
-                {
-                    check_app.IsChecked = false;
-                }
-                if (linkAgeItem.SMS == 1)
-                {
-                    check_mesg.IsChecked = true;
-                }
-                else
-                {
-                    check_mesg.IsChecked = false;
-                }
-                if (linkAgeItem.Email == 1)
-                {
-                    check_email.IsChecked = true;
-                }
-                else
-                {
-                    check_email.IsChecked = false;
-                }
-                var MSBWType = linkAgeItem.MSBWType;
-                var dev = App.devices.First(d => d.DeviceID.ToString() == linkAgeItem.CdeviceId.ToString());
-                if (dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.CdeviceAddr) == null)
-                {
-                    dev = App.devices.First(d => d.DeviceID.ToString() == linkAgeItem.TdeviceId.ToString());
-                    if (dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.TdeviceAddr) == null)
-                    {
-                        return;
-                    }
-                    else
-                    {
-                        SensorDevice sensor = dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.TdeviceAddr);
-                        Content content = sensor?.Content?.FirstOrDefault(c => c.MeasureId == linkAgeItem.Tmeasure_id);
-                        if (content == null)
-                        {
-                            return;
-                        }
-                        else
-                        {
-                            if (content.GetType().Name == "ContentDO")
-                            {
-                                if (linkAgeItem.link_type == 1)
-                                {
-                                    entry_b.IsVisible = true;
-                                    entry_b.Text = linkAgeItem.con_value;
-                                }
-                                else
-                                {
-                                    entry_b.IsVisible = false;
-                                }
-                                lbl_condition.Text = "开关";
-                            }
-                            else
-                            {
-                                entry_a.IsVisible = false;
-                                entry_b.IsVisible = false;
-                                lbl_condition.Text = "数字";
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    SensorDevice sensor = dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.CdeviceAddr);
-                    Content content = sensor.Content.FirstOrDefault(c => c.MeasureId == linkAgeItem.Cmeasure_id);
-                    if (content == null)
-                    {
-                        return;
-                    }
-                    else
-                    {
-                        switch (MSBWType)
-                        {
-                            case "1":
-                                Device_Focushg("1");
-                                break;
-                            case "2":
-                                Device_Focushg("2");
-                                break;
-                            case "3":
-                                Device_Focushg("3");
-                                break;
-                            case "4":
-                                Device_Focushg("4");
-                                break;
-                            case "5":
-                                Device_Focushg("5");
-                                break;
-                            default:
-                                break;
-                        }
-                    }
-                }
-                linkAgeItem.LinkDevGroups.ToList().ForEach(l =>
-                {
-                    l.Devices.ToList().ForEach(d =>
-                    {
-                        var devv = App.devices.First(de => de.DeviceID.ToString() == d.DeviceId.ToString());
-                        SensorDevice sensor = devv.SensorDevices.FirstOrDefault(c => c.Address == d.DevAddress);
-                        if (sensor != null)
-                        {
-                            d.DevTmeasure_Name = "";
-                            d.OperationText = "操作";
-                            d.DevTheoreticalValue = "控制点";
-                            Content content = sensor.Content.FirstOrDefault(c => c.MeasureId == d.DevTmeasure_id);
-                            switch (content.GetType().Name)
-                            {
-                                case "ContentFloat":
-                                    {
-                                        d.DevTheoreticalValue = string.Format("{0:G}", Double.Parse(d.DevTheoreticalValue.Trim()));
-                                        d.DevTmeasure_Name = content.MeasureName;
-                                        break;
-                                    }
-                                case "ContentDO":
-                                    {
-                                        switch (d.DevTheoreticalValue.Trim())
-                                        {
-                                            case "0":
-                                                {
-                                                    d.DevTheoreticalValue = ((ContentDO)content).OffImage;
-                                                    break;
-                                                }
-                                            case "1":
-                                                {
-                                                    d.DevTheoreticalValue = ((ContentDO)content).OnImage;
-                                                    break;
-                                                }
-                                        }
-                                        d.OperationText = "控制";
-                                        d.DevTmeasure_Name = (content as ContentDO)?.IMeasureName;
-                                        break;
-                                    }
-                                case "ContentInt":
-                                    {
-                                        if (Int32.Parse(d.DevTheoreticalValue.Trim()) < ((ContentInt)content).Range.MinValue)
-                                        {
-                                            d.DevTheoreticalValue = ((ContentInt)content).Range.MinValue.ToString();
-                                        }
-                                        else if (Int32.Parse(d.DevTheoreticalValue.Trim()) > ((ContentInt)content).Range.MaxValue)
-                                        {
-                                            d.DevTheoreticalValue = ((ContentInt)content).Range.MaxValue.ToString();
-                                        }
-                                        else
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", Int32.Parse(d.DevTheoreticalValue) / ((ContentInt)content).ZoomRate - ((ContentInt)content).ZoomOffset);
-                                        }
-                                        d.DevTmeasure_Name = content.MeasureName;
-                                        break;
-                                    }
-                            }
-                        }
-                    });
-                    controller_all.Add(new LinkDevGroup
-                    {
-                        Show = new ObservableCollection<LinkDevGroup2>
-                        {
-                            new LinkDevGroup2
-                            {
-                                LinkAges = l.LinkAges,
-                                Devices = l.Devices
-                            }
-                        },
-                        Devices = l.Devices,
-                        AlertTypes = l.AlertTypes.Remove($"{XFUtils.ERROR_AND_WARN}").Remove($"{XFUtils.OTHER_INFO}")
-                    });
-                });
-                controller_all.Clear();
-                linkAgeItem.LinkDevGroups.ToList().ForEach(l =>
-                {
-                    l.Devices.ToList().ForEach(d =>
-                    {
-                        var devv = App.devices.First(de => de.DeviceID.ToString() == d.DeviceId.ToString());
-                        SensorDevice sensor = devv.SensorDevices.FirstOrDefault(c => c.Address == d.DevAddress);
-                        if (sensor != null)
-                        {
-                            d.DevTmeasure_Name = "";
-                            d.OperationText = "操作";
-                            d.DevTheoreticalValue = "控制点";
-                            Content content = sensor.Content.FirstOrDefault(c => c.MeasureId == d.DevTmeasure_id);
-                            switch (content.GetType().Name)
-                            {
-                                case "ContentFloat":
-                                    {
-                                        if (Double.Parse(d.DevTheoreticalValue) < ((ContentFloat)content).Range.MinValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentFloat)content).Range.MinValue);
-                                        }
-                                        else if (Double.Parse(d.DevTheoreticalValue) > ((ContentFloat)content).Range.MaxValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentFloat)content).Range.MaxValue);
-                                        }
-                                        else
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", Double.Parse(d.DevTheoreticalValue) / ((ContentFloat)content).ZoomRate - ((ContentFloat)content).ZoomOffset);
-                                        }
-                                        d.DevTmeasure_Name = content.MeasureName;
-                                        break;
-                                    }
-                                case "ContentDO":
-                                    {
-                                        switch (d.DevTheoreticalValue.Substring(0, 1))
-                                        {
-                                            case "0":
-                                                {
-                                                    d.DevTheoreticalValue = ((ContentDO)content).OffImage;
-                                                    break;
-                                                }
-                                            case "1":
-                                                {
-                                                    d.DevTheoreticalValue = ((ContentDO)content).OnImage;
-                                                    break;
-                                                }
-                                        }
-                                        d.OperationText = "控制";
-                                        d.DevTmeasure_Name = (content as ContentDO)?.IMeasureName;
-                                        break;
-                                    }
-                                case "ContentInt":
-                                    {
-                                        if (Int32.Parse(d.DevTheoreticalValue) < ((ContentInt)content).Range.MinValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentInt)content).Range.MinValue);
-                                        }
-                                        else if (Int32.Parse(d.DevTheoreticalValue) > ((ContentInt)content).Range.MaxValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentInt)content).Range.MaxValue);
-                                        }
-                                        else
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", Int32.Parse(d.DevTheoreticalValue) / ((ContentInt)content).ZoomRate - ((ContentInt)content).ZoomOffset);
-                                        }
-                                        d.DevTmeasure_Name = content.MeasureName;
-                                        break;
-                                    }
-                            }
-                        }
-                    });
-                    controller_all.Add(new LinkDevGroup
-                    {
-                        Show = new ObservableCollection<LinkDevGroup2>
-                        {
-                            new LinkDevGroup2
-                            {
-                                LinkAges = l.LinkAges,
-                                Devices = l.Devices
-                            }
-                        },
-                        Devices = l.Devices,
-                        AlertTypes = l.AlertTypes.Remove($"{XFUtils.ERROR_AND_WARN}").Remove($"{XFUtils.OTHER_INFO}")
-                    });
-                });
-                btnSave.IsEnabled = true;
-            }
-            else
-            {
-                this.Title = "添加联动";
-            }
+            Label name = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, "Name");
+            return new ViewCell { View = name };
         }
 
-        private void Device_Focushg(string ver)
+        private ViewCell LoadDeviceTemplate()
         {
-            switch (ver)
-            {
-                case "1":
-                    entry_a.IsVisible = true;
-                    entry_b.IsVisible = true;
-                    break;
-                case "2":
-                    entry_a.IsVisible = false;
-                    entry_b.IsVisible = true;
-                    break;
-                case "3":
-                    entry_a.IsVisible = true;
-                    entry_b.IsVisible = false;
-                    entry_a.IsEnabled = false;
-                    entry_a.TextColor = Color.FromHex("079CDC");
-                    entry_a.BackgroundColor = Color.LightGray;
-                    break;
-                case "4":
-                    entry_a.IsVisible = false;
-                    entry_b.IsVisible = true;
-                    entry_b.IsEnabled = false;
-                    entry_b.TextColor = Color.FromHex("079CDC");
-                    entry_b.BackgroundColor = Color.LightGray;
-                    break;
-                case "5":
-                    entry_a.IsVisible = true;
-                    entry_b.IsVisible = true;
-                    entry_a.IsEnabled = false;
-                    entry_b.IsEnabled = false;
-                    entry_a.TextColor = Color.FromHex("079CDC");
-                    break;
-                default:
-                    break;
-            }
+            Grid grid = new Grid { Padding = new Thickness(10, 0, 10, 0), RowSpacing = 0 };
+            Label name = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, "Name");
+            grid.Children.Add(name, 0, 0);
+            Label device = new Label { FontSize = 14, VerticalOptions = LayoutOptions.Center };
+            device.SetBinding(Label.TextProperty, "DeviceName");
+            grid.Children.Add(device, 0, 1);
+            Label comCode = new Label { FontSize = 14, VerticalOptions = LayoutOptions.Center };
+            comCode.SetBinding(Label.TextProperty, "DeviceComCode");
+            grid.Children.Add(comCode, 1, 1);
+            return new ViewCell { View = grid };
         }
 
-        public AddOneMorePage(LinkAgeItem linkAgeItem, ObservableCollection<LinkDevGroup> controllers)
+        private ViewCell LoadMorePointTemplate()
         {
-            InitializeComponent();
-            if (stateClick == null)
-            {
-                stateClick = new StateClick(EntryClick);
-            }
-            if (linkAgeItem != null)
-            {
-                this.Title = "联动";
-                ConditionListView.Add("数字");
-                ConditionListView.Add("开关");
-                if (linkAgeItem.Enabled == "1")
-                {
-                    check_app.IsChecked = true;
-                }
-                else
-                {
-                    check_app.IsChecked = false;
-                }
-                if (linkAgeItem.SMS == 1)
-                {
-                    check_mesg.IsChecked = true;
-                }
-                else
-                {
-                    check_mesg.IsChecked = false;
-                }
-                if (linkAgeItem.Email == 1)
-                {
-                    check_email.IsChecked = true;
-                }
-                else
-                {
-                    check_email.IsChecked = false;
-                }
-                var MSBWType = linkAgeItem.MSBWType;
-                var dev = App.devices.First(d => d.DeviceID.ToString() == linkAgeItem.CdeviceId.ToString());
-                if (dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.CdeviceAddr) == null)
-                {
-                    dev = App.devices.First(d => d.DeviceID.ToString() == linkAgeItem.TdeviceId.ToString());
-                    if (dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.TdeviceAddr) == null)
-                    {
-                        return;
-                    }
-                    else
-                    {
-                        SensorDevice sensor = dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.TdeviceAddr);
-                        Content content = sensor?.Content?.FirstOrDefault(c => c.MeasureId == linkAgeItem.Tmeasure_id);
-                        if (content == null)
-                        {
-                            return;
-                        }
-                        else
-                        {
-                            if (content.GetType().Name == "ContentDO")
-                            {
-                                if (linkAgeItem.link_type == 1)
-                                {
-                                    entry_b.IsVisible = true;
-                                    entry_b.TextColor = Color.FromHex("079CDC");
-                                    switch (linkAgeItem.con_value)
-                                    {
-                                        case "0":
-                                            entry_b.Text = ((ContentDO)content).Onandoff.Off;
-                                            break;
-                                        case "1":
-                                            entry_b.Text = ((ContentDO)content).Onandoff.On;
-                                            break;
-                                    }
-                                }
-                                else
-                                {
-                                    entry_b.IsVisible = false;
-                                }
-                                lbl_condition.Text = "开关";
-                            }
-                            else
-                            {
-                                entry_a.IsVisible = false;
-                                entry_b.IsVisible = false;
-                                lbl_condition.Text = "数字";
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    SensorDevice sensor = dev?.SensorDevices.FirstOrDefault(c => c.Address == linkAgeItem.CdeviceAddr);
-                    Content content = sensor.Content.FirstOrDefault(c => c.MeasureId == linkAgeItem.Cmeasure_id);
-                    if (content == null)
-                    {
-                        return;
-                    }
-                    else
-                    {
-                        switch (MSBWType)
-                        {
-                            case "1":
-                                Device_Focushg("1");
-                                break;
-                            case "2":
-                                Device_Focushg("2");
-                                break;
-                            case "3":
-                                Device_Focushg("3");
-                                break;
-                            case "4":
-                                Device_Focushg("4");
-                                break;
-                            case "5":
-                                Device_Focushg("5");
-                                break;
-                            default:
-                                break;
-                        }
-                    }
-                }
-                controller_all = controllers;
-                controller_all.Clear();
-                linkAgeItem.LinkDevGroups.ToList().ForEach(l =>
-                {
-                    l.Devices.ToList().ForEach(d =>
-                    {
-                        var devv = App.devices.First(de => de.DeviceID.ToString() == d.DeviceId.ToString());
-                        SensorDevice sensor = devv.SensorDevices.FirstOrDefault(c => c.Address == d.DevAddress);
-                        if (sensor != null)
-                        {
-                            d.DevTmeasure_Name = "";
-                            d.OperationText = "操作";
-                            d.DevTheoreticalValue = "控制点";
-                            Content content = sensor.Content.FirstOrDefault(c => c.MeasureId == d.DevTmeasure_id);
-                            switch (content.GetType().Name)
-                            {
-                                case "ContentFloat":
-                                    {
-                                        if (Double.Parse(d.DevTheoreticalValue) < ((ContentFloat)content).Range.MinValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentFloat)content).Range.MinValue);
-                                        }
-                                        else if (Double.Parse(d.DevTheoreticalValue) > ((ContentFloat)content).Range.MaxValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentFloat)content).Range.MaxValue);
-                                        }
-                                        else
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", Double.Parse(d.DevTheoreticalValue) / ((ContentFloat)content).ZoomRate - ((ContentFloat)content).ZoomOffset);
-                                        }
-                                        d.DevTmeasure_Name = content.MeasureName;
-                                        break;
-                                    }
-                                case "ContentDO":
-                                    {
-                                        switch (d.DevTheoreticalValue.Substring(0, 1))
-                                        {
-                                            case "0":
-                                                {
-                                                    d.DevTheoreticalValue = ((ContentDO)content).OffImage;
-                                                    break;
-                                                }
-                                            case "1":
-                                                {
-                                                    d.DevTheoreticalValue = ((ContentDO)content).OnImage;
-                                                    break;
-                                                }
-                                        }
-                                        d.OperationText = "控制";
-                                        d.DevTmeasure_Name = (content as ContentDO)?.IMeasureName;
-                                        break;
-                                    }
-                                case "ContentInt":
-                                    {
-                                        if (Int32.Parse(d.DevTheoreticalValue) < ((ContentInt)content).Range.MinValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentInt)content).Range.MinValue);
-                                        }
-                                        else if (Int32.Parse(d.DevTheoreticalValue) > ((ContentInt)content).Range.MaxValue)
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", ((ContentInt)content).Range.MaxValue);
-                                        }
-                                        else
-                                        {
-                                            d.DevTheoreticalValue = string.Format("{0:G}", Int32.Parse(d.DevTheoreticalValue) / ((ContentInt)content).ZoomRate - ((ContentInt)content).ZoomOffset);
-                                        }
-                                        d.DevTmeasure_Name = content.MeasureName;
-                                        break;
-                                    }
-                            }
-                        }
-                    });
-                });
-                btnSave.IsEnabled = true;
-            }
-            else
-            {
-                this.Title = "添加联动";
-            }
+            Grid grid = new Grid { Padding = new Thickness(10, 0, 10, 0), ColumnSpacing = 5 };
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            CheckBox check = new CheckBox { Color = Color.FromHex("32AC38"), VerticalOptions = LayoutOptions.Center };
+            check.CheckedChanged += Point_CheckBox_CheckedChanged;
+            grid.Children.Add(check, 0, 0);
+            Label device = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center };
+            device.SetBinding(Label.TextProperty, "DeviceName");
+            grid.Children.Add(device, 1, 0);
+            Label name = new Label { FontSize = 14, TextColor = Color.Gray, VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, "Name");
+            grid.Children.Add(name, 1, 1);
+            return new ViewCell { View = grid };
+        }
+
+        private ViewCell LoadPointTemplate()
+        {
+            Grid grid = new Grid { Padding = new Thickness(10, 0, 10, 0), ColumnSpacing = 0 };
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 50 });
+            Label device = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center };
+            device.SetBinding(Label.TextProperty, "DeviceName");
+            grid.Children.Add(device, 0, 0);
+            Label name = new Label { FontSize = 14, TextColor = Color.Black, VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, "Name");
+            grid.Children.Add(name, 1, 0);
+            ImageButton remove = new ImageButton { Source = "jianhao.png", HeightRequest = 25, BackgroundColor = new Color(0, 0, 0, 0), VerticalOptions = LayoutOptions.Center };
+            remove.Clicked += RemovePoin_Tapped;
+            grid.Children.Add(remove, 2, 0);
+            return new ViewCell { View = grid };
         }
     }
 }

@@ -10,7 +10,6 @@ using Iiot.Api;
 using Iiot.Api.Models;
 using IOTPlatform.Api.Models;
 using IOTPlatform.Model;
-using IOTPlatform.Pages.Device.Kongzhiqi;
 using IOTPlatform.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -476,7 +476,7 @@ namespace Iiot.Api
         {
             try
             {
-                HttpResponseMessage response = await m_versionClient.GetAsync("http://203.0.113.10:7003/api/v1/app-updates/" + DependencyService.Get<IAppInfos>().AppPackageID);
+                HttpResponseMessage response = await m_versionClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:7003/api/v1/app-updates/") + DependencyService.Get<IAppInfos>().AppPackageID);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     string msg = await response.Content.ReadAsStringAsync();

@@ -3,17 +3,14 @@ using System.CodeDom.Compiler;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using zaldeVia.Services;
-using IOTPlatform.Pages.Products;
-using IOTPlatform.Views.Common;
 using IOTPlatform.Server;
 using IOTPlatform.Services;
-using IOTPlatform.Utilities;
 using System.Threading.Tasks;
-using IOTPlatform.Constants;
 using IOTPlatform.DataLogic;
 
 namespace IOTPlatform.Pages.Me
 {
+    using Device = Xamarin.Forms.Device;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AboutTZPage : ContentPage
     {
@@ -85,12 +82,12 @@ namespace IOTPlatform.Pages.Me
                 else if (stack == stack_service)
                 {
                     title = "服务协议";
-                    url = "http://203.0.113.10:6021/ServiceAgree";
+                    url = IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:6021/ServiceAgree");
                 }
                 else if (stack == stack_private)
                 {
                     title = "隐私政策";
-                    url = "http://203.0.113.10:6021/PrivatePolycy";
+                    url = IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:6021/PrivatePolycy");
                 }
                 else if (stack == stack_version)
                 {
@@ -186,7 +183,7 @@ namespace IOTPlatform.Pages.Me
         {
             b_showProgress = true;
             ShowProgressView(true);
-            DependencyService.Get<IVersionManager>().Update("http://203.0.113.20:6606/ota/sxApp/" + DependencyService.Get<IAppInfos>().AppPackageID + ".apk", this);
+            DependencyService.Get<IVersionManager>().Update(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.20:6606/ota/sxApp/") + DependencyService.Get<IAppInfos>().AppPackageID + ".apk", this);
         }
 
         private void ShowProgressView(bool show)

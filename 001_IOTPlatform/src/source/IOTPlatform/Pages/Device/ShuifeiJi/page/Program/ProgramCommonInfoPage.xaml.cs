@@ -8,13 +8,14 @@ using IOTPlatform.Api.Models;
 using IOTPlatform.Model;
 using IOTPlatform.Services;
 using IOTPlatform.Pages.Me;
-using IOTPlatform.Pages.Device.ShuifeiJi.control;
 using zaldeVia.Services;
 using IOTPlatform.Utils;
 using System.Linq;
 
 namespace IOTPlatform.Pages.Setting
 {
+    using Device = Xamarin.Forms.Device;
+
     public partial class ProgramCommonInfoPage : ContentPage, IDataReturnBack
     {
         private async void BtnSave_Click(object sender, EventArgs e)

@@ -5,6 +5,68 @@ namespace IOTPlatform.Pages.Me.ShuiFei {
 
 	public partial class ChumoPingPLCPage : ContentPage {
 
+		private Label lblTitle;
+		private StackLayout Stack_Layout;
+		private Label lbl_jiting;
+		private StackLayout stack_control;
+		private Grid sw_jiaoban;
+		private ActivityIndicator indicator_1;
+		private Grid sw_xifei;
+		private ActivityIndicator indicator_2;
+		private Grid sw_lixin;
+		private ActivityIndicator indicator_3;
+		private StackLayout bgStack;
+		private BoxView groupView;
+		private StackLayout pop_view;
+		private CustomEntry Entry_Number;
+		private Button Entry_Confirm;
+		private Button Entry_Cancel;
+
+		private class TemplateLoader {
+			internal object[] parentValues;
+			internal ChumoPingPLCPage root;
+		}
+
+		private sealed class NormalTemplateLoader : TemplateLoader {
+			internal object LoadDataTemplate() => root.CreateValueView(100);
+		}
+
+		private sealed class HigherTemplateLoader : TemplateLoader {
+			internal object LoadDataTemplate() => root.CreateValueView(120);
+		}
+
+		private sealed class KaiguanTemplateLoader : TemplateLoader {
+			internal object LoadDataTemplate() => root.CreatePointItemView();
+		}
+
+		private sealed class WriteTemplateLoader : TemplateLoader {
+			internal object LoadDataTemplate() => root.CreateValueItemTemplate().CreateContent();
+		}
+
+		private View CreateValueView(double height) {
+			Grid grid = new Grid { RowSpacing = 0, ColumnSpacing = 0, HeightRequest = height };
+			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+			grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20) });
+			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+			TapGestureRecognizer tap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+			tap.Tapped += text_Click;
+			grid.GestureRecognizers.Add(tap);
+			Label nameLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.Black };
+			nameLabel.SetBinding(Label.TextProperty, "Name");
+			grid.Children.Add(nameLabel, 0, 0);
+			Image image = new Image();
+			image.SetBinding(Image.SourceProperty, "Image");
+			grid.Children.Add(image, 0, 1);
+			Label valueLabel = new Label { TextColor = Color.FromHex("#32AC38"), FontAttributes = FontAttributes.Bold, FontSize = 15, HorizontalOptions = LayoutOptions.Center };
+			valueLabel.SetBinding(Label.TextProperty, "FullValue");
+			grid.Children.Add(valueLabel, 0, 2);
+			Label timeLabel = new Label { FontSize = 12, HorizontalTextAlignment = TextAlignment.Center };
+			timeLabel.SetBinding(Label.TextProperty, "UpdateTime");
+			grid.Children.Add(timeLabel, 0, 3);
+			return grid;
+		}
+
 		private void InitializeComponent() {
 			Color panelColor = Color.FromHex("#F5F5F5");
 			Color dividerColor = Color.FromHex("#EAEBEB");

@@ -1,0 +1,10 @@
+namespace IOTPlatform.Api.Models
+{
+    /// <summary>
+    /// 水肥机程序状态
+    /// </summary>
+    public enum ProgramStatus
+    {
+        StatusCstIdle = 0
+    }
+}

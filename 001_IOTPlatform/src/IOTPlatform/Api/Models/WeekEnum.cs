@@ -1,0 +1,16 @@
+namespace IOTPlatform.Api.Models
+{
+    /// <summary>
+    /// 星期
+    /// </summary>
+    public enum WeekEnum
+    {
+        Monday = 1,
+        Tuesday = 2,
+        Wednesday = 3,
+        Thursday = 4,
+        Friday = 5,
+        Saturday = 6,
+        Sunday = 7
+    }
+}

@@ -1,0 +1,50 @@
+using System.ComponentModel;
+
+namespace IOTPlatform.Model
+{
+    /// <summary>
+    /// 设备类型列表项：每台设备两个采集点
+    /// </summary>
+    public class OneDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    {
+        private string m_value;
+        private string m_value2;
+        private string m_updateTime;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string DeviceType { get; set; }
+        public int SignalType { get; set; }
+        public int PointId { get; set; }
+        public string PointName { get; set; }
+        public string Unit { get; set; }
+        public string Value
+        {
+            get { return m_value; }
+            set { m_value = value; OnPropertyChanged(nameof(Value), nameof(FullValue)); }
+        }
+        public int TwoPointId { get; set; }
+        public string PointName2 { get; set; }
+        public string Unit2 { get; set; }
+        public string Value2
+        {
+            get { return m_value2; }
+            set { m_value2 = value; OnPropertyChanged(nameof(Value2), nameof(FullValue2)); }
+        }
+        public string UpdateTime
+        {
+            get { return m_updateTime; }
+            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
+        }
+        public string FullValue => Value + Unit;
+        public string FullValue2 => Value2 + Unit2;
+
+        private void OnPropertyChanged(params string[] names)
+        {
+            foreach (var name in names)
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            }
+        }
+    }
+}

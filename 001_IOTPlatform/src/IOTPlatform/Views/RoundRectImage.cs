@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace zaldeVia.Views
+{
+    public class RoundRectImage : Image
+    {
+    }
+}

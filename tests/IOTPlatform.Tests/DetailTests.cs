@@ -23,6 +23,20 @@ public class DetailTests : IClassFixture<AppFixture>
     }
 
     [Fact]
+    public void A_gateway_shows_its_online_and_offline_record_of_the_chosen_days()
+    {
+        using var phone = m_app.LoggedIn();
+        phone.Run("tap 设备");
+        Assert.StartsWith("== LinkDevicePage ==", phone.Run("item lvwDevices 0"));
+        Assert.StartsWith("== OfflineRecordPage ==", phone.Run("tap 离线记录"));
+
+        phone.Run("date dpStartDate 2024-04-29");
+        var screen = phone.Run("date dpEndDate 2024-05-01");
+        Assert.Contains("ListView lvwOffLine (2 items)", screen);
+        Assert.Matches("上线\"\\s+Label \"2024-04-30 02:25:00", screen);
+    }
+
+    [Fact]
     public void Point_history_over_two_date_ranges_and_a_range_over_a_month_is_refused()
     {
         using var phone = SensorPage();

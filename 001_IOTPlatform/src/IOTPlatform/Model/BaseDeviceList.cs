@@ -1,9 +1,11 @@
+using System.ComponentModel;
+
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备列表项的公共部分
     /// </summary>
-    public class BaseDeviceList
+    public class BaseDeviceList : INotifyPropertyChanged
     {
         private int m_power;
         private int m_signal;
@@ -94,5 +96,15 @@ namespace IOTPlatform.Model
         }
         public string SignalString { get; set; }
         public string SignalTest { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(params string[] names)
+        {
+            foreach (var name in names)
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            }
+        }
     }
 }

@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：一路控制一路采集
     /// </summary>
-    public class ControlDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class ControlDeviceTypeList : BaseDeviceList
     {
         private bool m_booleanValue;
         private string m_value;
@@ -15,8 +14,6 @@ namespace IOTPlatform.Model
         private bool m_switching1;
         private bool m_switching2;
         private bool m_switching3;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -80,13 +77,5 @@ namespace IOTPlatform.Model
         }
         public string FullValue => Value + Unit;
         public string FullValue2 => Value2 + Unit2;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

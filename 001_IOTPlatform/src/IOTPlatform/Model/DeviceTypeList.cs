@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：每台设备一个测点
     /// </summary>
-    public class DeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class DeviceTypeList : BaseDeviceList
     {
         private bool m_booleanValue;
         private string m_value;
@@ -14,8 +13,6 @@ namespace IOTPlatform.Model
         private bool m_switching1;
         private bool m_switching2;
         private bool m_switching3;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int DeviceNumber { get; set; }
@@ -74,13 +71,5 @@ namespace IOTPlatform.Model
         }
         public string FullValue => Value + Unit;
         public string DeviceNumbers => DeviceNumber.ToString();
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：定量控制（开关、累计量与参数点）
     /// </summary>
-    public class DingLiangTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class DingLiangTypeList : BaseDeviceList
     {
         private bool m_booleanValue;
         private string m_value;
@@ -16,8 +15,6 @@ namespace IOTPlatform.Model
         private string m_param2;
         private string m_param3;
         private bool m_switchDianCi;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -87,13 +84,5 @@ namespace IOTPlatform.Model
         }
         public string FullValue2 => Value2 + Unit2;
         public string FullValue3 => Value3 + Unit3;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

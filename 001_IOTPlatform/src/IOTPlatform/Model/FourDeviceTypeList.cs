@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：每台设备四个采集点
     /// </summary>
-    public class FourDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class FourDeviceTypeList : BaseDeviceList
     {
         private string m_value;
         private string m_value2;
@@ -19,8 +18,6 @@ namespace IOTPlatform.Model
         private string m_value10;
         private string m_value11;
         private string m_updateTime;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -110,13 +107,5 @@ namespace IOTPlatform.Model
         public string FullValue2 => Value2 + Unit2;
         public string FullValueThree => Value3 + Unit3;
         public string FullValueFour => Value4 + Unit4;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：多路温湿度采集（每路温度、湿度两个点）
     /// </summary>
-    public class ManyDeviceDateList : BaseDeviceList, INotifyPropertyChanged
+    public class ManyDeviceDateList : BaseDeviceList
     {
         private string m_value;
         private string m_value2;
@@ -20,8 +19,6 @@ namespace IOTPlatform.Model
         private string m_value11;
         private string m_value12;
         private string m_updateTime;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -125,13 +122,5 @@ namespace IOTPlatform.Model
         public string PointNameFour => PointName4;
         public string PointNameFive => PointName5;
         public string PointNameSix => PointName6;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

@@ -1,17 +1,14 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：每台设备两个采集点
     /// </summary>
-    public class OneDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class OneDeviceTypeList : BaseDeviceList
     {
         private string m_value;
         private string m_value2;
         private string m_updateTime;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -38,13 +35,5 @@ namespace IOTPlatform.Model
         }
         public string FullValue => Value + Unit;
         public string FullValue2 => Value2 + Unit2;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：每台设备三个测点
     /// </summary>
-    public class ThreeDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class ThreeDeviceTypeList : BaseDeviceList
     {
         private bool m_booleanValue;
         private string m_value;
@@ -20,8 +19,6 @@ namespace IOTPlatform.Model
         private bool m_switching1;
         private bool m_switching2;
         private bool m_switching3;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -130,13 +127,5 @@ namespace IOTPlatform.Model
         public string FullValue2 => Value2 + Unit2;
         public string FullValueThree => Value3 + Unit3;
         public string ElectricName3 => PointNames != null && PointNames.Length >= 8 ? PointNames.Substring(5, 3) : PointNames;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

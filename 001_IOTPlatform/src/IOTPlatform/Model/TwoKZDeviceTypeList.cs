@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：两路控制
     /// </summary>
-    public class TwoKZDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class TwoKZDeviceTypeList : BaseDeviceList
     {
         private bool m_booleanValue;
         private string m_value;
@@ -19,8 +18,6 @@ namespace IOTPlatform.Model
         private bool m_switching1;
         private bool m_switching2;
         private bool m_switching3;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -108,14 +105,6 @@ namespace IOTPlatform.Model
         {
             get { return m_switching3; }
             set { m_switching3 = value; OnPropertyChanged(nameof(Switching3)); }
-        }
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
         }
     }
 }

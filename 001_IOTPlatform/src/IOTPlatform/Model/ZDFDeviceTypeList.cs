@@ -1,11 +1,10 @@
-using System.ComponentModel;
 
 namespace IOTPlatform.Model
 {
     /// <summary>
     /// 设备类型列表项：阀门开关与两个采集点
     /// </summary>
-    public class ZDFDeviceTypeList : BaseDeviceList, INotifyPropertyChanged
+    public class ZDFDeviceTypeList : BaseDeviceList
     {
         private bool m_booleanValue;
         private string m_value;
@@ -14,8 +13,6 @@ namespace IOTPlatform.Model
         private string m_twoUpdateTime;
         private string m_value3;
         private bool m_switching1;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string DeviceType { get; set; }
         public int SignalType { get; set; }
@@ -73,13 +70,5 @@ namespace IOTPlatform.Model
         }
         public string FullValue2 => Value2 + Unit2;
         public string FullValue3 => Value3 + Unit3;
-
-        private void OnPropertyChanged(params string[] names)
-        {
-            foreach (var name in names)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            }
-        }
     }
 }

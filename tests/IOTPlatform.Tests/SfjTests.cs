@@ -92,9 +92,16 @@ public class SfjTests : IClassFixture<AppFixture>
         var screen = phone.Run("tap 泵房监测");
         Assert.StartsWith("== BengFangSetingPage ==", screen);
         Assert.Contains("Label \"1.20mS/cm\"", screen);
+        Assert.Contains("Switch off", screen);
 
         phone.Run("tap lvwPoints[2] AbsoluteLayout");
         Assert.Equal("1", ServerHost.StoreOf(m_app.Server).Get(Store.Points, 403).Value<string>("value"));
+
+        phone.Run("tap lvwPoints[6] AbsoluteLayout");
+        phone.Run("type Entry_Number 45");
+        phone.Run("tap 确定");
+        Assert.Contains("Label \"45Hz\"", Until(phone, "45Hz"));
+        Assert.Equal("45", ServerHost.StoreOf(m_app.Server).Get(Store.Points, 407).Value<string>("value"));
     }
 
     [Fact]

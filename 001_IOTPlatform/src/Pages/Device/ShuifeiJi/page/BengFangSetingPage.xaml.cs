@@ -365,6 +365,13 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi
             }
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
         }
+
+        //模拟量输出修改
+        private void AnalogWriteControl_Tapped(object sender, EventArgs e)
+        {
+            m_currentEntry = new CustomEntry { BindingContext = ((View)sender).BindingContext };
+            ShowPopViews(true);
+        }
         private void ShowPopViews(bool bshow)
         {
             if (bshow)

@@ -212,7 +212,7 @@ public class SfjTests : IClassFixture<AppFixture>
 
         screen = phone.Run("pick SegmentedControl 1");
         Assert.Contains("[toast] 修改成功", phone.Run($"tap lvw_program[{Index(screen, "果园轮灌")}] 执行"));
-        phone.Run("item lvw_program " + Index(screen, "果园轮灌"));
+        Assert.Contains("Label start_label \"06:00\"", phone.Run("item lvw_program " + Index(screen, "果园轮灌")));
         phone.Run("tap start_label");
         phone.Run("time new_timepicker 07:15");
         phone.Run("tap 确定");

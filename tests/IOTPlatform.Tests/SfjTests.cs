@@ -233,7 +233,6 @@ public class SfjTests : IClassFixture<AppFixture>
         phone.Run("type entry_dowmdamp 30");
         phone.Run("type entry_updamp 50");
         phone.Run("type entry_type 壤土");
-        phone.Run("item condition_listview 0");
         var screen = phone.Run("tap 添加测点");
         phone.Run($"toggle more_point_listview[{Index(screen, "\"1号阀\"")}] CheckBox");
         phone.Run("tap Entry_Confirm");
@@ -242,6 +241,7 @@ public class SfjTests : IClassFixture<AppFixture>
         screen = phone.Run("tap lbl_normalTemp");
         screen = phone.Run("item lvw_land " + Index(screen, "测试地块"));
         Assert.Contains("Label \"1号阀\"", screen);
+        Assert.Contains("Entry entry_type \"壤土\"", screen);
         phone.Run("tap 删除地块");
         Assert.Contains("[toast] 删除成功", phone.Run("answer 是"));
         Assert.DoesNotContain("测试地块", phone.Run("tap lbl_normalTemp"));

@@ -276,6 +276,7 @@ public class SfjTests : IClassFixture<AppFixture>
         phone.Run("item type_listview 1");
         phone.Run("date start_day 2024-05-01");
         screen = phone.Run("tap 查询");
+        Assert.Contains("Label \"2.5(m³)\"", screen);
         screen = phone.Run("item lv_statistic " + Index(screen, "东区滴灌"));
         Assert.StartsWith("== SFJProgramRecordPage ==", screen);
         Assert.Contains("1800(秒)", screen);

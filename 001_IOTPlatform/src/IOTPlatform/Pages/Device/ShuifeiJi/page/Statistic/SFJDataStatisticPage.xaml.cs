@@ -158,7 +158,7 @@ namespace IOTPlatform.Pages.Device.set
                     if (values != null)
                     {
                         double sum = 0;
-                        foreach (var pRecord in m_modelDataList)
+                        foreach (var pRecord in values)
                         {
                             sum += pRecord.Flow;
                         }

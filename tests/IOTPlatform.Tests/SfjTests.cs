@@ -287,7 +287,7 @@ public class SfjTests : IClassFixture<AppFixture>
     {
         using var phone = OpenMachine();
         phone.Run("tap 系统设置");
-        phone.Run("tap 触发器设置");
+        Assert.Contains("Label \"数值大于3.00\"", phone.Run("tap 触发器设置"));
         phone.Run("tap add.png");
         phone.Run("type lbl_entryName 测试触发器");
         phone.Run("tap stack_condition");

@@ -32,6 +32,7 @@ namespace StubServer
         public const string DeviceTypes = "wfDeviceTypes";
         public const string Protocols = "protocols";
         public const string Templets = "templets";
+        public const string Configs = "wfConfigs";
 
         private const string WF = "/api/mqtt/v1/water-fertilizers/{devId:long}/";
 
@@ -88,6 +89,29 @@ namespace StubServer
                 var record = store.Where(ProgramRecords, r => Of(r, devId) && Store.Id(r) == id).FirstOrDefault();
                 return record == null ? Reply.Missing("记录不存在")
                     : Reply.Entity(new JObject { ["valveStatistics"] = record["valveStatistics"] ?? new JArray() });
+            });
+
+            // 水肥机配置: one per machine, replaced by each PUT.
+            app.MapGet(WF + "wfm-config", (long devId, Store store) =>
+                Reply.Entity(store.Where(Configs, c => Of(c, devId)).FirstOrDefault() ?? new JObject()));
+            app.MapPut(WF + "wfm-config", async (long devId, HttpContext ctx, Store store) =>
+            {
+                var body = await CheckAsync(ctx, store, devId, "配置");
+                if (body is IResult refused)
+                {
+                    return refused;
+                }
+                var config = (JObject)body;
+                config["machineId"] = devId;
+                store.Lock(() =>
+                {
+                    foreach (var old in store.Where(Configs, c => Of(c, devId)))
+                    {
+                        store.Remove(Configs, Store.Id(old));
+                    }
+                    return store.Add(Configs, config);
+                });
+                return Reply.Ok();
             });
 
             // 网关下的设备, 添加设备.

@@ -352,6 +352,24 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
+    public void J24_the_PLC_point_settings_are_saved_and_shown_again()
+    {
+        using var phone = OpenMachine();
+        phone.Run("tap 系统设置");
+        phone.Run("tap PLC点位设置");
+        phone.Run("toggle CheckBox#1");
+        phone.Run("type Entry 5");
+        phone.Run("toggle CheckBox#9");
+        Assert.Contains("[toast] 修改成功", phone.Run("tap 保存"));
+        var config = ServerHost.StoreOf(m_app.Server).Where(SfjApi.Configs, c => c.Value<long>("machineId") == 14).Single();
+        Assert.True(config.Value<bool>("flowMeter") && config.Value<bool>("aChannel"));
+
+        var screen = phone.Run("tap PLC点位设置");
+        Assert.Contains("Label \"流量计\"\nCheckBox checked\nLabel \"过滤器\"\nCheckBox unchecked", screen);
+        Assert.Contains("Entry \"5\"", screen);
+    }
+
+    [Fact]
     public async Task Records_belong_to_their_machine_and_a_nameless_or_foreign_record_is_refused()
     {
         using var http = await ClientAsync();

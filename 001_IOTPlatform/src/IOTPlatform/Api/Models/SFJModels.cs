@@ -487,5 +487,77 @@ namespace IOTPlatform.Api.Models
     /// </summary>
     public class WfmConfig
     {
+        /// <summary>
+        /// 流量计
+        /// </summary>
+        public bool FlowMeter { get; set; }
+        /// <summary>
+        /// 过滤器
+        /// </summary>
+        public bool Filter { get; set; }
+        /// <summary>
+        /// 压力表
+        /// </summary>
+        public bool PressureGauge { get; set; }
+        /// <summary>
+        /// PH1
+        /// </summary>
+        public bool PH1 { get; set; }
+        /// <summary>
+        /// PH2
+        /// </summary>
+        public bool PH2 { get; set; }
+        /// <summary>
+        /// EC1
+        /// </summary>
+        public bool EC1 { get; set; }
+        /// <summary>
+        /// EC2
+        /// </summary>
+        public bool EC2 { get; set; }
+        /// <summary>
+        /// 注肥泵延时时间(分钟)
+        /// </summary>
+        public string PumpDelay { get; set; }
+        /// <summary>
+        /// 肥料桶容量(L)
+        /// </summary>
+        public string TankVolume { get; set; }
+        /// <summary>
+        /// 酸通道
+        /// </summary>
+        public bool AcidChannel { get; set; }
+        /// <summary>
+        /// A肥通道
+        /// </summary>
+        public bool AChannel { get; set; }
+        /// <summary>
+        /// B肥通道
+        /// </summary>
+        public bool BChannel { get; set; }
+        /// <summary>
+        /// C肥通道
+        /// </summary>
+        public bool CChannel { get; set; }
+        /// <summary>
+        /// D肥通道
+        /// </summary>
+        public bool DChannel { get; set; }
+        /// <summary>
+        /// E肥通道
+        /// </summary>
+        public bool EChannel { get; set; }
+        /// <summary>
+        /// F肥通道
+        /// </summary>
+        public bool FChannel { get; set; }
+        /// <summary>
+        /// G肥通道
+        /// </summary>
+        public bool GChannel { get; set; }
+        /// <summary>
+        /// H肥通道
+        /// </summary>
+        public bool HChannel { get; set; }
     }
 }

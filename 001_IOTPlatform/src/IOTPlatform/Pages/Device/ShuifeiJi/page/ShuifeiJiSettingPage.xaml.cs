@@ -51,7 +51,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.page
         /// </summary>
         private void PLCPoint_Tapped(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new PLCPointSetingPage());
+            Navigation.PushAsync(new PLCPointSetingPage(m_deviceId));
         }
     }
 }

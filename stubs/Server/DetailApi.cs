@@ -360,7 +360,7 @@ namespace StubServer
                         ["appSecret"] = (string)form["appSecret"] ?? string.Empty,
                         ["channel"] = channel,
                         ["url"] = (string)form["url"] ?? string.Empty,
-                        ["groupId"] = 1,
+                        ["groupId"] = 4,
                         ["companyId"] = user?["companyId"],
                         ["protocol"] = "EZVIZ",
                         ["offAlm"] = false,

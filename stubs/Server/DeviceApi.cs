@@ -156,6 +156,6 @@ namespace StubServer
             return types;
         }
 
-        private static long Order(JObject o) => (o.Value<long?>("orderNo") ?? 0) * 100000 + Store.Id(o);
+        internal static long Order(JObject o) => (o.Value<long?>("orderNo") ?? 0) * 100000 + Store.Id(o);
     }
 }

@@ -85,7 +85,7 @@ namespace StubServer
                 }
                 var groups = store.All(Store.DeviceGroups);
                 var group = groups.FirstOrDefault(g => g.Value<string>("groupPath") == groupPath)
-                    ?? groups.Where(g => g.Value<long>("parentId") == 0).OrderBy(Store.Id).First();
+                    ?? groups.Where(g => g.Value<long>("parentId") == 0).OrderBy(DeviceApi.Order).First();
                 var parent = parentId == 0 ? null : store.Get(Store.Devices, parentId);
                 return store.Add(Store.Devices, new JObject
                 {

@@ -369,7 +369,7 @@ namespace StubServer
                 {
                     return Reply.Fail(1, "编码已存在");
                 }
-                led["groupPath"] = store.All(Store.DeviceGroups).OrderBy(Store.Id).FirstOrDefault()?.Value<string>("groupPath") ?? "/";
+                led["groupPath"] = store.All(Store.DeviceGroups).OrderBy(DeviceApi.Order).FirstOrDefault()?.Value<string>("groupPath") ?? "/";
                 led["brightness"] = 8;
                 led["status"] = 1;
                 led["offAlm"] = false;

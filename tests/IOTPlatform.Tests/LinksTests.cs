@@ -240,7 +240,7 @@ public class LinksTests : IClassFixture<AppFixture>
         Assert.Equal(0, (await JsonAsync(http.PostAsync("api/v1/leds", Form(led))))["status"]);
         Assert.Equal("编码已存在", (await JsonAsync(http.PostAsync("api/v1/leds", Form(led))))["msg"]);
         long id = Store.Id(Store.All(LinkApi.Leds).Single(l => l.Value<string>("comCode") == "86000000099"));
-        var page = await JsonAsync(http.GetAsync("api/v1/leds/page?pageindex=1&pagesize=100&where=" + Uri.EscapeDataString("grouppath like'/1/%'")));
+        var page = await JsonAsync(http.GetAsync("api/v1/leds/page?pageindex=1&pagesize=100&where=" + Uri.EscapeDataString("grouppath like'/4/%'")));
         Assert.Contains(page["result"], l => l.Value<long>("id") == id);
 
         StringContent Point(long pointId) => new($"{{\"name\":\"温度\",\"pointId\":{pointId}}}", System.Text.Encoding.UTF8, "application/json");

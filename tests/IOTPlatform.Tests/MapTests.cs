@@ -63,8 +63,6 @@ public class MapTests : IClassFixture<AppFixture>
         phone.Run("type lblcrop 玉米");
         phone.Run("type lblarea 8");
         phone.Run("type lblsoilType 黏土");
-        phone.Run("type group_entry");
-        phone.Run("tap 露天果园");
         screen = phone.Run("tap 保存");
         Assert.Contains("[toast] 参数无效", screen);
         Assert.StartsWith("== AddLandsInfoPage ==", screen);
@@ -74,7 +72,7 @@ public class MapTests : IClassFixture<AppFixture>
         Assert.Contains("[toast] 添加成功", screen);
         Assert.Contains("[marker] 玉米试验田 (", screen);
         var land = Store.All(MapApi.Lands).Single(l => l.Value<string>("name") == "玉米试验田");
-        Assert.Equal(3, land.Value<long>("groupId"));
+        Assert.Equal(4, land.Value<long>("groupId"));
         Assert.Equal("[[116.41,39.906],[116.411,39.906],[116.411,39.9068]]", land.Value<string>("region"));
     }
 

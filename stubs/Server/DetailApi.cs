@@ -131,7 +131,7 @@ namespace StubServer
 
         private static void MapAlarms(IEndpointRouteBuilder app)
         {
-            // PageResult<HistAlarm>, newest first: alarms from startDate (included) to endDate (excluded); "key" in name/content/device.
+            // PageResult<HistAlarm>, newest first: alarms from startDate to endDate (both days included); "key" in name/content/device.
             app.MapGet("/api/v1/alarms/hist/page", (HttpContext ctx, Store store) =>
             {
                 var q = ctx.Request.Query;
@@ -140,7 +140,7 @@ namespace StubServer
                     return Reply.BadRequest("参数无效: startDate/endDate");
                 }
                 string key = q["key"];
-                var alarms = store.Where(Alarms, a => InRange(a.Value<string>("alarmTime"), start, end)
+                var alarms = store.Where(Alarms, a => InRange(a.Value<string>("alarmTime"), start, end.AddDays(1))
                         && (string.IsNullOrEmpty(key) || new[] { "name", "content", "deviceName", "alarmContent" }
                             .Any(f => (a.Value<string>(f) ?? string.Empty).Contains(key))))
                     .OrderByDescending(a => a.Value<string>("alarmTime"));

@@ -68,15 +68,20 @@ public class MessageTests : IClassFixture<AppFixture>
     [Fact]
     public void Alarm_history_is_searched_by_date_and_refuses_a_start_after_the_end()
     {
+        string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+        Store.Add(DetailApi.Alarms, new JObject
+        {
+            ["name"] = "风速", ["deviceId"] = 12, ["deviceName"] = "温室环境采集器", ["alarmTime"] = now, ["content"] = "风速过大", ["status"] = 1, ["ackTime"] = now,
+        });
         using var phone = Alarms();
-        Assert.Contains("Label lbl_nodata \"暂无数据\"", phone.Run("tap 历史"));
+        Assert.Contains("风速过大", phone.Run("tap 历史"));
         phone.Run("date dpStartDate 2024-04-27");
         var screen = phone.Run("tap btnSave");
         Assert.Contains("空气温度过高 27.9℃", screen);
         Assert.Contains("土壤湿度过低 18.5%", screen);
 
         phone.Run("date dpStartDate 2024-04-29");
-        phone.Run("date dpEndDate 2024-05-01");
+        phone.Run("date dpEndDate 2024-04-30");
         screen = phone.Run("tap btnSave");
         Assert.Contains("ListView lvwAlarms (1 items)", screen);
         Assert.Contains("已开风机", screen);

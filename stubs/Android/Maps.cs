@@ -277,7 +277,15 @@ namespace Com.Amap.Api.Maps.Model
         public object Object { get; set; }
         public bool IsInfoWindowShown { get; private set; }
 
-        public void ShowInfoWindow() => IsInfoWindowShown = true;
+        /// <summary>The window the map's info window adapter made for the marker when it was shown.</summary>
+        public Android.Views.View InfoWindow { get; private set; }
+
+        public void ShowInfoWindow()
+        {
+            if (IsInfoWindowShown) return;
+            IsInfoWindowShown = true;
+            InfoWindow = m_map.InfoWindowAdapter?.GetInfoWindow(this);
+        }
         public void HideInfoWindow() => IsInfoWindowShown = false;
         public void Remove() => m_map.Remove(this);
     }

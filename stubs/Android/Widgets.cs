@@ -224,6 +224,9 @@ namespace Android.Views
             return m_onClick != null;
         }
 
+        /// <summary>The user taps the first of the views looked up in this one that listens for clicks.</summary>
+        public bool PerformChildClick() => m_byId.Values.FirstOrDefault(v => v.m_onClick != null)?.PerformClick() == true;
+
         public int Width { get; private set; }
         public int Height { get; private set; }
         public bool Enabled { get; set; } = true;

@@ -240,6 +240,17 @@ namespace StubDevice
                 item.Activate();
                 return null;
             }
+            // a map's marker by its title: a device's opens its info window, whose first button a second tap taps;
+            // a land's name (the marker at its middle, which carries nothing) taps the map there, inside the land
+            foreach (var map in Screen.Maps())
+            {
+                var marker = map.Markers.FirstOrDefault(m => m.Visible && m.Title == name);
+                if (marker == null) continue;
+                if (marker.Object == null) map.SendMapClick(marker.Position);
+                else if (marker.IsInfoWindowShown) marker.InfoWindow?.PerformChildClick();
+                else map.SendMarkerClick(marker);
+                return null;
+            }
             var element = Find(name);
             if (element == null)
                 return "not on the screen: " + name;

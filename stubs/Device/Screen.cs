@@ -30,6 +30,11 @@ namespace StubDevice
             return page == null ? Enumerable.Empty<Element>() : Walk(page).Skip(1);
         }
 
+        /// <summary>The maps drawn natively on the page on screen.</summary>
+        public static IEnumerable<Com.Amap.Api.Maps.AMap> Maps() => Visible().OfType<VisualElement>()
+            .Select(v => Xamarin.Forms.Platform.Android.Platform.GetRenderer(v)?.View).OfType<Android.Views.ViewGroup>()
+            .SelectMany(n => n.Children.OfType<Com.Amap.Api.Maps.TextureMapView>()).Select(m => m.Map);
+
         static IEnumerable<Element> Walk(Element e)
         {
             if (e is VisualElement v && !v.IsVisible)

@@ -29,6 +29,12 @@ public class MapTests : IClassFixture<AppFixture>
         screen = phone.Run("tap 设备类型");
         Assert.Contains("ListView dev_pop_devtype (6 items)", screen);
         Assert.Contains("[marker] 温室环境采集器", phone.Run("tap 传感器"));
+
+        Assert.Contains("[marker] 温室开关控制器 (39.90460,116.40810) [info]", phone.Run("tap 温室开关控制器"));
+        Assert.Contains("Label lblTitle \"温室开关控制器\"", phone.Run("tap 温室开关控制器"));
+        phone.Run("back");
+        phone.Run("tap 果园北区");
+        Assert.StartsWith("== LandsInfoPage ==", phone.Run("tap 地块信息"));
     }
 
     [Fact]

@@ -293,10 +293,15 @@ namespace Xamarin.Forms
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
 
+        // one focused element a phone (its UI thread): focusing another unfocuses it
+        [ThreadStatic] static VisualElement s_focused;
+
         public bool Focus()
         {
             if (IsFocused) return true;
             if (!IsEnabled || !IsVisible) return false;
+            s_focused?.Unfocus();
+            s_focused = this;
             SetValue(IsFocusedProperty, true);
             Focused?.Invoke(this, new FocusEventArgs(this, true));
             return true;

@@ -109,6 +109,7 @@ public class LinksTests : IClassFixture<AppFixture>
         Assert.Contains("水肥触摸屏PLC", phone.Show());
         phone.Run("item lv_trigger 0");
         Assert.Contains("[toast] 请输入有效数字", Popup(phone, "abc"));
+        Assert.Contains("[toast] 请输入有效数字", Popup(phone, "-"));
         phone.Run("tap sw_jiaoban");
         Assert.Equal("1", Store.Get(Store.Points, 5023).Value<string>("value"));
         // the PLC reports its new state a moment later

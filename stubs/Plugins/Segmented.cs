@@ -25,7 +25,7 @@ namespace Plugin.Segmented.Control
     public class SegmentedControl : Picker
     {
         readonly ObservableCollection<SegmentedControlOption> _children = new ObservableCollection<SegmentedControlOption>();
-        int _selected = -1;
+        int _selected = 0;
 
         public SegmentedControl()
         {
@@ -44,6 +44,17 @@ namespace Plugin.Segmented.Control
         }
 
         public IList<SegmentedControlOption> Children => _children;
+
+        /// <summary>The segments made from a list; the selected segment stays chosen.</summary>
+        public new System.Collections.IList ItemsSource
+        {
+            get => base.ItemsSource;
+            set
+            {
+                base.ItemsSource = value;
+                SelectedSegment = _selected;
+            }
+        }
 
         public int SelectedSegment
         {

@@ -137,7 +137,7 @@ public class SfjTests : IClassFixture<AppFixture>
         phone.Run("tap 程序设置");
         phone.Run("pick SegmentedControl 1");
         phone.Run("tap add.png");
-        phone.Run("tap 普通程序");
+        Assert.Contains("Picker SegmentedControl \"按周\"", phone.Run("tap 普通程序"));
         phone.Run("type entry_name 测试滴灌");
         phone.Run("tap 添加时间");
         phone.Run("tap 确定");

@@ -120,5 +120,11 @@ public class HomeTests : IClassFixture<AppFixture>
         Assert.Contains("CollectionView land_regions (2 items)", screen);
         screen = phone.Run("item sub_region 0");
         Assert.Contains("温室开关控制器", screen);
+
+        phone.Run("back");
+        phone.Run("tab 我的");
+        phone.Run("tap 关于我们");
+        phone.Run("toggle swHomeModel");
+        Assert.StartsWith("== 登录界面 ==", phone.Run("answer 确定"));
     }
 }

@@ -9,6 +9,7 @@ namespace IOTPlatform.Pages
             NavigationPage.SetHasNavigationBar(this, false);
             Children.Add(new HomeRegionPage());
             Children.Add(new MessagePage());
+            Children.Add(new UserPage());
         }
     }
 }

@@ -35,6 +35,13 @@ public class HomeTests : IClassFixture<AppFixture>
         Assert.Contains("温室环境采集器", screen);
         Assert.Contains("果园土壤采集器", screen);
         Assert.DoesNotContain("温室开关控制器", screen);
+
+        phone.Run("back");
+        phone.Run("tab 我的");
+        phone.Run("tap 设备类型");
+        screen = phone.Run("item lvwDevices 2");
+        Assert.Contains("一号温室光照", screen);
+        Assert.DoesNotContain("气象站", screen);
     }
 
     [Fact]

@@ -90,7 +90,7 @@ namespace IOTPlatform.Pages.Device
             DeviceTypeList item = e.SelectedItem as DeviceTypeList;
             if (item != null)
             {
-                Navigation.PushAsync(new DevicesPage(item.DeviceNumber,true));
+                Navigation.PushAsync(new DevicesPage(item.Id,true));
             }
             lvwDevices.SelectedItem = null;
         }

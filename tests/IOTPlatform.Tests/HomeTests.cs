@@ -60,6 +60,10 @@ public class HomeTests : IClassFixture<AppFixture>
     public void Switching_a_point_changes_it_and_the_push_updates_the_page()
     {
         using var phone = m_app.LoggedIn();
+        phone.Run("tap 设备");
+        Assert.Contains("Label lblTitle \"果园土壤采集器\"", phone.Run("item lvwDevices 3"));
+        phone.Run("back");
+        phone.Run("back");
         phone.Run("tap 搜索");
         phone.Run("type entContent 温室开关");
         var screen = phone.Run("item lvwDevices 0");

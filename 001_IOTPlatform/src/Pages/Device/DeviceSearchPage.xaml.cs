@@ -139,6 +139,9 @@ namespace IOTPlatform.Pages
                 IOTPlatform.DataLogic.CommonCache.GetInstance().DeviceId = item.Id;
                 IOTPlatform.DataLogic.CommonCache.GetInstance().DeviceName = item.Name;
                 IOTPlatform.DataLogic.CommonCache.GetInstance().DeviceCode = item.ComCode;
+                IOTPlatform.DataLogic.CommonCache.GetInstance().VideoId = item.VideoId;
+                IOTPlatform.DataLogic.CommonCache.GetInstance().Offline = !item.IsOnline;
+                IOTPlatform.DataLogic.CommonCache.GetInstance().TypeId = item.TypeId;
                 //移动到设备详情页
                 JumpPageByDeviceType(item);
             }

@@ -36,7 +36,7 @@ public class TypeTests : IClassFixture<AppFixture>
 
 
     [Fact]
-    public void A_two_way_controller_switches_a_point_and_refuses_an_offline_device()
+    public void A_two_way_controller_and_a_valve_controller_switch_a_point_and_an_offline_device_is_refused()
     {
         var store = ServerHost.StoreOf(m_app.Server);
         using var phone = m_app.LoggedIn();
@@ -53,6 +53,14 @@ public class TypeTests : IClassFixture<AppFixture>
         screen = phone.Run("tap lvwPoints[1] Switch");
         Assert.Contains("[alert]  | 设备离线，禁止操作 | 确定", screen);
         Assert.Equal("0", store.Get(Store.Points, 60701).Value<string>("value"));
+
+        phone.Run("answer 确定");
+        phone.Run("back");
+        OpenType(phone, "kzl_type", "阀门控制器");
+        phone.Run("tap lvwPoints[0] Switch");
+        Assert.Equal("1", store.Get(Store.Points, 62401).Value<string>("value"));
+        screen = WaitFor(phone, s => Item(s, 0).Contains("Switch on") && !s.Contains("ActivityIndicator running"));
+        Assert.Contains("Switch on", Item(screen, 0));
     }
 
     [Fact]

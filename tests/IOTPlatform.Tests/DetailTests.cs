@@ -40,6 +40,7 @@ public class DetailTests : IClassFixture<AppFixture>
     public void Point_history_over_two_date_ranges_and_a_range_over_a_month_is_refused()
     {
         using var phone = SensorPage();
+        Assert.StartsWith("== 实时数据 ==", phone.Run("tap 空气温度"));
         Assert.StartsWith("== HistoricalDataPage ==", phone.Run("item lvwPoints 0"));
 
         Assert.Contains("[toast] 历史数据查询不超过1个月", phone.Run("date dpStartDate 2024-04-30"));

@@ -122,6 +122,9 @@ public class ByTypeTests : IClassFixture<AppFixture>
         Assert.Equal("1", Value(70903));
         screen = WaitFor(phone, s => Block(s, "Grid sw_zz_1").Contains("Switch on"));
         Assert.Contains("Switch on", Block(screen, "Grid sw_zz_1"));
+        phone.Run("tap sw_zz_2");
+        Assert.Equal("1", Value(70906));
+        WaitFor(phone, s => Block(s, "Grid sw_zz_2").Contains("Switch on"));
 
         phone.Run("back");
         phone.Run("back");
@@ -140,6 +143,18 @@ public class ByTypeTests : IClassFixture<AppFixture>
         Assert.Equal("1", Value(71110));
         screen = WaitFor(phone, s => Block(s, "Label \"补水阀\"", 2).Contains("Switch on"));
         Assert.Contains("Switch on", Block(screen, "Label \"补水阀\"", 2));
+
+        phone.Run("back");
+        phone.Run("back");
+        screen = Open(phone, "光控动水");
+        Assert.Contains("Label \"故障\"", screen);
+        Assert.Contains("Label \"旁路阀\"", screen);
+
+        phone.Run("back");
+        phone.Run("back");
+        Assert.Contains("Label \"3号面被关\"", Open(phone, "汇邦温室大棚二"));
+        phone.Run("tap sw_fz_3");
+        Assert.Equal("1", Value(71010));
     }
 
     [Fact]

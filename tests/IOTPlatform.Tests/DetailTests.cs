@@ -51,6 +51,18 @@ public class DetailTests : IClassFixture<AppFixture>
         screen = phone.Run("date dpStartDate 2024-05-02");
         Assert.Contains("ListView lvwData (0 items)", screen);
         Assert.Contains("没有数据!", screen);
+
+        phone.Run("back");
+        phone.Run("back");
+        phone.Run("back");
+        phone.Run("tap 搜索");
+        phone.Run("type entContent 连栋温室");
+        phone.Run("item lvwDevices 0");
+        Assert.StartsWith("== 2层湿度 ==", phone.Run("item lvwPoints 1"));
+        screen = phone.Run("date dpStartDate 2024-04-29");
+        Assert.Contains("1层湿度 3个数据 57~62.5", screen);
+        Assert.Contains("6层温度 3个数据 23.2~26.5", screen);
+        Assert.Contains("ListView lvwData (3 items)", phone.Run("tap ShowHumidity"));
     }
 
     [Fact]

@@ -10,6 +10,7 @@ namespace IOTPlatform.Model
         private int m_power;
         private int m_signal;
         private bool? m_isOnline;
+        private string m_updateTime;
 
         public int Id { get; set; }
         public string Name { get; set; }
@@ -18,6 +19,20 @@ namespace IOTPlatform.Model
         public string DevImage { get; set; }
         public int VideoId { get; set; }
         public int OrderNo { get; set; }
+        public string DeviceType { get; set; }
+        public int SignalType { get; set; }
+
+        /// <summary>
+        /// 首个测点(定时选中的点位)
+        /// </summary>
+        public int PointId { get; set; }
+        public string PointName { get; set; }
+        public string Unit { get; set; }
+        public string UpdateTime
+        {
+            get { return m_updateTime; }
+            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
+        }
 
         /// <summary>
         /// 离线报警：true 表示设备离线

@@ -8,18 +8,12 @@ namespace IOTPlatform.Model
     {
         private bool m_booleanValue;
         private string m_value;
-        private string m_updateTime;
         private string m_value2;
         private bool m_isSwitch;
         private bool m_switching1;
         private bool m_switching2;
         private bool m_switching3;
 
-        public string DeviceType { get; set; }
-        public int SignalType { get; set; }
-        public int PointId { get; set; }
-        public string PointName { get; set; }
-        public string Unit { get; set; }
         public bool BooleanValue
         {
             get { return m_booleanValue; }
@@ -37,11 +31,6 @@ namespace IOTPlatform.Model
                 }
                 OnPropertyChanged(nameof(Value), nameof(FullValue), nameof(BooleanValue));
             }
-        }
-        public string UpdateTime
-        {
-            get { return m_updateTime; }
-            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
         }
         public int PointIdTwo { get; set; }
         public int TwoPointId { get; set; }

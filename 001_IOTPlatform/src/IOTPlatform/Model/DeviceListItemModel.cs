@@ -9,7 +9,6 @@ namespace IOTPlatform.Model
     public class DeviceListItemModel : BaseDeviceList
     {
         public string ComCode { get; set; }
-        public string DeviceType { get; set; }
         public int TypeId { get; set; }
         public int TempletId { get; set; }
         public string Protocol { get; set; }
@@ -17,12 +16,6 @@ namespace IOTPlatform.Model
         public string LastDate { get; set; }
         public bool IsVisible { get; set; }
         public string LinkUrl { get; set; }
-
-        /// <summary>
-        /// 定时选中的点位
-        /// </summary>
-        public int PointId { get; set; }
-        public string PointName { get; set; }
         public List<PostPoints> CheckPoints { get; set; }
     }
 }

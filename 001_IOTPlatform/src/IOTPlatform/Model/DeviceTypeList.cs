@@ -8,22 +8,16 @@ namespace IOTPlatform.Model
     {
         private bool m_booleanValue;
         private string m_value;
-        private string m_updateTime;
         private bool m_isSwitch;
         private bool m_switching1;
         private bool m_switching2;
         private bool m_switching3;
 
-        public string DeviceType { get; set; }
         public int DeviceNumber { get; set; }
-        public int SignalType { get; set; }
         public int RwMode { get; set; }
-        public int PointId { get; set; }
         public int PointIdTwo { get; set; }
         public int TwoPointId { get; set; }
         public int ThreePointId { get; set; }
-        public string PointName { get; set; }
-        public string Unit { get; set; }
         public bool BooleanValue
         {
             get { return m_booleanValue; }
@@ -44,11 +38,6 @@ namespace IOTPlatform.Model
         }
         public bool BooleanValueTwo { get; set; }
         public bool BooleanValueThree { get; set; }
-        public string UpdateTime
-        {
-            get { return m_updateTime; }
-            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
-        }
         public bool IsSwitch
         {
             get { return m_isSwitch; }

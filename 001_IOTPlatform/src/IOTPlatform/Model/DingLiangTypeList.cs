@@ -8,7 +8,6 @@ namespace IOTPlatform.Model
     {
         private bool m_booleanValue;
         private string m_value;
-        private string m_updateTime;
         private string m_value2;
         private string m_value3;
         private string m_param1;
@@ -16,11 +15,6 @@ namespace IOTPlatform.Model
         private string m_param3;
         private bool m_switchDianCi;
 
-        public string DeviceType { get; set; }
-        public int SignalType { get; set; }
-        public int PointId { get; set; }
-        public string PointName { get; set; }
-        public string Unit { get; set; }
         public bool BooleanValue
         {
             get { return m_booleanValue; }
@@ -38,11 +32,6 @@ namespace IOTPlatform.Model
                 }
                 OnPropertyChanged(nameof(Value), nameof(BooleanValue));
             }
-        }
-        public string UpdateTime
-        {
-            get { return m_updateTime; }
-            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
         }
         public int TwoPointId { get; set; }
         public string PointName2 { get; set; }

@@ -18,11 +18,7 @@ namespace IOTPlatform.Model
         private string m_value10;
         private string m_value11;
         private string m_value12;
-        private string m_updateTime;
 
-        public string DeviceType { get; set; }
-        public int SignalType { get; set; }
-        public int PointId { get; set; }
         public int PointIdTwo { get; set; }
         public int PointIdThree { get; set; }
         public int PointIdFour { get; set; }
@@ -35,13 +31,11 @@ namespace IOTPlatform.Model
         public int PointId10 { get; set; }
         public int PointId11 { get; set; }
         public int PointId12 { get; set; }
-        public string PointName { get; set; }
         public string PointName2 { get; set; }
         public string PointName3 { get; set; }
         public string PointName4 { get; set; }
         public string PointName5 { get; set; }
         public string PointName6 { get; set; }
-        public string Unit { get; set; }
         public string Unit2 { get; set; }
         public string Unit3 { get; set; }
         public string Unit4 { get; set; }
@@ -104,11 +98,6 @@ namespace IOTPlatform.Model
         {
             get { return m_value12; }
             set { m_value12 = value; OnPropertyChanged(nameof(Value12), nameof(FullValueSixData)); }
-        }
-        public string UpdateTime
-        {
-            get { return m_updateTime; }
-            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
         }
         public string FullValue3 => Value + Unit + " / " + Value2 + Unit2;
         public string FullValueTwoData => Value3 + Unit + " / " + Value4 + Unit2;

@@ -8,13 +8,7 @@ namespace IOTPlatform.Model
     {
         private string m_value;
         private string m_value2;
-        private string m_updateTime;
 
-        public string DeviceType { get; set; }
-        public int SignalType { get; set; }
-        public int PointId { get; set; }
-        public string PointName { get; set; }
-        public string Unit { get; set; }
         public string Value
         {
             get { return m_value; }
@@ -27,11 +21,6 @@ namespace IOTPlatform.Model
         {
             get { return m_value2; }
             set { m_value2 = value; OnPropertyChanged(nameof(Value2), nameof(FullValue2)); }
-        }
-        public string UpdateTime
-        {
-            get { return m_updateTime; }
-            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
         }
         public string FullValue => Value + Unit;
         public string FullValue2 => Value2 + Unit2;

@@ -8,7 +8,6 @@ namespace IOTPlatform.Model
     {
         private bool m_booleanValue;
         private string m_value;
-        private string m_updateTime;
         private bool m_booleanValueTwo;
         private string m_value2;
         private string m_twoUpdateTime;
@@ -19,11 +18,6 @@ namespace IOTPlatform.Model
         private bool m_switching2;
         private bool m_switching3;
 
-        public string DeviceType { get; set; }
-        public int SignalType { get; set; }
-        public int PointId { get; set; }
-        public string PointName { get; set; }
-        public string Unit { get; set; }
         public bool BooleanValue
         {
             get { return m_booleanValue; }
@@ -41,11 +35,6 @@ namespace IOTPlatform.Model
                 }
                 OnPropertyChanged(nameof(Value), nameof(BooleanValue));
             }
-        }
-        public string UpdateTime
-        {
-            get { return m_updateTime; }
-            set { m_updateTime = value; OnPropertyChanged(nameof(UpdateTime)); }
         }
         public int PointIdTwo { get; set; }
         public int TwoPointId { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for MPAndroidChart (MikePhil.Charting) and the Java date/number formats BarChartRenderer calls: the bar
-// chart keeps the bars it was given and its axes' formatters (the phone prints one line a bar, through those formatters).
+// chart keeps the bars it was given and its axes' formatters (the phone prints one line a bar, through those formatters,
+// after a legend line naming the data sets when they have names).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,18 +45,21 @@ namespace MikePhil.Charting.Charts
         /// <summary>One line a bar: its time and value through the axes' formatters, else the no-data text.</summary>
         public IEnumerable<string> Describe()
         {
-            var bars = BarData?.DataSets.SelectMany(s => s.Entries).ToList();
-            if (bars == null || bars.Count == 0)
+            var sets = BarData?.DataSets.Where(s => s.Entries.Count > 0).ToList();
+            if (sets == null || sets.Count == 0)
             {
                 yield return "[chart] " + NoDataText;
                 yield break;
             }
-            foreach (var bar in bars)
-            {
-                string x = XAxis.ValueFormatter?.GetFormattedValue(bar.GetX(), XAxis) ?? bar.GetX().ToString(CultureInfo.InvariantCulture);
-                string y = AxisLeft.ValueFormatter?.GetFormattedValue(bar.GetY(), AxisLeft) ?? bar.GetY().ToString(CultureInfo.InvariantCulture);
-                yield return $"[bar] {x} {y}";
-            }
+            if (Legend.Enabled && sets.Any(s => s.Label != ""))
+                yield return "[legend] " + string.Join(" ", sets.Select(s => s.Label));
+            foreach (var set in sets)
+                foreach (var bar in set.Entries)
+                {
+                    string x = XAxis.ValueFormatter?.GetFormattedValue(bar.GetX(), XAxis) ?? bar.GetX().ToString(CultureInfo.InvariantCulture);
+                    string y = AxisLeft.ValueFormatter?.GetFormattedValue(bar.GetY(), AxisLeft) ?? bar.GetY().ToString(CultureInfo.InvariantCulture);
+                    yield return set.Label == "" ? $"[bar] {x} {y}" : $"[bar] {set.Label} {x} {y}";
+                }
         }
     }
 }
@@ -167,9 +171,12 @@ namespace MikePhil.Charting.Data
         public BarDataSet(IList<BarEntry> entries, string label)
         {
             Entries = entries.ToList();
+            Label = label;
         }
 
         public IReadOnlyList<BarEntry> Entries { get; }
+        /// <summary>The set's name, shown in the legend.</summary>
+        public string Label { get; }
         public int HighLightColor { get; set; }
         public int ValueTextColor { get; set; }
         public float ValueTextSize { get; set; }

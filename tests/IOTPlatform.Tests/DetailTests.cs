@@ -59,10 +59,16 @@ public class DetailTests : IClassFixture<AppFixture>
         phone.Run("type entContent 连栋温室");
         phone.Run("item lvwDevices 0");
         Assert.StartsWith("== 2层湿度 ==", phone.Run("item lvwPoints 1"));
-        screen = phone.Run("date dpStartDate 2024-04-29");
-        Assert.Contains("1层湿度 3个数据 57~62.5", screen);
-        Assert.Contains("6层温度 3个数据 23.2~26.5", screen);
+        phone.Run("date dpStartDate 2024-04-29");
+        screen = phone.Run("date dpEndDate 2024-05-01");
+        Assert.Contains("[legend] 1层湿度 2层湿度 3层湿度 4层湿度 5层湿度 6层湿度", screen);
+        Assert.Contains("[legend] 1层温度 2层温度 3层温度 4层温度 5层温度 6层温度", screen);
+        Assert.Contains("[bar] 1层湿度 2024-04-29 08:00:00 57.00", screen);
+        Assert.Contains("[bar] 6层温度 2024-05-01 08:00:00 25.00", screen);
+        Assert.Equal(36, screen.Split('\n').Count(l => l.TrimStart().StartsWith("[bar] ")));
         Assert.Contains("ListView lvwData (3 items)", phone.Run("tap ShowHumidity"));
+        phone.Run("back");
+        Assert.Contains("ListView lvwData (3 items)", phone.Run("tap ShowTemperature"));
     }
 
     [Fact]

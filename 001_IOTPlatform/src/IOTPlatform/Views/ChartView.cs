@@ -12,6 +12,8 @@ namespace zaldeVia.Views
     {
         public static readonly BindableProperty IsSingleLineUpdateDatasProperty =
             BindableProperty.Create(nameof(IsSingleLineUpdateDatas), typeof(bool), typeof(ChartView), false);
+        public static readonly BindableProperty IsMoreLinesUpdateDatasProperty =
+            BindableProperty.Create(nameof(IsMoreLinesUpdateDatas), typeof(bool), typeof(ChartView), false);
 
         private readonly Label m_summary = new Label { Text = "没有数据!", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
@@ -27,6 +29,15 @@ namespace zaldeVia.Views
         {
             get => (bool)GetValue(IsSingleLineUpdateDatasProperty);
             set => SetValue(IsSingleLineUpdateDatasProperty, value);
+        }
+
+        /// <summary>
+        /// 多条曲线数据更新标志（每次更新翻转一次）
+        /// </summary>
+        public bool IsMoreLinesUpdateDatas
+        {
+            get => (bool)GetValue(IsMoreLinesUpdateDatasProperty);
+            set => SetValue(IsMoreLinesUpdateDatasProperty, value);
         }
 
         /// <summary>
@@ -61,6 +72,7 @@ namespace zaldeVia.Views
             LineNames = names ?? new List<string>();
             var texts = Lines.Select((line, i) => (i < LineNames.Count ? LineNames[i] + " " : "") + Summary(line)).ToList();
             m_summary.Text = texts.Count == 0 ? "没有数据!" : string.Join("；", texts);
+            IsMoreLinesUpdateDatas = !IsMoreLinesUpdateDatas;
         }
 
         private static string Summary(List<DataValue> datas)

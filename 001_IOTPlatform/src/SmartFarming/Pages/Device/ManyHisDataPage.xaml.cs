@@ -127,7 +127,8 @@ namespace IOTPlatform.Pages.Device
                     try
                     {
                         var Result = await ApiClient.GetInstance().GetPointData6Async(dpStartDate.Date.ToString("yyyy-MM-dd"), dpEndDate.Date.AddDays(1).ToString("yyyy-MM-dd"), point_ids);
-                        RequstTemperature(dpStartDate.Date.ToString("yyyy-MM-dd"), dpEndDate.Date.ToString("yyyy-MM-dd"), t_ids);
+                        RequstTemperature(dpStartDate.Date.ToString("yyyy-MM-dd"), dpEndDate.Date.AddDays(1).ToString("yyyy-MM-dd"), t_ids);
+                        m_bottomList.Clear();
                         if (Result.Status == 0 && Result.Result != null && Result.Result.Length != 0)
                         {
                             List<DataValue>[] ylist = new List<DataValue>[6];
@@ -183,6 +184,7 @@ namespace IOTPlatform.Pages.Device
         private async void RequstTemperature(string start, string end, int[] ids)
         {
             var Result = await ApiClient.GetInstance().GetPointData6Async(start, end, ids);
+            m_bottomWenDuList.Clear();
 
             if (Result.Status == 0 && Result.Result != null && Result.Result.Length != 0)
             {

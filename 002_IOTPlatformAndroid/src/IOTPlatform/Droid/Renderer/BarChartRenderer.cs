@@ -11,6 +11,7 @@ using MikePhil.Charting.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using zaldeVia.Views;
@@ -124,6 +125,10 @@ namespace IOTPlatform.Droid.Renderer
             {
                 SingleLineRefreshChart();
             }
+            else if (e.PropertyName == ChartView.IsMoreLinesUpdateDatasProperty.PropertyName)
+            {
+                MoreLinesRefreshChart();
+            }
         }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
@@ -141,6 +146,14 @@ namespace IOTPlatform.Droid.Renderer
             m_barChart.Clear();
             SetEmptyLineData();
             ChartSingleLine(m_view.Data);
+        }
+
+        //刷新多条曲线的柱状图表
+        public void MoreLinesRefreshChart()
+        {
+            m_barChart.Clear();
+            SetEmptyLineData();
+            ChartMoreLines(m_view.Lines, m_view.LineNames);
         }
 
         //设置空的缺省数据
@@ -336,6 +349,65 @@ namespace IOTPlatform.Droid.Renderer
 
         }
 
+        //图表显示多个数据项数据，每项一个数据集，图例为各项名称
+        public void ChartMoreLines(List<DataValue>[] lines, List<string> names)
+        {
+            List<DataValue> datas = lines.SelectMany(line => line).ToList();
+            if (datas.Count == 0) return;
+
+            //根据时间排序
+            datas.Sort(delegate (DataValue x, DataValue y)
+            {
+                return x.Time.CompareTo(y.Time);
+            });
+            m_xList = datas.Select(item_ => item_.Time).ToArray();
+            m_minX = 0;
+            long startTime = Utils.dateFormat.Parse(datas[0].Time).Time;
+            m_maxX = Math.Abs(Utils.dateFormat.Parse(datas[(datas.Count - 1)].Time).Time - startTime) / (float)m_timeDegree;
+            m_maxY = datas.Max(item_ => item_.Value);
+            m_minY = datas.Min(item_ => item_.Value);
+            if (m_maxY == m_minY)
+            {
+                m_minY = 0;
+            }
+            float offset = (float)(0.2 * (m_maxY - m_minY) / m_yLabelCount);
+            m_maxY += offset;
+            m_minY -= offset;
+
+            string[] colors = { ChartLine_color, ChartLine2_color, ChartLine3_color, ChartLine4_color, ChartLine5_color, ChartLine6_color };
+            List<BarDataSet> dataSets = new List<BarDataSet>();
+            for (int i = 0; i < lines.Length; i++)
+            {
+                List<BarEntry> entries = new List<BarEntry>();
+                foreach (DataValue item_ in lines[i])
+                {
+                    float timeDiff = Math.Abs(startTime - Utils.dateFormat.Parse(item_.Time).Time) / (float)m_timeDegree;
+                    entries.Add(new BarEntry(timeDiff, item_.Value));
+                }
+                BarDataSet barDataSet = new BarDataSet(entries, i < names.Count ? names[i] : string.Empty);
+                InitSingleLineDataSet(barDataSet, Color.ParseColor(colors[i % colors.Length]));
+                dataSets.Add(barDataSet);
+            }
+
+            BarData data = new BarData(dataSets.ToArray());
+            data.SetDrawValues(false);
+
+            m_barChart.Marker = new CustomChartMarker(Context, Resource.Layout.mpchart_markerview) { StartDateStr = datas[0].Time };
+            m_barChart.Data = data;
+            m_barChart.SetVisibleXRangeMinimum(0);
+            m_barChart.SetVisibleXRangeMaximum(m_maxX);
+            m_barChart.Invalidate();
+
+            //设置X轴
+            SetXAxis(m_maxX, m_minX, Math.Min(m_xLabelCount, m_xList.Length), lines.Length);
+            SetYAxis(m_maxY, m_minY, m_yLabelCount);
+
+            if ((m_minY == 0f) && (m_maxY == 0f))
+            {
+                m_leftYAxis.AxisMinimum = -1;
+                m_leftYAxis.AxisMaximum = 1;
+            }
+        }
 
         //柱状图上数据集的颜色设置
         private void InitSingleLineDataSet(BarDataSet barDataSet, int color)

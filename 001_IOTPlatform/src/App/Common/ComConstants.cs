@@ -196,6 +196,10 @@ namespace IOTPlatform.Common
             }
             Uri to = new Uri(server);
             UriBuilder builder = new UriBuilder(url) { Scheme = to.Scheme, Host = to.Host };
+            if (new UriBuilder(url).Uri.IsDefaultPort)
+            {
+                builder.Port = -1;
+            }
             if (!to.IsDefaultPort || server.TrimEnd('/').EndsWith(":" + to.Port))
             {
                 builder.Port = to.Port;

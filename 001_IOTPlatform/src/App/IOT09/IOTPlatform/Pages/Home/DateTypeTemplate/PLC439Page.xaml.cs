@@ -250,13 +250,13 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                 {
                     if (point.BooleanValue)
                     {
-                        point.ValueColor = ComConstants.Text_color_hongse;
-                        point.BooleanLamp = "急停";
+                        point.ValueColor = ComConstants.Text_color_lvse;
+                        point.BooleanLamp = "正常";
                     }
                     else
                     {
-                        point.ValueColor = ComConstants.Text_color_lvse;
-                        point.BooleanLamp = "正常";
+                        point.ValueColor = ComConstants.Text_color_hongse;
+                        point.BooleanLamp = "急停";
                     }
                 }
                 else if (point.Name.Contains("手自动"))
@@ -283,7 +283,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
         {
             if (point != null)
             {
-                if (!string.IsNullOrEmpty(point.Unit) && point.RwMode == 0 && point.Store == 1 && point.DataType == 1 && string.IsNullOrEmpty(point.Unit))
+                if (string.IsNullOrEmpty(point.Unit) && point.RwMode == 0 && point.Store == 1 && point.DataType == 1 && string.IsNullOrEmpty(point.Unit))
                 {
                     // 开关量只读
                     if (BitUtils.IsVoildInt(point.Value))

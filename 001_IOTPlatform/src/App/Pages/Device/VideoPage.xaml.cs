@@ -27,6 +27,7 @@ namespace IOTPlatform.Pages.Device
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+            MessagingCenter.Unsubscribe<VideoInfoPage>(this, Common.ComConstants.MsgDeleteVideo);
             MessagingCenter.Subscribe<VideoInfoPage>(this, Common.ComConstants.MsgDeleteVideo, (sender) =>
             {
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
@@ -37,8 +38,15 @@ namespace IOTPlatform.Pages.Device
             });
             if (System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
             {
-                await InitializeAsync();
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                try
+                {
+                    await InitializeAsync();
+                    System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                }
+                catch (Exception ex)
+                {
+                    DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert(ex.Message);
+                }
             }
         }
 

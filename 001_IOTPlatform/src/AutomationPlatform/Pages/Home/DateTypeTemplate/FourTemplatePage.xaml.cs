@@ -40,8 +40,6 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-
-                Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -118,10 +116,24 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                     indicator.IsRunning = false;
 
                     indicator.IsVisible = false;
+
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
+                }
+                else
+                {
+                    indicator.IsRunning = false;
+
+                    indicator.IsVisible = false;
+
+                    DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
             }
             catch (Exception)
             {
+                indicator.IsRunning = false;
+
+                indicator.IsVisible = false;
+
                 DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }

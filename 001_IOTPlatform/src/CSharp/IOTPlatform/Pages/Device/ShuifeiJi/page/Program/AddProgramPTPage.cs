@@ -36,6 +36,7 @@ namespace IOTPlatform.Pages.Setting
             double stValue = 0;
             double spValue = 0;
             List<int> times = new List<int>();
+            int timingMode = m_selDayIndex;
             if (m_selCondition.Id > 0)
             {
                 if (m_finalSelectTriggerPoints.Count == 0)
@@ -70,37 +71,37 @@ namespace IOTPlatform.Pages.Setting
                                 {
                                     case (int)WeekEnum.Sunday:
                                         {
-                                            m_selDayIndex += 1;
+                                            timingMode += 1;
                                         }
                                         break;
                                     case (int)WeekEnum.Monday:
                                         {
-                                            m_selDayIndex += 2;
+                                            timingMode += 2;
                                         }
                                         break;
                                     case (int)WeekEnum.Tuesday:
                                         {
-                                            m_selDayIndex += 4;
+                                            timingMode += 4;
                                         }
                                         break;
                                     case (int)WeekEnum.Wednesday:
                                         {
-                                            m_selDayIndex += 8;
+                                            timingMode += 8;
                                         }
                                         break;
                                     case (int)WeekEnum.Thursday:
                                         {
-                                            m_selDayIndex += 16;
+                                            timingMode += 16;
                                         }
                                         break;
                                     case (int)WeekEnum.Friday:
                                         {
-                                            m_selDayIndex += 32;
+                                            timingMode += 32;
                                         }
                                         break;
                                     case (int)WeekEnum.Saturday:
                                         {
-                                            m_selDayIndex += 64;
+                                            timingMode += 64;
                                         }
                                         break;
                                 }
@@ -147,7 +148,7 @@ namespace IOTPlatform.Pages.Setting
             {
                 Name = name,
                 TriggerMode = m_selCondition.Id,
-                TimingMode = m_selDayIndex,
+                TimingMode = timingMode,
                 OpenTimes = times.ToArray(),
                 TriggerPoints = m_finalSelectTriggerPoints.ToArray(),
                 StartValue = stValue,

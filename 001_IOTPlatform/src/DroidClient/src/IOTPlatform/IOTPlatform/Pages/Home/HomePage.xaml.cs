@@ -52,7 +52,8 @@ namespace IOTPlatform.Pages
                     DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
 
-                Thread.VolatileWrite(ref m_isLoad, 1);
+                if (m_deviceTypeGroup != null && OneWeatherData != null)
+                    Thread.VolatileWrite(ref m_isLoad, 1);
             }
         }
 

@@ -42,7 +42,8 @@ namespace IOTPlatform.Pages
                 {
                     DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
-                Thread.VolatileWrite(ref m_isLoad, 1);
+                if (OneWeatherData != null)
+                    Thread.VolatileWrite(ref m_isLoad, 1);
             }
         }
 

@@ -346,7 +346,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans
                 if(entry == lblMaxVCount)
                 {
                 
-                    if (Convert.ToInt32( e.NewTextValue ) > 16 )
+                    if (e.NewTextValue.Length > 2 || Convert.ToInt32( e.NewTextValue ) > 16 )
                     {
                         DependencyService.Get<IMessage>().ShortAlert("最大开阀范围1至16");
                         return;
@@ -355,7 +355,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans
                 else if (entry == lblCycleTimes)
                 {
        
-                    if (Convert.ToInt32(e.NewTextValue) > 254)
+                    if (e.NewTextValue.Length > 3 || Convert.ToInt32(e.NewTextValue) > 254)
                     {
                         DependencyService.Get<IMessage>().ShortAlert("循环次数范围1至254");
                         return;

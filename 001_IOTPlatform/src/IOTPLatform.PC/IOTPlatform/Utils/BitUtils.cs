@@ -34,7 +34,7 @@ namespace IOTPlatform.Utils
 
         public static bool IsNumeric(string value)
         {
-            return Regex.IsMatch(value, @"^[+-]?\d*[.]?\d*$");
+            return Regex.IsMatch(value, @"^[+-]?(\d+[.]?\d*|[.]\d+)$");
         }
 
         //验证字符串是否为正整数

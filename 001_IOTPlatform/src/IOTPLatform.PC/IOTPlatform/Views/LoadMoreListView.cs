@@ -24,7 +24,7 @@ namespace IOTPlatform.Views
             LoadingContent = CreateFooter("加载中...", true);
             LoadMoreContent = CreateFooter("上拉加载更多", false);
             NoDataContent = CreateFooter("已加载全部数据", false);
-            ItemDisappearing += LoadMoreListView_ItemDisappearing;
+            ItemAppearing += LoadMoreListView_ItemAppearing;
         }
 
         private void LoadMoreListView_ItemDisappearing(object sender, ItemVisibilityEventArgs e)

@@ -506,12 +506,17 @@ namespace Iiot.Api
             {
                 //判断图片数量
                 string param = "pest/image/" + imei + "/count?startTime=" + start + "&endTime="+end;
-                HttpResponseMessage responseMessage = await m_nomalClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:8005/" + param));
+                if (mthreePartClient == null)
+                {
+                    mthreePartClient = new HttpClient(m_iosHandler);
+                }
+                mthreePartClient.DefaultRequestHeaders.Authorization = null;
+                HttpResponseMessage responseMessage = await mthreePartClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl("http://203.0.113.10:8005/" + param));
                 if (responseMessage.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await responseMessage.Content.ReadAsStringAsync();
                     int count = Convert.ToInt32(json);
-                    HttpResponseMessage responseMessage2 = await m_nomalClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl($"http://203.0.113.10:8005/pest/images/{imei}/?pageNum={1}&pageSize={20}&startTime={start}&endTime={end}"));
+                    HttpResponseMessage responseMessage2 = await mthreePartClient.GetAsync(IOTPlatform.Common.ComConstants.ServerUrl($"http://203.0.113.10:8005/pest/images/{imei}/?pageNum={1}&pageSize={20}&startTime={start}&endTime={end}"));
                     if (responseMessage2.StatusCode == HttpStatusCode.OK)
                     {
                         string json2 = await responseMessage2.Content.ReadAsStringAsync();

@@ -71,6 +71,11 @@ namespace IOTPlatform.Pages.Device
                     lvwOffLine.ItemsSource = list;
                     lvwOffLine.HeightRequest = list.Count * lvwOffLine.RowHeight;
                 }
+                else if (record.Status == 0)
+                {
+                    lvwOffLine.ItemsSource = null;
+                    lvwOffLine.HeightRequest = 0;
+                }
             }
             catch (Exception)
             {

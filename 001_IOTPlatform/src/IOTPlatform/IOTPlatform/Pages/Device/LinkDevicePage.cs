@@ -302,6 +302,8 @@ namespace IOTPlatform.Pages.Device {
         }
         public async void JumpPageByDeviceType(DeviceListItemModel device)
         {
+            try
+            {
             switch (device.TypeId)
             {
                 case (int)GovDeviceType.LinktoDevice:
@@ -501,6 +503,11 @@ namespace IOTPlatform.Pages.Device {
 
 
 
+            }
+            catch (Exception ex)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
+            }
         }
         private void DeviceImage_Tapped(object sender, EventArgs e)
         {

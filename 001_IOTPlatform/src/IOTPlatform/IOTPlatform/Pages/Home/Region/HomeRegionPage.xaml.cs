@@ -543,7 +543,7 @@ namespace IOTPlatform.Pages
                 IsVisible = false,
                 BackgroundColor = Color.White
             };
-            AbsoluteLayout.SetLayoutBounds(groupStack, new Rectangle(0.5, 50, 0.4, 0.8));
+            AbsoluteLayout.SetLayoutBounds(groupStack, new Rectangle(0.5, 0.5, 0.4, 0.8));
             AbsoluteLayout.SetLayoutFlags(groupStack, AbsoluteLayoutFlags.All);
 
             GroupListView = new ListView

@@ -115,7 +115,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
 
         private void Swjiaoban_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (sw_jiaoban.IsEnabled)
+            if (e.PropertyName == nameof(Components.CustomSwitch.ToggleState) && sw_jiaoban.IsEnabled)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -161,7 +161,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
 
         private void Swxifei_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if(sw_xifei.IsEnabled)
+            if(e.PropertyName == nameof(Components.CustomSwitch.ToggleState) && sw_xifei.IsEnabled)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -209,7 +209,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
 
         private void Swlixin_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if(sw_lixin.IsEnabled)
+            if(e.PropertyName == nameof(Components.CustomSwitch.ToggleState) && sw_lixin.IsEnabled)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -255,7 +255,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
 
         public void PageFinished()
         {
-            if (sw_jiaoban.IsEnabled)
+            if (!sw_jiaoban.IsEnabled)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {

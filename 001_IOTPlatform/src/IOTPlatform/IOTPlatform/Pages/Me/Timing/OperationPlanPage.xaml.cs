@@ -98,6 +98,7 @@ namespace IOTPlatform.Pages.Me
                     OpenTime = dpStartDate.ToString(),
                     CloseTime = dpStartDate.Add(dpEndDate).ToString()
                 };
+                m_currentOperList.Clear();
                 m_currentOperList.Add(spansItem);
 
                 var ret = await ApiClient.GetInstance().AddOperationsAsync(m_id, m_currentOperList.ToArray());

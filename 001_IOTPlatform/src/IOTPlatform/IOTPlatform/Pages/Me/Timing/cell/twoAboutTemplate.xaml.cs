@@ -120,7 +120,7 @@ namespace IOTPlatform.Pages.Me.Timing.cell
         /// </summary>
         void UpdateCheckBoxIndex(bool bValue, int fuxuanIndex)
         {
-            m_isLoadCheckBoxMethod = false;
+            m_isLoadCheckBoxMethod = cell_check.IsChecked == bValue;
             if (bValue)
             {
                 cell_check.IsChecked = true;

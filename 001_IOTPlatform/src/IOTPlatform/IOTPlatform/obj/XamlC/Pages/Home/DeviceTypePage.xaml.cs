@@ -134,7 +134,7 @@ namespace IOTPlatform.Pages.Home {
             else if (Device.RuntimePlatform == Device.iOS)
                 powerSwitch.Scale = 1.2;
             else
-                powerSwitch.Scale = default(double);
+                powerSwitch.Scale = 1.0;
             switchLayout.Children.Add(powerSwitch);
 
             var switchingIndicator = new ActivityIndicator {

@@ -217,7 +217,7 @@ namespace IOTPlatform.Model
                     return false;
                 }
             }
-            if(timingMode == 128 && TimingMode < 256)
+            if(timingMode == 128 && TimingMode < 128)
             {
                 return false;
             }
@@ -247,7 +247,7 @@ namespace IOTPlatform.Model
             {
                 foreach(int timeI in OpenTimes)
                 {
-                    if((timeStart >= timeI) && (timeStart <= timeI + programSpan))
+                    if(((timeStart >= timeI) && (timeStart <= timeI + programSpan)) || ((timeI >= timeStart) && (timeI <= timeStart + span)))
                     {
                         return true;
                     }

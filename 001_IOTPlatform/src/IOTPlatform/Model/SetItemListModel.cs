@@ -35,6 +35,7 @@ namespace IOTPlatform.Model
             set
             {
                 m_model = value;
+                StrAlmModel = null;
                 // 处理报警方式字符串
                 if (BitUtils.GetBitValue(m_model, 0))
                 {

@@ -176,7 +176,7 @@ namespace IOTPlatform.Pages.Device
                             bool isOpen = false;
                             for (var i = chartDatas.Length - 1; i >= 0; i--)
                             {
-                                if (chartDatas[i].Value == 1)
+                                if (chartDatas[i].Value == 1 && !isOpen)
                                 {
                                     isOpen = true;
                                     DateTime.TryParse(chartDatas[i].Time, out dt);

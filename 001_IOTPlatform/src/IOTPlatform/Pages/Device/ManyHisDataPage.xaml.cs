@@ -98,7 +98,7 @@ namespace IOTPlatform.Pages.Device
                     / chartView.YReferenceData.Increment / 10;
                 chartView.handle1 = (PointTouch)HandleTouch;
 
-                dpEndDate.Date = dpStartDate.Date.AddDays(7);
+                dpStartDate.Date = dpEndDate.Date.AddDays(-7);
                 indicator.IsRunning = true;
                 slIndicator.IsVisible = true;
                 var data = await GetData();
@@ -185,7 +185,7 @@ namespace IOTPlatform.Pages.Device
                     track_points.Add(list.ToList());
                     track_points.Add((from p in data.Item3
                                       orderby p.V2
-                                      select Convert.ToInt32(p.V2)).ToList());
+                                      select (int)(Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd HH") + ":00:00") - Convert.ToDateTime(p.V2)).TotalHours).ToList());
                     int starPoint_1 = 0;
                     if (track_points.Count > 0)
                     {
@@ -511,7 +511,7 @@ namespace IOTPlatform.Pages.Device
                                     Color2 = new List<string>() { "#C0C0C0", "#2196F3", "#FF8B13", "#9961EF", "#4CAF50" }[i % 5]
                                 });
                             }
-                            var item = manyHisDataItems.FirstOrDefault(p => p.V2 == (int)(Convert.ToDateTime(ItemList[k].V1) - Convert.ToDateTime(ItemList[0].V1)).TotalHours + MinValue);
+                            var item = manyHisDataItems.FirstOrDefault(p => p.V2 == (int)(Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd HH") + ":00:00") - Convert.ToDateTime(ItemList[k].V1)).TotalHours);
                             if (item != null)
                             {
                                 item.Yd1 = (double)ItemList[k].V3;

@@ -65,7 +65,7 @@ namespace IOTPlatform.Pages.Device.set
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
                 return;
 
-            await GetValveStatistics();
+            await RequestStatistics(m_selectIndex);
         }
 
         private void IbtnBack_Click(object sender, EventArgs e)

@@ -140,6 +140,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                             item.Unit2 = modelTwo.Unit;
                             item.Value2 = modelTwo.Value;
                             item.PointName2 = modelTwo.PointName;
+                            item.PointIdTwo = modelTwo.PointId;
                         }
 
                         if (i + 2 < models.Length)
@@ -148,6 +149,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                             item.Unit3 = modelThree.Unit;
                             item.Value3 = modelThree.Value;
                             item.PointName3 = modelThree.PointName;
+                            item.PointIdThree = modelThree.PointId;
                         }
 
                         if (i + 3 < models.Length)
@@ -156,6 +158,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                             item.Unit4 = modelFour.Unit;
                             item.Value4 = modelFour.Value;
                             item.PointName4 = modelFour.PointName;
+                            item.PointIdFour = modelFour.PointId;
                         }
 
                         item.OrderNo = i;

@@ -15,7 +15,6 @@ using IOTPlatform.Utils.CustomTypes;
 
 namespace IOTPlatform.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         private static DataTemplate CreateCompanyItemTemplate()

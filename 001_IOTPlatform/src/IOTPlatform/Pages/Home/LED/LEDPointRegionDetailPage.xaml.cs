@@ -49,6 +49,7 @@ namespace IOTPlatform.Pages.Home.LED
             {
                 m_currentDevice = device;
                 List<PointDataModel> pointsList = await PointInit(m_currentDevice.Id);
+                this.lvw_points.ItemsSource = pointsList;
                 foreach (PointDataModel pm in pointsList)
                 {
                     if (pm.Name.Equals(m_point.PointName))

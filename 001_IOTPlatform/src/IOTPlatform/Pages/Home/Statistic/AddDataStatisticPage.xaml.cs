@@ -157,9 +157,13 @@ namespace IOTPlatform.Pages.Home.Statistic
                 statistic_item.okeyId = statistic_item.okeyId;
                 statistic_item.enabled = swNetwork.IsToggled;
                 statistic_item.groupID = 0;
-                statistic_item.ittType = ittTypes[statis_type.SelectedIndex];
-                statistic_item.preDefExpression = conditions[0];
-                statistic_item.postDefExpression = conditions[1];
+                if (statis_type.SelectedIndex >= 0 && statis_type.SelectedIndex < ittTypes.Count)
+                    statistic_item.ittType = ittTypes[statis_type.SelectedIndex];
+                if (conditions.Count > 1)
+                {
+                    statistic_item.preDefExpression = conditions[0];
+                    statistic_item.postDefExpression = conditions[1];
+                }
                 statistic_item.dataPointHandle = point_lst[0].dataPointHandle;
                 btnSave.Text = "保存请求中";
                 HttpStatisticItem httpStatisticItem = apiServer.AddStatistic(statistic_item);

@@ -177,11 +177,11 @@ namespace IOTPlatform.Pages.Me
         {
           foreach (var operation in listOpertion) 
           {
-              var newOperation = operation;
+              var newOperation = new OperationSpan { OpenTime = operation.OpenTime, CloseTime = operation.CloseTime };
               TimeSpan d1 = TimeSpan.Parse(operation.OpenTime);
               d1 = d1.Add(TimeSpan.Parse(operation.CloseTime));
               newOperation.CloseTime = d1.ToString();
-              newList.Add(operation);
+              newList.Add(newOperation);
             }
         }
         else

@@ -11,7 +11,7 @@ namespace IOTPlatform.Pages.Me.Timing.cell
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TwoWaysViewCell : ViewCell
     {
-        static int m_index = 0;
+        int m_index = 0;
         public TwoWaysViewCell()
         {
             InitializeComponent();
@@ -45,7 +45,8 @@ namespace IOTPlatform.Pages.Me.Timing.cell
             {
                 if (checkBox.IsChecked)
                 {
-                    UpdateCheckBoxIndex(true, 0);
+                    m_index = 0;
+                    UpdateCheckBoxIndex(true, m_index);
                     UpdateBindingModel();
                 }
                 else
@@ -98,7 +99,7 @@ namespace IOTPlatform.Pages.Me.Timing.cell
             DeviceListItemModel temModel = AddTimingDevicePage.AddTimingInfo(deviceListItemModel, m_index);
             if (m_index < 0)
             {
-                modelList.Clear();
+                modelList.RemoveAll(m => m.Id == deviceListItemModel.Id);
                 return;
             }
             if (modelList.Count == 0)

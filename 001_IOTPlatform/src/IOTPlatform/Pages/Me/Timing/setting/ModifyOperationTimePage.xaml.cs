@@ -46,13 +46,13 @@ namespace IOTPlatform.Pages.Me.Timing
 			{
 				TimeSpan span1 = TimeSpan.Parse(start_label.Text);
 				TimeSpan span2 = TimeSpan.Parse(end_label.Text);
-				TimeSpan time = span1.Add(span2);
+				TimeSpan time = span2;
 
 				Iiot.Api.Result r = await Iiot.Api.ApiClient.GetInstance().ModifyOperationsTimePathAsync(m_id, start_label.Text, time.ToString());
 				if(r.Status == 0)
 				{
-					OperationlistData.GetInstance().EndTime = start_label.Text;
-					OperationlistData.GetInstance().StartTime = end_label.Text;
+					OperationlistData.GetInstance().StartTime = start_label.Text;
+					OperationlistData.GetInstance().EndTime = end_label.Text;
 					await this.Navigation.PopAsync();
 					DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("修改成功");
 				}

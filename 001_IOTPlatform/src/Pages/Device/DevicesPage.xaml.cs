@@ -147,6 +147,10 @@ namespace IOTPlatform.Pages
         /// </summary>
         private void LblAllGroup_Tapped(object sender, EventArgs e)
         {
+            if (m_root == null)
+            {
+                return;
+            }
             ShowGroupList(true);
             SetCurrentGroup(m_root);
 

@@ -92,6 +92,10 @@ namespace IOTPlatform.Pages.Me
 
         private void LblAllGroup_Tapped(object sender, EventArgs e)
         {
+            if (m_root == null)
+            {
+                return;
+            }
             bgStack.IsVisible = true;
             groupStack.IsVisible = true;
             groupView.IsVisible = true;

@@ -150,8 +150,12 @@ namespace IOTPlatform.Pages.Me.TimingProgram
                 var result = await DisplayAlert(string.Empty, "是否要删除计划?", "是", "否");
                 if (result)
                 {
-                    await ApiClient.GetInstance().DeleteTimingProgramAsync(m_id);
-                    await Navigation.PopAsync();
+                    var api = await ApiClient.GetInstance().DeleteTimingProgramAsync(m_id);
+                    if (api.Status == 0)
+                    {
+                        await Navigation.PopAsync();
+                    }
+                    else DependencyService.Get<IMessage>().ShortAlert(api.Msg);
                 }
             }
             catch (Exception)

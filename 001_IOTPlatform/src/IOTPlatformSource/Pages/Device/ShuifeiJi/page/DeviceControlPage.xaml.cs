@@ -133,9 +133,9 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
             AbsoluteLayout.SetLayoutBounds(deviceSwitch, new Rectangle(1, 1, 1, 1));
             AbsoluteLayout.SetLayoutFlags(deviceSwitch, AbsoluteLayoutFlags.All);
             deviceSwitch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "BooleanValue");
-            if (Device.RuntimePlatform == Device.Android)
+            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
                 deviceSwitch.Scale = 1.4;
-            else if (Device.RuntimePlatform == Device.iOS)
+            else if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
                 deviceSwitch.Scale = 1.2;
             switchLayout.Children.Add(deviceSwitch);
             var switchingIndicator = new ActivityIndicator

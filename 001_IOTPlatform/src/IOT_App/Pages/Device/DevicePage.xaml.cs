@@ -124,7 +124,7 @@ namespace IOTPlatform.Pages.Device
                     ListViewDevice.ItemsSource = DeviceViewModel.Instance;
                     ListViewDevice.Focus();
 
-                    if (((ContentView)ListViewDevice.Header).Content != null)
+                    if (ListViewDevice.Header != null && ((ContentView)ListViewDevice.Header).Content != null)
                     {
                         AddSwitch();
                     }
@@ -382,6 +382,7 @@ namespace IOTPlatform.Pages.Device
                 // reset from HomePage.ItemTapped
                 ((ListView)sender).SelectedItem = null;
                 popupPage.PreviousPage = this;
+                _ = Navigation.PushModalAsync(popupPage);
 
             }
         }

@@ -48,6 +48,7 @@ namespace IOTPlatform.Pages.Home
             }
             catch (Exception ex)
             {
+                this.IsBusy = false;
                 LogHelper.WriteExceptionLog(ex);
             }
         }

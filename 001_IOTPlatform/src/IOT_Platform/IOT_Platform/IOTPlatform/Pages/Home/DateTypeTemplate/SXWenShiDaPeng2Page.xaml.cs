@@ -454,7 +454,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 						var fz = model.OneMianBeiFzControlModel;
 						if (content == sw_zz_1)
 						{
-							if (fz.BooleanValue)
+							if (fz != null && fz.BooleanValue)
 							{
 								DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
 								return;
@@ -466,7 +466,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 						}
 						else
 						{
-							if (zz.BooleanValue)
+							if (zz != null && zz.BooleanValue)
 							{
 								DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
 								return;
@@ -483,7 +483,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 						var fz = model.TwoMianBeiFzControlModel;
 						if (content == sw_zz_2)
 						{
-							if (fz.BooleanValue)
+							if (fz != null && fz.BooleanValue)
 							{
 								DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
 								return;
@@ -495,7 +495,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 						}
 						else
 						{
-							if (zz.BooleanValue)
+							if (zz != null && zz.BooleanValue)
 							{
 								DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
 								return;
@@ -512,7 +512,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 						var fz = model.ThreeMianBeiFzControlModel;
 						if (content == sw_zz_3)
 						{
-							if (fz.BooleanValue)
+							if (fz != null && fz.BooleanValue)
 							{
 								DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
 								return;
@@ -524,7 +524,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 						}
 						else
 						{
-							if (zz.BooleanValue)
+							if (zz != null && zz.BooleanValue)
 							{
 								DependencyService.Get<IMessage>().ShortAlert("请先操作至停，再控制");
 								return;
@@ -580,6 +580,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 					if (pointArray != null)
 					{
 						var normalList = new List<PointDataModel>();
+						int remoteCount = 0, faultCount = 0;
 						foreach (var item in pointArray)
 						{
 							var device = new PointDataModel
@@ -700,18 +701,20 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
 								{
 									UpdateDigitalData(device);
 									normalList.Insert(0, device);
+									remoteCount++;
 								}
 								// 故障
 								else if (item.Name.Contains("故障"))
 								{
 									UpdateDigitalData(device);
-									normalList.Insert(1, device);
+									normalList.Insert(remoteCount, device);
+									faultCount++;
 								}
 								// 急停
 								else if (item.Name.Contains("急停"))
 								{
 									UpdateDigitalData(device);
-									normalList.Insert(2, device);
+									normalList.Insert(remoteCount + faultCount, device);
 								}
 								else if (device.DataType == 1)
 								{

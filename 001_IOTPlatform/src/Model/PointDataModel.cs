@@ -271,7 +271,7 @@ namespace IOTPlatform.Model
                         }
                     }
                 }
-                if (this.m_Name.Equals("开灯"))
+                if ("开灯".Equals(this.m_Name))
                 {
                     BooleanValue = Convert.ToBoolean(Convert.ToInt32(m_value));
                     if (BooleanValue)
@@ -284,7 +284,7 @@ namespace IOTPlatform.Model
                     }
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BooleanLamp"));
                 }
-                if (this.m_Name.Contains("下雨"))
+                if (this.m_Name?.Contains("下雨") == true)
                 {
                     if (BooleanValue)
                     {
@@ -296,7 +296,7 @@ namespace IOTPlatform.Model
                     }
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BooleanLamp"));
                 }
-                if (this.m_Name.Contains("倾倒"))
+                if (this.m_Name?.Contains("倾倒") == true)
                 {
                     if (BooleanValue)
                     {
@@ -308,7 +308,7 @@ namespace IOTPlatform.Model
                     }
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BooleanLamp"));
                 }
-                if (this.m_Name.Contains("信号"))
+                if (this.m_Name?.Contains("信号") == true)
                 {
                     if (Convert.ToInt32(Convert.ToDouble(m_value)) > -100)
                     {
@@ -321,7 +321,7 @@ namespace IOTPlatform.Model
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BooleanLamp"));
                 }
 
-                if (this.m_Name.Equals("1号电机") || this.m_Name.Equals("2号电机"))
+                if ("1号电机".Equals(this.m_Name) || "2号电机".Equals(this.m_Name))
                 {
                     BooleanValue = Convert.ToBoolean(Convert.ToInt32(m_value));
                     if (BooleanValue)
@@ -337,7 +337,7 @@ namespace IOTPlatform.Model
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Image"));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BooleanLamp"));
                 }
-                else if (this.m_Name.Equals("运行模式"))
+                else if ("运行模式".Equals(this.m_Name))
                 {
                     BooleanValue = Convert.ToBoolean(Convert.ToInt32(m_value));
                     if (BooleanValue)

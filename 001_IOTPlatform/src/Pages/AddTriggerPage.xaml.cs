@@ -224,6 +224,7 @@ namespace IOTPlatform.Pages.Me
 
         private void OneEntry_Focused(object sender, FocusEventArgs e)
         {
+            b_linkDevPoint = false;
             DependencyService.Get<IKeyboardHelper>(DependencyFetchTarget.GlobalInstance).HideKeyboard();
             UpdateDevDataView(true);
 
@@ -232,6 +233,7 @@ namespace IOTPlatform.Pages.Me
 
         private async void OneEntry2_Focused(object sender, FocusEventArgs e)
         {
+            b_linkDevPoint = false;
             DependencyService.Get<IKeyboardHelper>(DependencyFetchTarget.GlobalInstance).HideKeyboard();
 
             if (m_firstDevice == null)

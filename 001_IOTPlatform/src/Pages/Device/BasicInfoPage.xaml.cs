@@ -216,6 +216,7 @@ namespace IOTPlatform.Pages.Device
         /// <param name="e"></param>
         void Model_Tapped(object sender, System.EventArgs e)
         {
+            if (m_deviceInfo == null) return;
             Navigation.PushAsync(new ModelModifyPage(m_deviceInfo.Id, this.m_deviceInfo.Model));
         }
         /// <summary>
@@ -448,6 +449,7 @@ namespace IOTPlatform.Pages.Device
         /// <param name="e"></param>
         void Sort_Tapped(object sender, EventArgs e)
         {
+            if (m_deviceInfo == null) return;
             Navigation.PushAsync(new ModelSortPage(this.m_deviceId, this.m_deviceInfo.OrderNo, this));
         }
         /// <summary>
@@ -457,6 +459,7 @@ namespace IOTPlatform.Pages.Device
         /// <param name="e"></param>
         async void gprs_info_Tapped(object sender, EventArgs e)
         {
+            if (m_deviceInfo == null) return;
             wangka_indicator.IsRunning = true;
 
             if (m_deviceInfo.TypeId == 0)
@@ -485,6 +488,7 @@ namespace IOTPlatform.Pages.Device
         /// <param name="e"></param>
         void SetInfo_Tapped(object sender, EventArgs e)
         {
+            if (m_deviceInfo == null) return;
             Navigation.PushAsync(new SetAddressModifyPage(this.m_deviceInfo));
         }
     }

@@ -533,7 +533,7 @@ namespace IOTPlatform.Pages
                                 IsOnline = !device.OffAlm,
                                 VideoId = device.VideoId,
                                 TypeId = device.TypeId,
-                                DevImage = device.Image,
+                                DevImage = string.IsNullOrEmpty(device.Image) ? string.Empty : device.Image,
                                 Power = device.Power,
                                 Signal = device.Signal,
                             });

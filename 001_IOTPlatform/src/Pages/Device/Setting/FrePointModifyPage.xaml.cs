@@ -24,7 +24,14 @@ namespace IOTPlatform.Pages.Device.Setting
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            await InitializeAsync(m_id);
+            try
+            {
+                await InitializeAsync(m_id);
+            }
+            catch (Exception)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
+            }
         }
 
         async Task InitializeAsync(int id)

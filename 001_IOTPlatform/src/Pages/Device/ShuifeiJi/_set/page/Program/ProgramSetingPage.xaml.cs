@@ -199,6 +199,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
                                 StartValue = item.StartValue,
                                 StopValue = item.StopValue,
                                 MaxV = item.MaxV,
+                                RainStop = item.RainStop,
                                 FormulaId = item.FormulaId,
                                 Status = item.Status,
                                 ValvePoints = item.ValvePoints,

@@ -194,7 +194,7 @@ namespace IOTPlatform.Pages.Home
                             {
                                 m_tokenSources.TryRemove(point.PointId, out CancellationTokenSource token);
                                 Interlocked.Decrement(ref m_switchCount);
-                                point.Switching1 = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                             });
                         }
                         else

@@ -269,7 +269,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi
                             m_tokenSources.TryRemove(point.Id, out _);
                             Interlocked.Decrement(ref m_switchCount);
 
-                            point.Switching1 = false;
+                            Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                         });
                     }
                     else

@@ -43,7 +43,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
                 CheckBox checkBox = new CheckBox()
                 {
                     IsChecked = false,
-                    Scale = Device.RuntimePlatform == Device.iOS ? 1.2 : 1,
+                    Scale = global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.iOS ? 1.2 : 1,
                     Color = Color.FromRgba(50, 172, 56, 255)
                 };
                 Grid.SetRow(checkBox, 0);

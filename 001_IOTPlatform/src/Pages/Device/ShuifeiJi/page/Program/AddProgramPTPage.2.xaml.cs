@@ -197,7 +197,11 @@ namespace IOTPlatform.Pages.Setting
             Debug.WriteLine(clickWeekIndex);
             dynamic tapSender = sender;
             BindableObject view = (BindableObject)sender;
-            PointItemModel model = (PointItemModel)view.BindingContext;
+            PointItemModel model = view.BindingContext as PointItemModel;
+            if (model == null)
+            {
+                return;
+            }
             if ((model.Name.Contains("浇灌周期") && clickWeekIndex == 0) || (model.Name.Contains("休眠周期") && clickWeekIndex == 1))
             {
 
@@ -236,6 +240,7 @@ namespace IOTPlatform.Pages.Setting
         //0长按，1起点，2结束点
         private void ShowPointWare(int showPointType)
         {
+            this.showPointType = showPointType;
             if (DeviceModel.Location == null)
             {
                 return;
@@ -290,8 +295,9 @@ namespace IOTPlatform.Pages.Setting
                 coms.Add(Commands.Open(id, DeviceId));
             }
 
+            var chosenPoints = pointItemModels.ToList();
             pointItemModels.Clear();
-            foreach (var item in this._startPoints)
+            foreach (var item in chosenPoints)
             {
                 pointItemModels.Add(item);
             }

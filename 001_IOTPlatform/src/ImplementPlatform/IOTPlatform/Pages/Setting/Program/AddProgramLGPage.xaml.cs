@@ -312,7 +312,7 @@ namespace IOTPlatform.Pages.Setting
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = (m_sliderValue * 100).ToString() + "%";
             }
         }

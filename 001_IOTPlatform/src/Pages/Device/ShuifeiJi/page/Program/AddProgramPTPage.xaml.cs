@@ -286,7 +286,7 @@ namespace IOTPlatform.Pages.Setting
         {
             if (this.slider_view.IsVisible == true)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = (m_sliderValue * 100).ToString() + "%";
             }
         }

@@ -364,7 +364,7 @@ namespace IOTPlatform.Pages.Setting
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = ((double)(m_sliderValue * 100)).ToString() + "%";
             }
         }

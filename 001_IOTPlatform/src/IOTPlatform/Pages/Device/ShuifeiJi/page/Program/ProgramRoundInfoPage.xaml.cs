@@ -316,7 +316,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.page
         {
             if (slider_view.IsVisible == true)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = (m_sliderValue * 100.0).ToString() + "%";
             }
         }

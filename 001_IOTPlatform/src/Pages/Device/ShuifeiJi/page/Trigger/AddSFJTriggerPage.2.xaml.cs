@@ -353,7 +353,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
         private async void Entry_Confirm_Clicked(object sender, EventArgs e)
         {
             //使用列表中的所选内容更新listview
-            var regionArray = ((IEnumerable<object>)more_point_listview.ItemsSource).ToArray().Select(item => item as Point).ToList();
+            var regionArray = ((IEnumerable<object>)more_point_listview.ItemsSource).OfType<Point>().ToList();
             stack_btn.IsVisible = true;
             var grid = WiterinGrid;
             grid.Children.Clear();
@@ -414,13 +414,14 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
         /// <summary>保存按钮点击</summary>
         private async void BtnSave_Clicked(object sender, EventArgs e)
         {
-            var regionArray = ((System.Collections.Generic.IEnumerable<object>)more_point_listview.ItemsSource).ToArray().Select(item => ((Point)item)).ToList();
+            var regionArray = (more_point_listview.ItemsSource as System.Collections.Generic.IEnumerable<object>)?.OfType<Point>().ToList();
             if ((regionArray != null) && (regionArray.Count == 0))
             {
                 await DisplayAlert("操作失败", "请选择执行的水肥机任务", "确定");
                 return;
             }
 
+            regionArray = regionArray ?? new List<Point>();
             lbl_condition.Text = regionArray.Count > 0 ? string.Empty : lbl_condition.Text;
             stack_condition.IsVisible = regionArray.Count <= 0;
 

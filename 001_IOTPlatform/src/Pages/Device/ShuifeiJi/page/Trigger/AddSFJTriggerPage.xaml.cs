@@ -192,6 +192,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
 		private void Level_Focused(object sender, FocusEventArgs e)
 		{
 			DependencyService.Get<IKeyboardHelper>().HideKeyboard();
+			m_clickedCondition = false;
 			UpdateConditionDataView(true);
 			dev_listview.ItemsSource = null;
 			condition_listview.ItemsSource = m_alarmLevels;
@@ -296,17 +297,17 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
 			}
 
 			int condition_type = m_conditionNames[m_condition_index].Id;
-			float parama = 0, paramb = 0;
+			double parama = 0, paramb = 0;
 			string start = entry_a.Text;
 			if (start != null && BitUtils.IsNumeric(start))
 			{
-				parama = Convert.ToSingle(start);
+				parama = Convert.ToDouble(start);
 			}
 
 			string end = entry_b.Text;
 			if (end != null && BitUtils.IsNumeric(end))
 			{
-				paramb = Convert.ToSingle(end);
+				paramb = Convert.ToDouble(end);
 			}
 
 			if (m_condition_index == 1 && parama > paramb)
@@ -331,8 +332,8 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
 					PointRegister = m_firstDevice.Register,
 					PointName = m_firstDevice.Name,
 					Cdtn = condition_type,
-					ParamA = Convert.ToDouble(start),
-					ParamB = Convert.ToDouble(end),
+					ParamA = parama,
+					ParamB = paramb,
 					Status = 1,
 					AlarmLevel = m_selLevel.Id
 				};

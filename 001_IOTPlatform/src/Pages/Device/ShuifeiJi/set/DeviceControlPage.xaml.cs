@@ -413,6 +413,11 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
         //双阀风机开关2
         private async void ShuangkongDDFSwitchTwo_Toggled(object sender, EventArgs e)
         {
+            if (ApiClient.GetInstance().Level > 3)
+            {
+                await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
+                return;
+            }
             if (m_switchCount < 4)
             {
                 if (sender is AbsoluteLayout absoluteLayout && absoluteLayout.BindingContext is ThreeDeviceTypeList point)

@@ -16,6 +16,7 @@ namespace IOTPlatform.Pages.Device
     public partial class SixWarmHumidPointPage : ContentPage
     {
         private readonly ConcurrentDictionary<int, PointDataModel> m_pointTionary = new ConcurrentDictionary<int, PointDataModel>();
+        private readonly ConcurrentDictionary<int, PointDataModel> m_point2Tionary = new ConcurrentDictionary<int, PointDataModel>();
         private bool m_disposed;
         private int m_dataLoad;
 
@@ -63,6 +64,10 @@ namespace IOTPlatform.Pages.Device
                                 item.Value = model.Value;
                                 item.UpdateTime = model.Time;
                             }
+                            else if (m_point2Tionary.TryGetValue(model.PointId, out var item2))
+                            {
+                                item2.Value2 = model.Value;
+                            }
                         }
                         catch
                         {
@@ -76,6 +81,7 @@ namespace IOTPlatform.Pages.Device
         private async Task PointInit()
         {
             m_pointTionary.Clear();
+            m_point2Tionary.Clear();
 
             if (m_deviceId == 0)
             {
@@ -111,6 +117,7 @@ namespace IOTPlatform.Pages.Device
                             model.PointName2 = point2.Name;
                             model.Unit2 = point2.Unit;
                             model.Value2 = point2.Value;
+                            m_point2Tionary.TryAdd(point2.Id, model);
                         }
 
                         model.OrderNo = idx++;

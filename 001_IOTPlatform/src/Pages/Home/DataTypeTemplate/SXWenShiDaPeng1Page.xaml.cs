@@ -631,6 +631,7 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
                     if (datas != null)
                     {
                         var devicemodels = new List<PointDataModel>();
+                        int remoteCount = 0, faultCount = 0;
                         foreach (var point in datas)
                         {
                             var pointModel = new PointDataModel();
@@ -771,16 +772,18 @@ namespace IOTPlatform.Pages.Home.DataTypeTemplate
                                         {
                                             UpdateDigitalData(pointModel);
                                             devicemodels.Insert(0, pointModel);
+                                            remoteCount++;
                                         }
                                         else if (point.Name.Contains("故障"))
                                         {
                                             UpdateDigitalData(pointModel);
-                                            devicemodels.Insert(1, pointModel);
+                                            devicemodels.Insert(remoteCount, pointModel);
+                                            faultCount++;
                                         }
                                         else if (point.Name.Contains("急停"))
                                         {
                                             UpdateDigitalData(pointModel);
-                                            devicemodels.Insert(2, pointModel);
+                                            devicemodels.Insert(remoteCount + faultCount, pointModel);
                                         }
                                     }
                                 }

@@ -71,7 +71,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                         }
                         try
                         {
-                            if (m_dictionary.TryGetValue(model.PointId, out var value))
+                            if (m_dictionary.TryGetValue(model.PointId, out var value) || m_pointTionary.TryGetValue(model.PointId, out value))
                             {
                                 value.Value = model.Value;
                                 value.UpdateTime = model.Time;

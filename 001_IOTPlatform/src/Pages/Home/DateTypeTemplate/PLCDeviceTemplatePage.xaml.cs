@@ -201,6 +201,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                     Id = item.Id,
                     Name = item.Name,
                     TypeId = item.DeviceTypeId,
+                    ComCode = item.Code,
                     IsOnline = !item.OffAlm
                 });
             }

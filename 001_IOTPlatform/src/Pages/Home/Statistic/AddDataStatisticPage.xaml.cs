@@ -189,6 +189,7 @@ namespace IOTPlatform.Pages.Home.Statistic
 
         private void ConditionListview_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            m_condition_index = m_conditionNames.IndexOf(e.SelectedItem as ConditionName);
             UpdateConditionDataView(false);
         }
 
@@ -386,7 +387,7 @@ namespace IOTPlatform.Pages.Home.Statistic
         #region ---Private Variable---
         private bool m_disposed;
         private int m_condition_index = -1;
-        private readonly List<ConditionName> m_conditionNames; //存储条件名称
+        private readonly List<ConditionName> m_conditionNames = new List<ConditionName>(); //存储条件名称
         private IDataUpdatable m_parentReload;
 
         private List<LinkPoint> m_linkPoints = new List<LinkPoint>();  //存放页面显示信息

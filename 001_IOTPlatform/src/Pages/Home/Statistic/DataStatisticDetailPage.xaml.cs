@@ -266,10 +266,10 @@ namespace IOTPlatform.Pages.Home.Statistic
             if (voice!="")
                 DependencyService.Get<IAudioPlayService>().PlayVoice(voice);
         }
-        public void FromUrl(string preUrl, Dictionary<string, object> info, string reqUrl)
+        public async void FromUrl(string preUrl, Dictionary<string, object> info, string reqUrl)
         {
             conxn = new HubConnectionBuilder().WithUrl(reqUrl, HttpTransportType.WebSockets).Build();
-            conxn.StartAsync();
+            await conxn.StartAsync();
             var handler = new JwtSecurityTokenHandler();
             if (info == null)
                 info = new Dictionary<string, object>();

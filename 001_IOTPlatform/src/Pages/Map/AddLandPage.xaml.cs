@@ -137,11 +137,7 @@ namespace IOTPlatform.Pages.Map
 
         private void BtnLocStart_Tapped(object sender, EventArgs e)
         {
-            if (m_bloc==false)
-            { 
-                DependencyService.Get<ILocation>().RequestPerssion(this);
-                return;
-            }
+            DependencyService.Get<ILocation>().RequestPerssion(this);
             m_bloc = true;
         }
 

@@ -366,7 +366,7 @@ namespace IOTPlatform.Pages
                 DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
             m_DeviceImageInfoDict.TryGetValue(4, out NameImageModel m_devicetypeshpt);
-            if (m_devicetypeshpt != null)
+            if (m_devicetypeshpt != null && m_current != null)
             {
                 await DealwithVideoData(m_devicetypeshpt, "GroupPath = '" + m_current.Path?.Replace("'", "''") + "'");
             }
@@ -729,7 +729,10 @@ namespace IOTPlatform.Pages
                 return;
             }
             m_currentLand = m_listLandData[Index];
-            m_allLandDictInfo.TryGetValue(m_listLandData[Index].GroupId, out m_current);
+            if (m_allLandDictInfo.TryGetValue(m_listLandData[Index].GroupId, out DevGroup landGroup))
+            {
+                m_current = landGroup;
+            }
         }
 
 

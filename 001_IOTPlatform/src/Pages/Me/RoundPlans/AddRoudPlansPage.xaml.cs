@@ -26,6 +26,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans {
 		private StackLayout Interval_layout;
 		private Label Interval_label;
 		private StackLayout OperationStack;
+		private StackLayout operation_layout;
 		private StackLayout customView;
 		private CustomTimePicker new_timepicker;
 		private StackLayout bgStack;
@@ -289,6 +290,8 @@ namespace IOTPlatform.Pages.Me.RoundPlans {
 			groupHeaderGrid.Children.Add(addButton, 2, 0);
 			groupHeader.Children.Add(groupHeaderGrid);
 			formStack.Children.Add(groupHeader);
+			operation_layout = new StackLayout { Spacing = 0 };
+			formStack.Children.Add(operation_layout);
 
 			root.Children.Add(formStack);
 
@@ -502,7 +505,7 @@ namespace IOTPlatform.Pages.Me.RoundPlans {
 		private void AddOperation_Click(object sender, EventArgs e) {
 			OperationItem item = new OperationItem();
 			item.Remove += OnOperationItemRemove;
-			start_layout.Children.Add(item);
+			operation_layout.Children.Add(item);
 			Operations.Add(item);
 		}
 
@@ -512,8 +515,8 @@ namespace IOTPlatform.Pages.Me.RoundPlans {
 		/// <param name="view"></param>
 		/// <param name="e"></param>
 		private void OnOperationItemRemove(Xamarin.Forms.View view, EventArgs e) {
-			if (start_layout.Children.Contains(view)) {
-				start_layout.Children.Remove(view);
+			if (operation_layout.Children.Contains(view)) {
+				operation_layout.Children.Remove(view);
 				Operations.Remove((OperationItem)view);
 			}
 		}

@@ -224,13 +224,13 @@ namespace IOTPlatform.Pages.Me.RoundPlans
         /// </summary>
         private void Status_Tapped(object sender, System.EventArgs e)
         {
-            if (this.lvwDevices.ItemsSource != null)
+            if (this.lvwDevices.ItemsSource != null && this.lvwDevices.SelectedItem is TimingItemViewModel selectedItem)
             {
                 List<OperationModel> ideviceList = new List<OperationModel>();
                 ideviceList.Add(new OperationModel
                 {
-                    Ctrl = ((TimingItemViewModel)this.lvwDevices.SelectedItem).Ctrl,
-                    InstructParams = ((TimingItemViewModel)this.lvwDevices.SelectedItem).InstructParams,
+                    Ctrl = selectedItem.Ctrl,
+                    InstructParams = selectedItem.InstructParams,
                 });
                 ControlConfirmationView control = new ControlConfirmationView(roundPlanInfo.DeviceGroup, ideviceList, roundPlanInfo.DeviceId);
 
@@ -290,9 +290,12 @@ namespace IOTPlatform.Pages.Me.RoundPlans
                     App.WebSocketHelperDic[this.roundPlanInfo.DeviceId].SendMessage(this.roundPlanInfo.DeviceId, json);
                     var tm = new System.Threading.Timer(_ =>
                     {
-                        indicator.IsRunning = false;
-                        ToastHelper.ShowToast("设置成功");
-                        JumpToPage();
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        {
+                            indicator.IsRunning = false;
+                            ToastHelper.ShowToast("设置成功");
+                            JumpToPage();
+                        });
                     }, null, 2000, -1);
                 }
             }

@@ -264,7 +264,10 @@ namespace IOTPlatform.Pages.Me.RoundPlans
         private void TapOpenTime_Tapped(object sender, EventArgs e)
         {
             ShowTimePicker(true);
-            new_timepicker.InitTime = TimeSpan.Parse(m_OpenSpan);
+            if (TimeSpan.TryParse(start_label.Text, out TimeSpan openSpan))
+            {
+                new_timepicker.InitTime = openSpan;
+            }
             if (sender is Xamarin.Forms.StackLayout layout)
             {
                 if (layout == start_layout)

@@ -48,6 +48,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
             InitializeComponent();
             devList = new List<DeviceGroupDto> { };
             typeList = new List<string>() { "执行开闭阀多组设备", "执行重置任务多组设备", "执行关阀多组设备" };
+            groupOperationDto = new ObservableCollection<GroupOperationDto> { };
             if (groupOperation != null)
             {
                 groupOperationDto = new ObservableCollection<GroupOperationDto> { };
@@ -167,7 +168,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
                     devList.Add(dto);
                 }
             }
-            operationIndex = groupOperationDto.IndexOf((GroupOperationDto)item);
+            operationIndex = ((List<GroupOperationDto>)lvwDevices.ItemsSource).IndexOf((GroupOperationDto)item);
         }
 
         #endregion
@@ -358,22 +359,22 @@ namespace IOTPlatform.Pages.Me.ShuiFei
                 TimeSpan ts2 = new TimeSpan(guanDangTime.Hours, guanDangTime.Minutes, guanDangTime.Seconds);
 
                 //相应的时分秒扣除现在的时分秒。也就是相应的时差。
-                TimeSpan ts = ts1.Subtract(ts2).Duration();
+                TimeSpan ts = ts2.Subtract(ts1);
 
                 if (ts.Days == zero)
                 {
                     if (ts.Hours == zero)
                     {
-                        return ts.Minutes < zero ? $"逾期{ts.Minutes}分钟未操作" : $"{ts.Minutes}分钟后操作";
+                        return ts.Minutes < zero ? $"逾期{-ts.Minutes}分钟未操作" : $"{ts.Minutes}分钟后操作";
                     }
                     else
                     {
-                        return ts.Hours < zero ? $"逾期{ts.Hours}小时未操作" : $"{ts.Hours}小时后操作";
+                        return ts.Hours < zero ? $"逾期{-ts.Hours}小时未操作" : $"{ts.Hours}小时后操作";
                     }
                 }
                 else
                 {
-                    return ts.Days < zero ? $"逾期{ts.Days}天未操作" : $"{ts.Days}天后操作";
+                    return ts.Days < zero ? $"逾期{-ts.Days}天未操作" : $"{ts.Days}天后操作";
                 }
             }
             return "";
@@ -430,7 +431,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
         {
             try
             {
-                Dictionary<string, object> param = new Dictionary<string, object> { { "uid", groupOperationDto[0].UID }, { "id", SchemeId } };
+                Dictionary<string, object> param = new Dictionary<string, object> { { "uid", groupOperationDto[operationIndex].UID }, { "id", SchemeId } };
                 string row_json = JsonHelper.SerializeObject(param);
                 HttpContent content = HttpContentTools.CreateStringContent(row_json);
                 HttpResponseMessage response = await WebService.PostAsync(ShuiFei_Url.Write_PostDelOperationOne(), content);

@@ -91,7 +91,7 @@ namespace IOTPlatform.Pages.Me.ShuiFei
                             });
                         }
 
-                        lv_trigger.ItemsSource = m_devices;
+                        lv_trigger.ItemsSource = new List<DeviceListItemModel>(m_devices);
                     }
                 }
                 else

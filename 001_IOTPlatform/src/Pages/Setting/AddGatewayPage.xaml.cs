@@ -64,6 +64,7 @@ namespace IOTPlatform.Pages.Setting
                         if (m_gatewayBrif.Count >0)
                         {
                             m_selGatewayBrif = m_gatewayBrif[0];
+                            UpdateGatewayInfo();
                         }
                     }
                 }

@@ -182,7 +182,9 @@ namespace IOTPlatform.Pages.Me.RoundPlans
             lbl_starTime.Text  = GetTimespan(m_currentRound.StartTime).ToString("HH:mm");
              
             DateTime dt        = Convert.ToDateTime(m_currentRound.StartDate);
+            m_bFirst           = true;
             lbl_startDate.Date = dt;
+            m_bFirst           = false;
 
             interval_label.Text = m_currentRound.Interval.ToString() + " 分钟";
 
@@ -315,15 +317,14 @@ namespace IOTPlatform.Pages.Me.RoundPlans
 
 		private async void DpStartDate_Click(object sender, DateChangedEventArgs e)
 		{
-            if(ApiClient.GetInstance().Level > 3)
+            if (m_bFirst)
             {
-                await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
                 return;
             }
 
-            if (m_bFirst)
+            if(ApiClient.GetInstance().Level > 3)
             {
-                m_bFirst = false;
+                await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
                 return;
             }
 

@@ -208,6 +208,7 @@ namespace IOTPlatform.Pages.Me.Link
             }
 
             // 新的测点数据源
+            m_selectPoints.Clear();
             more_point_listview.ItemsSource = Query();
 
             // 显示控件

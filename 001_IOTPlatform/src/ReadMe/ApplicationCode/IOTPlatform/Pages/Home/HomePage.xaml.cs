@@ -143,25 +143,37 @@ namespace IOTPlatform.Pages
                 });
                 if (qrResult == "Api 403")
                 {
-                    this.PlayErr();
-                    await this.DisplayAlert("提示", "API未授权,请联系管理员", "确定");
+                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
+                    {
+                        this.PlayErr();
+                        await this.DisplayAlert("提示", "API未授权,请联系管理员", "确定");
+                    });
                     return;
                 }
                 if (qrResult == "-99")
                 {
-                    this.PlayErr();
-                    await this.DisplayAlert("提示", "已解绑的二维码。", "确定");
+                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
+                    {
+                        this.PlayErr();
+                        await this.DisplayAlert("提示", "已解绑的二维码。", "确定");
+                    });
                     return;
                 }
                 if (qrResult == "-91")
                 {
-                    await this.DisplayAlert("提示", "该二维码已解绑，请勿重复扫描！", "确定");
+                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
+                    {
+                        await this.DisplayAlert("提示", "该二维码已解绑，请勿重复扫描！", "确定");
+                    });
                     return;
                 }
                 
                 if (qrResult == "-97")
                 {
-                    await this.DisplayAlert("提示", "请先绑定客户！", "确定");
+                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
+                    {
+                        await this.DisplayAlert("提示", "请先绑定客户！", "确定");
+                    });
                     Cache.DevModel.State = 9;
                     await Navigation.PushAsync(new DevPage(true));
                     return;
@@ -188,18 +200,21 @@ namespace IOTPlatform.Pages
                         
                         break;
                     default:
-                        this.PlayErr();
-                        if (!string.IsNullOrEmpty(Cache.Qr.Code) && Cache.LayoutState != EnumState.安全帽绑定 && Cache.LayoutState != EnumState.安全帽解绑)
+                        await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
                         {
-                            if (!Cache.Qr.IsToggled)
+                            this.PlayErr();
+                            if (!string.IsNullOrEmpty(Cache.Qr.Code) && Cache.LayoutState != EnumState.安全帽绑定 && Cache.LayoutState != EnumState.安全帽解绑)
                             {
-                                Cache.ScanComplement = false;
-                                await this.DisplayAlert("提示", "该二维码序列号不匹配，建议搜索匹配解绑,建议核对数量", "确定");
-                                return;
+                                if (!Cache.Qr.IsToggled)
+                                {
+                                    Cache.ScanComplement = false;
+                                    await this.DisplayAlert("提示", "该二维码序列号不匹配，建议搜索匹配解绑,建议核对数量", "确定");
+                                    return;
+                                }
+                                else
+                                    await this.DisplayAlert("提示", "该二维码序列号不匹配", "确定");
                             }
-                            else
-                                await this.DisplayAlert("提示", "该二维码序列号不匹配", "确定");
-                        }
+                        });
                         break;
                 }
             });

@@ -92,6 +92,9 @@ namespace IOTPlatform.Pages.Device
             indicator.IsVisible = true;
             if (dpStartDate.Date.CompareTo(dpEndDate.Date) > 0)
             {
+                indicator.IsRunning = false;
+                indicator.IsVisible = false;
+                slIndicator.IsVisible = false;
                 return;
             }
 
@@ -183,6 +186,8 @@ namespace IOTPlatform.Pages.Device
         }
         private async void RequstTemperature(string start, string end, int[] ids)
         {
+            try
+            {
             var Result = await ApiClient.GetInstance().GetPointData6Async(start, end, ids);
             m_bottomWenDuList.Clear();
 
@@ -222,6 +227,11 @@ namespace IOTPlatform.Pages.Device
             {
                 temp_chartView.Chart(null);
                 lvwDataTwo.ItemsSource = null;
+            }
+            }
+            catch (Exception)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }
         //查看详细数据

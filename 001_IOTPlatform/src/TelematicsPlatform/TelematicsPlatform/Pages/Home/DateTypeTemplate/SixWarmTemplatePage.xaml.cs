@@ -42,8 +42,8 @@ namespace IOTPlatform.Pages.Home
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -244,6 +244,7 @@ namespace IOTPlatform.Pages.Home
                         }
                     }
                     lvwPoints.ItemsSource = m_dictionary.Values.OrderBy((ManyDeviceDateList item) => item.OrderNo).ToList();
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
             }
             catch (Exception)

@@ -46,11 +46,16 @@ namespace IOTPlatform.Pages.Message
                 return;
             }
 
+            string searchText = entContent.Text;
             string filter = string.Format(" AlmCtt like '%25{0}%25' or DeviceName like '%25{0}%25'", entContent.Text.Trim().Replace("'", "''"));
 
             try
             {
                 var result = await ApiClient.GetInstance().GetAlarmHistAsync(1, 10000, "", "", filter);
+                if (searchText != entContent.Text)
+                {
+                    return;
+                }
 
                 if (result.Status == 0)
                 {

@@ -246,7 +246,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
         async void MoreConfirmButton_Clicked(System.Object sender, System.EventArgs e)
         {
             //判断用户输入是否合法(非空，每次只能输入1组)
-            string[] userInput = entry_timelen.Text.Split(',');
+            string[] userInput = (entry_timelen.Text ?? string.Empty).Split(',');
             #region 判断批量输入的控制点是否合法，需要参考条件①不可用控制点不能批量选中。②连续控制点只能输入起始点，结束点需要填写大于的数值，非连续控制点可以只写1个点，也可以写多个点。
             if (string.IsNullOrEmpty(entry_timelen.Text))
             {
@@ -278,7 +278,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
                 }
             }
             #endregion
-            rushenindex = "5";
+            rushenindex = entry_timelen.Text;
             if (count == 0)
             {
                 send_type = 2;
@@ -298,8 +298,8 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.@set
                 return;
             }
             rushenindex = (e.CurrentSelection.FirstOrDefault() as controlPoint)?.text.ToString();
-            Entry_Confirm_Clicked(null, null);
             entry_timelen.Text = rushenindex;
+            Entry_Confirm_Clicked(null, null);
         }
 
         private void MoreInput_Tapped(object sender, EventArgs e)

@@ -117,8 +117,7 @@ namespace IOTPlatform.Pages.Home
 
         async void text_Click(object sender, EventArgs e)
         {
-            TapGestureRecognizer _enterTap = (TapGestureRecognizer)sender;
-            var parent = (Grid)_enterTap.Parent;
+            var parent = (Grid)sender;
             int gridNumber = Grid.GetColumn(parent);
            
             BengFangKZPageVM _temperatureMetricVM = new BengFangKZPageVM();

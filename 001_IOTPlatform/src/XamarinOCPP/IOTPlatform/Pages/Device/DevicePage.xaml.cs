@@ -161,16 +161,16 @@ namespace IOTPlatform.Pages.Device
 			{
 				IsRunning = true,
 				Color = Color.FromHex("#23AC38"),
-				BackgroundColor = Device.RuntimePlatform == Device.iOS
+				BackgroundColor = global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.iOS
 					? Color.White
-					: Device.RuntimePlatform == Device.Android ? Color.Transparent : Color.Default
+					: global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.Android ? Color.Transparent : Color.Default
 			};
 			staParameter.Children.Add(indicator);
 
 			lvwPoints = new ListView(ListViewCachingStrategy.RecycleElement)
 			{
 				ItemTemplate = pointDataTemplateSelector,
-				RowHeight = Device.RuntimePlatform == Device.iOS ? 56 : 48,
+				RowHeight = global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.iOS ? 56 : 48,
 				SelectionMode = ListViewSelectionMode.Single
 			};
 			lvwPoints.ItemSelected += LvwPoints_ItemSelected;

@@ -127,7 +127,10 @@ namespace IOTPlatform.Pages.Me.Timing.cell
                 checkBindModel.CheckPoints = new List<PostPoints>();
             }
 
-            checkBindModel.CheckPoints.Add(point);
+            if (!checkBindModel.CheckPoints.Exists(p => p.Address == point.Address))
+            {
+                checkBindModel.CheckPoints.Add(point);
+            }
 
 
             if (!bIsContained)

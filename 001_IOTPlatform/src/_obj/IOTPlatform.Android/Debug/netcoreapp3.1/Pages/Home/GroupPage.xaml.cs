@@ -46,6 +46,10 @@ namespace IOTPlatform.Pages.Home
                 AddNotify();
                 Thread.VolatileWrite(ref m_dataLoad, 1);
             }
+            else if (m_root != null)
+            {
+                groupStack.IsVisible = true;
+            }
         }
 
         private void AddNotify()
@@ -129,6 +133,7 @@ namespace IOTPlatform.Pages.Home
         private void LblAllGroup_Tapped(object sender, EventArgs e)
         {
             SetCurrentGroup(m_root);
+            GroupListView.ItemsSource = m_current?.Children;
         }
 
         private void IbtnBack_Click(object sender, EventArgs e)

@@ -47,6 +47,7 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
                         SeepSpan = point.SeepSpan,
                         CycleRun = point.CycleRun,
                     });
+                    m_finalSelectDicControlPoint.TryAdd(point.DeviceCode + "," + point.Register, null);
                 }
             }
         }

@@ -30,9 +30,9 @@ namespace IOTPlatform.Pages.Home
             base.OnAppearing();
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
+                Thread.VolatileWrite(ref m_dataLoad, 1);
                 AddNotify();
                 await RequestDeviceTypeData(m_typeId);
-                Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -88,7 +88,7 @@ namespace IOTPlatform.Pages.Home
                 {
                     var points = result.Result;
                     m_dictionary.Clear();
-                    for (var i = 0; i < points.Length; i += 6)
+                    for (var i = 0; i + 2 < points.Length; i += 6)
                     {
                         var point = points[i + 2];
                         var item = new Model.ThreeDeviceTypeList
@@ -128,6 +128,10 @@ namespace IOTPlatform.Pages.Home
             }
             catch (Exception)
             {
+                indicator.IsRunning = false;
+                indicator.IsVisible = false;
+                MessagingCenter.Unsubscribe<LoginPage, Model.MessagePushModel>(this, "Digital");
+                Thread.VolatileWrite(ref m_dataLoad, 0);
                 DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }

@@ -44,7 +44,7 @@ namespace IOTPlatform.Pages.Me
             }
 
             bool b_model = DependencyService.Get<IUserPreferences>().GetBoolean("homemodel");
-            if (b_model)
+            if (b_model != swHomeModel.IsToggled)
                 b_firstload = true;
             swHomeModel.IsToggled = b_model;
         }

@@ -659,7 +659,7 @@ namespace Iiot.Api
             try
             {
                 m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
-                var response = await m_nomalClient.GetAsync($"api/v1/triggers/page?uid={m_uid}&token={m_token}&pageindex={pageIndex}&pagesize={pageSize}&where={where}");
+                var response = await m_nomalClient.GetAsync($"api/v1/triggers/page?uid={m_uid}&pageindex={pageIndex}&pagesize={pageSize}&where={where}");
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     string str = await response.Content.ReadAsStringAsync();

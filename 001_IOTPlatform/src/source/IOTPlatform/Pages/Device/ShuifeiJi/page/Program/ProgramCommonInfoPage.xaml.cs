@@ -69,6 +69,7 @@ namespace IOTPlatform.Pages.Setting
                     WeekDayViewModel viewModel = this.cg_collview.BindingContext as WeekDayViewModel;
                     if (viewModel != null)
                     {
+                        m_selDayIndex = 0;
                         List<WeekDayModel> weekDayModels = viewModel.WeekDayModels.ToList();
                         foreach (WeekDayModel model in weekDayModels)
                         {

@@ -383,6 +383,10 @@ namespace AndroidX.Core.App
 
 namespace Java.Lang
 {
+    public class Object
+    {
+    }
+
     public class StringBuffer
     {
         readonly StringBuilder m_text;

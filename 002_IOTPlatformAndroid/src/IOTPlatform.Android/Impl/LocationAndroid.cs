@@ -11,7 +11,7 @@ namespace IOTPlatform.Droid.Impl
     /// <summary>
     /// 高德定位：定位一次，结果以 "location_return" 消息发给添加地块页面
     /// </summary>
-    public class LocationAndroid : ILocation, IAMapLocationListener
+    public class LocationAndroid : Java.Lang.Object, ILocation, IAMapLocationListener
     {
         private AMapLocationClient m_locationClient;
         private AddLandPage m_page;

@@ -159,7 +159,7 @@ namespace IOTPlatform.Droid.Renderer
         //设置空的缺省数据
         public void SetEmptyLineData()
         {
-            m_barChart.Data = new LineData();
+            m_barChart.Data = new BarData();
 
             var barData = m_barChart.BarData;
             if (barData != null)

@@ -345,7 +345,7 @@ namespace IOTPlatform.Droid.Impl
 
                     };
 
-                    var cValue = Convert.ToInt32(msta.ToString());
+                    var cValue = Convert.ToInt32(message.ToString());
 
                     switch (cValue)
                     {

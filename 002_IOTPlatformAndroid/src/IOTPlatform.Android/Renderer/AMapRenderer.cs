@@ -66,6 +66,7 @@ namespace IOTPlatform.Droid.Renderer
         private Com.Amap.Api.Location.AMapLocationClient m_locationClient = null;
         private Com.Amap.Api.Location.AMapLocationClientOption m_clientOption = null;
         private Com.Amap.Api.Maps.Model.MarkerOptions m_locationMarker = null;        // 定位位置
+        private Com.Amap.Api.Maps.Model.Marker m_locationMapMarker = null;
 
         public AMapRenderer(Context context) : base(context)
         {
@@ -957,11 +958,14 @@ namespace IOTPlatform.Droid.Renderer
                     m_locationMarker = new Com.Amap.Api.Maps.Model.MarkerOptions().InvokePosition(latLng).
                         InvokeIcon(bitmapDescriptor);
                     m_locationMarker.Anchor(0.3f, 0.3f);
-                    m_Amap.AddMarker(m_locationMarker);
+                    m_locationMapMarker = m_Amap.AddMarker(m_locationMarker);
                 }
                 else
                 {
                     m_locationMarker.InvokePosition(latLng);
+                    if (m_locationMapMarker != null)
+                        m_locationMapMarker.Remove();
+                    m_locationMapMarker = m_Amap.AddMarker(m_locationMarker);
                 }
                 var mapDatas = m_view.Data;
                 if (mapDatas != null && mapDatas.Count == 1)

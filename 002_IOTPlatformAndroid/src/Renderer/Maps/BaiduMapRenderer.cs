@@ -30,6 +30,7 @@ namespace IOTPlatform.Droid.Renderer
 		BaiduMap m_BaiduMap;
 		Marker m_selectedMarker;
 		private MarkerOptions m_locationMarker;
+		private Overlay m_locationOverlay;
         private MapView m_mapBDView;
 		
         private readonly string Key_id = "key_id";
@@ -220,6 +221,7 @@ namespace IOTPlatform.Droid.Renderer
 					bundle.PutString(Key_name, marker.name);
 					bundle.PutString(Key_code, marker.code);
 					bundle.PutBoolean(Key_offAlm, marker.offAlm);
+					bundle.PutBoolean(Key_datAlm, marker.datAlm);
 					bundle.PutString(Key_des, marker.des);
 
 					options.Add(new MarkerOptions()
@@ -253,12 +255,15 @@ namespace IOTPlatform.Droid.Renderer
 
                     m_locationMarker = new MarkerOptions();
                     m_locationMarker.InvokePosition(latLng).InvokeIcon(bitmapDesc).Anchor(0.8f, 0.8f);
-                    m_BaiduMap.AddOverlay(m_locationMarker);
+                    m_locationOverlay = m_BaiduMap.AddOverlay(m_locationMarker);
 
                 }
                 else
                 {
                     m_locationMarker.InvokePosition(latLng);
+                    if (m_locationOverlay != null)
+                        m_locationOverlay.Remove();
+                    m_locationOverlay = m_BaiduMap.AddOverlay(m_locationMarker);
                 }
 
 				UpdateCenter(latLng.Latitude, latLng.Longitude);

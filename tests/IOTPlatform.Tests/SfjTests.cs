@@ -141,7 +141,9 @@ public class SfjTests : IClassFixture<AppFixture>
         phone.Run("type entry_name 测试滴灌");
         phone.Run("tap 添加时间");
         phone.Run("tap 确定");
+        phone.Run("tap Monday.png");
         phone.Run("type entry_maxv 2");
+        phone.Run("toggle sw_rain");
         phone.Run("type entry_peifang ?");
         phone.Run("item peifang_listview 1");
         Assert.Contains("[toast] 请添加阀门控制测点", phone.Run("tap 保存"));
@@ -160,8 +162,12 @@ public class SfjTests : IClassFixture<AppFixture>
         var program = ServerHost.StoreOf(m_app.Server).Where(SfjApi.CommonPrograms, p => p.Value<string>("name") == "测试滴灌").Single();
         Assert.Equal(2, program["valvePoints"].Count());
         Assert.Equal("2", program.Value<string>("formulaId"));
+        Assert.Equal(2, program.Value<int>("timingMode"));
 
         screen = phone.Run("pick SegmentedControl 0");
+        Assert.Contains("[toast] 修改成功", phone.Run($"tap lvw_program[{Index(screen, "测试滴灌")}] 未启用"));
+        Assert.Contains("[toast] 修改成功", phone.Run($"tap lvw_program[{Index(screen, "测试滴灌")}] 执行"));
+        Assert.Equal(1, ServerHost.StoreOf(m_app.Server).Where(SfjApi.CommonPrograms, p => p.Value<string>("name") == "测试滴灌").Single().Value<int>("rainStop"));
         phone.Run("item lvw_program " + Index(screen, "测试滴灌"));
         phone.Run("type entry_maxv 3");
         screen = phone.Run("tap 保存");

@@ -52,6 +52,10 @@ public class TimingTests : IClassFixture<AppFixture>
         Assert.Contains("ListView lvwPoint (2 items)", screen);
         Assert.Contains("温室卷帘控制", screen);
         Assert.Contains("ListView lvwDevices (2 items)", AddSpan(phone, "12:00", "00:10"));
+        phone.Run("item lvwDevices 0");
+        Run(phone, "tap end_layout", "time new_timepicker 09:00", "tap 确定");
+        Assert.Contains("修改成功", phone.Run("tap btnSave"));
+        Assert.Equal("09:00:00", store.All(TimingApi.Operations).Single(o => o.Value<string>("openTime") == "08:00:00").Value<string>("closeTime"));
         Assert.Contains("修改成功", phone.Run("date lblendData 2030-01-31"));
         Assert.Equal("2030-01-31", store.Get(TimingApi.Plans, StubServer.Store.Id(plan)).Value<string>("endDate"));
         Assert.Contains("间隔天数范围0~15", phone.Run("type entry_model 20"));

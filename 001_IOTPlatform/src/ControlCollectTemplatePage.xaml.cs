@@ -37,8 +37,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -136,6 +136,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
                         ((ItemsView<Cell>)lvwPoints).ItemsSource =
                             m_devices.Values.OrderBy(item => item.OrderNo).ToList();
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                                
             }

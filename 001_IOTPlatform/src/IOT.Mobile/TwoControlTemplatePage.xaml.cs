@@ -36,8 +36,8 @@ namespace IOTPlatform.Pages.Home
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -136,6 +136,7 @@ namespace IOTPlatform.Pages.Home
                         }
                     }
                     lvwPoints.ItemsSource = (from item in m_dictionary.Values orderby item.OrderNo select item).ToList();
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
             }
             catch (Exception)

@@ -37,8 +37,8 @@ namespace IOTPlatform.Pages.Home
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -114,6 +114,7 @@ namespace IOTPlatform.Pages.Home
                             m_dictionary.TryAdd(typeData.Id, typeData);
                         }
                         lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                 }
             }

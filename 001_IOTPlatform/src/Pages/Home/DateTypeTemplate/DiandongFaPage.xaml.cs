@@ -36,8 +36,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if(Thread.VolatileRead(ref m_dataLoad)==0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -145,6 +145,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                         m_dictionary.TryAdd(deviceTypeList.Id, deviceTypeList);
                     }
                     lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(x => x.OrderNo).ToList();
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
             }
             catch (Exception)

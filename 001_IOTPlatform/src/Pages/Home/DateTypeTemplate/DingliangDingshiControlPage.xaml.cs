@@ -46,9 +46,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             {
                 await RequestDeviceTypeData(m_typeId);
 
-                AddNotify();
-
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -222,6 +221,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
                         lvwPoints.ItemsSource = m_devices.Values.OrderBy(item => item.OrderNo).ToList();
                         lvwPoints.HeightRequest = m_devices.Values.Count * 120;
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                 }
                 else if (response.Status == -10)

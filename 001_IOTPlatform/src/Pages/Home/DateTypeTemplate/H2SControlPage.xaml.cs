@@ -45,9 +45,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             {
                 await RequestDeviceTypeData(m_typeId);
 
-                AddNotify();
-
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -230,6 +229,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
                         lvwPoints.ItemsSource = m_devices.Values.OrderBy(item => item.OrderNo).ToList();
                         lvwPoints.HeightRequest = (m_devices.Values.Count * 120);
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                 }
                 else if (result.Status == -10)

@@ -30,8 +30,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Volatile.Read(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Volatile.Write(ref m_dataLoad, 1);
+                if (Volatile.Read(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -118,6 +118,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                             m_dictionary.TryAdd(model.Id, model);
                         }
                         lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
+                        Volatile.Write(ref m_dataLoad, 1);
                     }
                 } 
                 else if (rtn.Status == -10)

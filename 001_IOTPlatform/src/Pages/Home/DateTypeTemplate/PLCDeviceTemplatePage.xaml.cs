@@ -51,9 +51,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             {
                 await RequestDeviceTypeData(m_typeId);
 
-                AddNotify();
-
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -175,6 +174,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                     }
 
                     lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item=>item.OrderNo).ToList();
+
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
             }
             catch (Exception)

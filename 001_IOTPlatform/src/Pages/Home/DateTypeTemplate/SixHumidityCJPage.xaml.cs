@@ -32,8 +32,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
         void AddNotify()
@@ -174,6 +174,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                             deviceList.OrderNo = i;
                             m_dictionary.TryAdd(deviceList.Id, deviceList);
                         }
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                     lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
                 }

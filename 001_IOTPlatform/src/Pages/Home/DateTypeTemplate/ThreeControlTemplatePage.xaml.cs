@@ -49,8 +49,8 @@ namespace IOTPlatform.Pages.Home
             if (Thread.VolatileRead(ref this.m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref this.m_dataLoad, 1);
+                if (Thread.VolatileRead(ref this.m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -169,6 +169,7 @@ namespace IOTPlatform.Pages.Home
                     }
 
                     this.lvwPoints.ItemsSource = this.m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
+                    Thread.VolatileWrite(ref this.m_dataLoad, 1);
                 }
             }
             catch (Exception)

@@ -45,8 +45,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -147,6 +147,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                         m_dictionary.TryAdd(item.Id, item);
                     }
                     lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
             }
             catch (Exception)

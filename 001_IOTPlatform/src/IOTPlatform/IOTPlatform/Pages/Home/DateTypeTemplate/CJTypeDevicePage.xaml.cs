@@ -44,9 +44,8 @@ namespace IOTPlatform.Pages.Home
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(this.m_typeId);
-                AddNotify();
-
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -123,6 +122,7 @@ namespace IOTPlatform.Pages.Home
                     this.lvwPoints.ItemsSource = m_dictionary.Values
                         .OrderBy(item => item.OrderNo)
                         .ToList();
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
                 else if (result.Status == -10)
                 {

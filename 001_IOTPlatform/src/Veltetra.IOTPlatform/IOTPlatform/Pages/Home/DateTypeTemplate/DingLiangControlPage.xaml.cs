@@ -43,8 +43,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
         private void AddNotify()
@@ -214,6 +214,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                         }
 
                         lvwPoints.ItemsSource = this.m_devices.Values.OrderBy(item => item.OrderNo).ToList();
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                 }
                 else if (result.Status == -10)

@@ -45,9 +45,8 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                AddNotify();
-
-                Thread.VolatileWrite(ref m_dataLoad, 1);
+                if (Thread.VolatileRead(ref m_dataLoad) == 1)
+                    AddNotify();
             }
         }
 
@@ -249,6 +248,7 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
                         lvwPoints.HeightRequest = m_devices.Count * lvwPoints.RowHeight;
                         lvwPoints.ItemsSource = m_devices.Values.OrderBy(item => item.OrderNo).ToList();
+                        Thread.VolatileWrite(ref m_dataLoad, 1);
                     }
                 }
                 else if (entity.Status == StatusCode.NetworkException)

@@ -37,7 +37,6 @@ namespace IOTPlatform.Pages.Home
             if (Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestDeviceTypeData(m_typeId);
-                Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -81,6 +80,7 @@ namespace IOTPlatform.Pages.Home
 
                     this.lvwPoints.ItemsSource = datasourceList;
                     this.lvwPoints.HeightRequest = (double)(datasourceList.Count * 90);
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
             }
             catch (Exception)

@@ -47,7 +47,7 @@ namespace StubServer
             });
         }
 
-        // ---- J11: point history ----
+        // ---- point history ----
 
         private static void MapHistory(IEndpointRouteBuilder app)
         {
@@ -127,7 +127,7 @@ namespace StubServer
             return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase) ? "True" : "False";
         }
 
-        // ---- J12: alarm history ----
+        // ---- alarm history ----
 
         private static void MapAlarms(IEndpointRouteBuilder app)
         {
@@ -148,7 +148,7 @@ namespace StubServer
             });
         }
 
-        // ---- J13, J14: device settings and online record ----
+        // ---- device settings and online record ----
 
         private static void MapDeviceSettings(IEndpointRouteBuilder app)
         {
@@ -301,7 +301,7 @@ namespace StubServer
             });
         }
 
-        // ---- J15: cameras ----
+        // ---- cameras ----
 
         private static void MapVideos(IEndpointRouteBuilder app)
         {

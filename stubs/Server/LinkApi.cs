@@ -53,7 +53,7 @@ namespace StubServer
             });
         }
 
-        // ---- J36 linkages ----
+        // ---- linkages ----
 
         private static void MapLinkages(IEndpointRouteBuilder app)
         {
@@ -163,7 +163,7 @@ namespace StubServer
             }
         }
 
-        // ---- J37 alarm triggers ----
+        // ---- alarm triggers ----
 
         private static void MapTriggers(IEndpointRouteBuilder app)
         {
@@ -310,7 +310,7 @@ namespace StubServer
             }
         }
 
-        // ---- J39 LED screens ----
+        // ---- LED screens ----
 
         private static void MapLeds(IEndpointRouteBuilder app)
         {

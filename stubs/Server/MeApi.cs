@@ -25,7 +25,7 @@ namespace StubServer
             MapPages(app);
         }
 
-        // ---- J30–J32: the user's fields and password ----
+        // ---- the user's fields and password ----
 
         private static void MapUser(IEndpointRouteBuilder app)
         {
@@ -97,7 +97,7 @@ namespace StubServer
             });
         }
 
-        // ---- J30: the head image on the file server ----
+        // ---- the head image on the file server ----
 
         private static void MapHeadImage(IEndpointRouteBuilder app)
         {
@@ -135,7 +135,7 @@ namespace StubServer
             });
         }
 
-        // ---- J2: app updates ----
+        // ---- app updates ----
 
         private static void MapAppUpdates(IEndpointRouteBuilder app)
         {
@@ -175,7 +175,7 @@ namespace StubServer
             return Results.Bytes(Convert.FromBase64String(update.Value<string>("apk") ?? ""), "application/vnd.android.package-archive", pkg + ".apk");
         }
 
-        // ---- J40, J41: plain pages shown in a web view ----
+        // ---- plain pages shown in a web view ----
 
         private static void MapPages(IEndpointRouteBuilder app)
         {

@@ -27,7 +27,7 @@ namespace StubServer
             MapStatistics(app);
         }
 
-        // ---- J26: real-time alarms (those not yet acknowledged) ----
+        // ---- real-time alarms (those not yet acknowledged) ----
 
         private static void MapAlarms(IEndpointRouteBuilder app)
         {
@@ -85,7 +85,7 @@ namespace StubServer
 
         public static bool IsReal(JObject alarm) => string.IsNullOrEmpty(alarm.Value<string>("ackTime"));
 
-        // ---- J28: recent messages ----
+        // ---- recent messages ----
 
         private static void MapMessages(IEndpointRouteBuilder app)
         {
@@ -94,7 +94,7 @@ namespace StubServer
                 Reply.Array(store.All(Messages).OrderByDescending(m => m.Value<string>("createdTime")).Take(RecentMessages)));
         }
 
-        // ---- J29: data statistics ----
+        // ---- data statistics ----
 
         private static void MapStatistics(IEndpointRouteBuilder app)
         {

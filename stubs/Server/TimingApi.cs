@@ -26,7 +26,7 @@ namespace StubServer
             MapPrograms(app);
         }
 
-        // ---- J33: timing plans ----
+        // ---- timing plans ----
 
         private static void MapPlans(IEndpointRouteBuilder app)
         {
@@ -226,7 +226,7 @@ namespace StubServer
             return address < 0 ? null : switches.ElementAtOrDefault(address) ?? switches.LastOrDefault();
         }
 
-        // ---- J35: PLC timing programs ----
+        // ---- PLC timing programs ----
 
         private static void MapPrograms(IEndpointRouteBuilder app)
         {

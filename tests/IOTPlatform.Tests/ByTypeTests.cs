@@ -3,7 +3,7 @@ using StubServer;
 
 namespace IOTPlatform.Tests;
 
-/// <summary>The device pages by type (J9), opened by the dispatcher from the device search, played on the phone.</summary>
+/// <summary>The device pages by type, opened by the dispatcher from the device search, played on the phone.</summary>
 public class ByTypeTests : IClassFixture<AppFixture>
 {
     readonly AppFixture m_app;

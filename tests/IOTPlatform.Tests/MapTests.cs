@@ -4,7 +4,7 @@ using StubServer;
 
 namespace IOTPlatform.Tests;
 
-/// <summary>J25: the map tab (devices and lands as markers), adding, searching, renaming and deleting lands.</summary>
+/// <summary>The map tab (devices and lands as markers), adding, searching, renaming and deleting lands.</summary>
 public class MapTests : IClassFixture<AppFixture>
 {
     readonly AppFixture m_app;

@@ -3,7 +3,7 @@ using StubServer;
 
 namespace IOTPlatform.Tests;
 
-/// <summary>Round (rotation) plans (J34), played on the phone from the 我的 tab.</summary>
+/// <summary>Round (rotation) plans, played on the phone from the 我的 tab.</summary>
 public class RoundTests : IClassFixture<AppFixture>
 {
     readonly AppFixture m_app;

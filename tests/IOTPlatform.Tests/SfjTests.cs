@@ -56,7 +56,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J16_the_console_counts_the_lands_by_state_and_opens_the_settings_page()
+    public void The_console_counts_the_lands_by_state_and_opens_the_settings_page()
     {
         using var phone = OpenMachine();
         var screen = phone.Show();
@@ -69,7 +69,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J17_valves_of_the_machine_switch_by_type()
+    public void Valves_of_the_machine_switch_by_type()
     {
         using var phone = OpenMachine();
         var screen = phone.Run("tap 控制管理");
@@ -86,7 +86,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J18_the_pump_room_lists_the_points_and_switches_one()
+    public void The_pump_room_lists_the_points_and_switches_one()
     {
         using var phone = OpenMachine();
         var screen = phone.Run("tap 泵房监测");
@@ -105,7 +105,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J19_formulas_are_added_edited_and_deleted_and_a_nameless_one_is_refused()
+    public void Formulas_are_added_edited_and_deleted_and_a_nameless_one_is_refused()
     {
         using var phone = OpenMachine();
         phone.Run("tap 配方设置");
@@ -131,7 +131,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J20_a_common_program_needs_valves_and_is_added_edited_and_deleted()
+    public void A_common_program_needs_valves_and_is_added_edited_and_deleted()
     {
         using var phone = OpenMachine();
         phone.Run("tap 程序设置");
@@ -180,7 +180,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J20_a_rounding_program_gets_two_groups_and_its_start_time_changes_once_stopped()
+    public void A_rounding_program_gets_two_groups_and_its_start_time_changes_once_stopped()
     {
         using var phone = OpenMachine();
         phone.Run("tap 程序设置");
@@ -227,7 +227,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J21_a_land_is_added_and_deleted_and_a_nameless_one_is_refused()
+    public void A_land_is_added_and_deleted_and_a_nameless_one_is_refused()
     {
         using var phone = OpenMachine();
         phone.Run("tap 地块分区(%)");
@@ -254,7 +254,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J22_logs_and_alarms_by_date_and_statistics_of_the_switched_valves()
+    public void Logs_and_alarms_by_date_and_statistics_of_the_switched_valves()
     {
         using var phone = OpenMachine();
         phone.Run("tap 运行日志");
@@ -289,7 +289,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J23_a_trigger_is_added_switched_off_and_deleted()
+    public void A_trigger_is_added_switched_off_and_deleted()
     {
         using var phone = OpenMachine();
         phone.Run("tap 系统设置");
@@ -319,7 +319,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J24_a_gateway_is_added_and_its_devices_and_valve_points_are_set()
+    public void A_gateway_is_added_and_its_devices_and_valve_points_are_set()
     {
         using var phone = OpenMachine();
         phone.Run("tap 系统设置");
@@ -358,7 +358,7 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public void J24_the_PLC_point_settings_are_saved_and_shown_again()
+    public void The_PLC_point_settings_are_saved_and_shown_again()
     {
         using var phone = OpenMachine();
         phone.Run("tap 系统设置");

@@ -3,7 +3,7 @@ using StubServer;
 
 namespace IOTPlatform.Tests;
 
-/// <summary>Timing plans (J33) and PLC timing programs (J35), played on the phone from the 我的 tab.</summary>
+/// <summary>Timing plans and PLC timing programs, played on the phone from the 我的 tab.</summary>
 public class TimingTests : IClassFixture<AppFixture>
 {
     readonly AppFixture m_app;

@@ -6,7 +6,7 @@ using StubServer;
 
 namespace IOTPlatform.Tests;
 
-/// <summary>The device-type pages opened from Home (J10), played on the phone, and the server rules they rest on.</summary>
+/// <summary>The device-type pages opened from Home, played on the phone, and the server rules they rest on.</summary>
 public class TypeTests : IClassFixture<AppFixture>
 {
     readonly AppFixture m_app;

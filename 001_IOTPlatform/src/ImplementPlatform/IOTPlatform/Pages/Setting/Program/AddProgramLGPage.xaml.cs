@@ -220,7 +220,7 @@ namespace IOTPlatform.Pages.Setting
                 }
 
 
-                var strOpen = entry_open.Text?.ToString();
+                var strOpen = entry_open.Text;
                 if (!string.IsNullOrEmpty(strOpen) && BitUtils.IsNumeric(strOpen))
                 {
                     startValue = Convert.ToDouble(strOpen);

@@ -365,7 +365,7 @@ namespace IOTPlatform.Pages.Setting
             if (slider_view.IsVisible)
             {
                 m_sliderValue = value;
-                lbl_slider.Text = ((double)(m_sliderValue * 100)).ToString() + "%";
+                lbl_slider.Text = (m_sliderValue * 100).ToString() + "%";
             }
         }
 

@@ -44,7 +44,7 @@ namespace IOTPlatform.Pages.Setting
                     Xamarin.Forms.DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("请选择关联测点");
                     return;
                 }
-                string stText = entry_open.Text?.ToString();
+                string stText = entry_open.Text;
                 if (!String.IsNullOrEmpty(stText) && BitUtils.IsNumeric(stText))
                 {
                     stValue = Convert.ToDouble(stText);
@@ -127,7 +127,7 @@ namespace IOTPlatform.Pages.Setting
                     }
                 }
             }
-            string maxvText = entry_maxv.Text?.ToString();
+            string maxvText = entry_maxv.Text;
             int maxV = 0;
             if (!String.IsNullOrEmpty(maxvText) && BitUtils.IsVoildInt(maxvText))
             {

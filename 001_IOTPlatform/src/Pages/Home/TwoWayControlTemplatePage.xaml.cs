@@ -128,8 +128,6 @@ namespace IOTPlatform.Pages.Home
             }
             catch (Exception)
             {
-                indicator.IsRunning = false;
-                indicator.IsVisible = false;
                 MessagingCenter.Unsubscribe<LoginPage, Model.MessagePushModel>(this, "Digital");
                 Thread.VolatileWrite(ref m_dataLoad, 0);
                 DependencyService.Get<zaldeVia.Services.IMessage>().ShortAlert("您的网络信号弱或网络异常");

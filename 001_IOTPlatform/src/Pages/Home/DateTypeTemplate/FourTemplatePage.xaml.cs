@@ -49,6 +49,10 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
             {
                 var result = await ApiClient.GetInstance().GetDevicePoints(DeviceTypeId);
 
+                indicator.IsRunning = false;
+
+                indicator.IsVisible = false;
+
                 if (result.Status == 0 && result.Result != null)
                 {
                     m_dictionary.Clear();
@@ -113,27 +117,15 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
 
                     lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
 
-                    indicator.IsRunning = false;
-
-                    indicator.IsVisible = false;
-
                     Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
                 else
                 {
-                    indicator.IsRunning = false;
-
-                    indicator.IsVisible = false;
-
                     DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
             }
             catch (Exception)
             {
-                indicator.IsRunning = false;
-
-                indicator.IsVisible = false;
-
                 DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }

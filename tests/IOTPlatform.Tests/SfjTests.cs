@@ -86,6 +86,33 @@ public class SfjTests : IClassFixture<AppFixture>
     }
 
     [Fact]
+    public void A_six_way_sensor_of_the_machine_shows_its_twelve_values_in_pairs()
+    {
+        var store = ServerHost.StoreOf(m_app.Server);
+        var type = store.Add(SfjApi.DeviceTypes, new JObject { ["machineId"] = 14, ["name"] = "六路温湿度", ["orderNo"] = 4, ["id"] = 33 });
+        var device = store.Add(Store.Devices, new JObject { ["name"] = "六路温湿度", ["comCode"] = "3300001405", ["typeId"] = -1, ["wfTypeId"] = 33, ["parentId"] = 14, ["offAlm"] = false, ["lastTime"] = "2024-05-01 08:00:00", ["image"] = "" });
+        var points = Enumerable.Range(1, 12).Select(i => store.Add(Store.Points, new JObject
+        {
+            ["deviceId"] = device["id"], ["name"] = (i % 2 == 1 ? "温度" : "湿度") + ((i + 1) / 2), ["unit"] = i % 2 == 1 ? "℃" : "%",
+            ["signalType"] = 1, ["dataType"] = 2, ["rwMode"] = 0, ["store"] = 1, ["value"] = i.ToString(), ["updateTime"] = "2024-05-01 08:00:00",
+        })).ToList();
+        try
+        {
+            using var phone = OpenMachine();
+            phone.Run("tap 控制管理");
+            var screen = phone.Run("item type_lands 3");
+            Assert.Contains("Label \"7℃ / 8%\"", screen);
+            Assert.Contains("Label \"11℃ / 12%\"", screen);
+        }
+        finally
+        {
+            points.ForEach(p => store.Remove(Store.Points, Store.Id(p)));
+            store.Remove(Store.Devices, Store.Id(device));
+            store.Remove(SfjApi.DeviceTypes, Store.Id(type));
+        }
+    }
+
+    [Fact]
     public void The_pump_room_lists_the_points_and_switches_one()
     {
         using var phone = OpenMachine();

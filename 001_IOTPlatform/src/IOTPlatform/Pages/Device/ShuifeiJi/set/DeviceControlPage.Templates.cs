@@ -56,7 +56,15 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
         private object LoadRainFallTemplate() => new ViewCell { View = CreateDeviceRow() };
         private object LoadSoilNPKTempDampSoilTemplate() => new ViewCell { View = CreateDeviceRow() };
         private object LoadFourTempDampTemplate() => new ViewCell { View = CreateDeviceRow() };
-        private object LoadSixTempDampTemplate() => new ViewCell { View = CreateDeviceRow() };
+        private object LoadSixTempDampTemplate() => new ViewCell { View = CreateDeviceRow(Pair("FullValue3"), Pair("FullValueTwoData"), Pair("FullValueThreeData"), Pair("FullValueFourData"), Pair("FullValueFiveData"), Pair("FullValueSixData")) };
+
+        // 六路温湿度：每路一对数值
+        private static View Pair(string path)
+        {
+            var pair = new Label { FontSize = 12, TextColor = Color.FromHex("#23ac38") };
+            pair.SetBinding(Label.TextProperty, path);
+            return pair;
+        }
 
         // 设备类型栏
         private object LoadDeviceTypeTemplate()

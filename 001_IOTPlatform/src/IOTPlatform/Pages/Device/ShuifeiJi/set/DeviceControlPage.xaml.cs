@@ -711,26 +711,26 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
                                         projectile.Value7 = point7.Value;
 
                                         var point7_2 = points[7];
-                                        projectile.PointId7 = point7_2.Id;
-                                        projectile.Value7 = point7_2.Value;
+                                        projectile.PointId8 = point7_2.Id;
+                                        projectile.Value8 = point7_2.Value;
 
                                         var point8 = points[8];
                                         projectile.PointName5 = point8.Name;
-                                        projectile.PointId8 = point8.Id;
-                                        projectile.Value8 = point8.Value;
+                                        projectile.PointId9 = point8.Id;
+                                        projectile.Value9 = point8.Value;
 
                                         var point9 = points[9];
-                                        projectile.PointId9 = point9.Id;
-                                        projectile.Value9 = point9.Value;
+                                        projectile.PointId10 = point9.Id;
+                                        projectile.Value10 = point9.Value;
 
                                         var point10 = points[10];
                                         projectile.PointName6 = point10.Name;
-                                        projectile.PointId10 = point10.Id;
-                                        projectile.Value10 = point10.Value;
+                                        projectile.PointId11 = point10.Id;
+                                        projectile.Value11 = point10.Value;
 
                                         var point11 = points[11];
-                                        projectile.PointId11 = point11.Id;
-                                        projectile.Value11 = point11.Value;
+                                        projectile.PointId12 = point11.Id;
+                                        projectile.Value12 = point11.Value;
 
                                     }
                                     projectile.OrderNo = order++;

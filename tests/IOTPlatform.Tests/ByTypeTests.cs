@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using StubDevice;
 using StubServer;
 
@@ -155,6 +156,19 @@ public class ByTypeTests : IClassFixture<AppFixture>
         Assert.Contains("Label \"3号面被关\"", Open(phone, "汇邦温室大棚二"));
         phone.Run("tap sw_fz_3");
         Assert.Equal("1", Value(71010));
+        WaitFor(phone, s => Block(s, "Grid sw_fz_3").Contains("Switch on"));
+
+        phone.Run("back");
+        phone.Run("back");
+        var list = phone.Run("tap 设备");
+        var index = Regex.Match(list, @"\[(\d+)\]\s*\n\s*Label ""439PLC大棚""").Groups[1].Value;
+        Assert.StartsWith("== PLC439Page ==", phone.Run("item lvwDevices " + index));
+        phone.Run("tap sw_zz_1");
+        Assert.Equal("1", Value(71309));
+        screen = WaitFor(phone, s => Block(s, "Grid sw_zz_1").Contains("Switch on"));
+        Assert.Contains("Label \"1号风机开\"", Block(screen, "Grid sw_zz_1"));
+        Assert.Contains("请先操作至停，再控制", phone.Run("tap sw_fz_1"));
+        Assert.Equal("0", Value(71310));
     }
 
     [Fact]

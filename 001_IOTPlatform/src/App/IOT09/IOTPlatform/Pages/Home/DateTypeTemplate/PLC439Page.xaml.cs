@@ -663,6 +663,42 @@ namespace IOTPlatform.Pages.Home.DateTypeTemplate
                                     allDatas.Add(pointModel);
                                     break;
                                 default:
+                                    // 风机控制(1号/2号、外翻，开为正转、关为反转)与手自动
+                                    if (point.RwMode == 1 && point.Store == 2)
+                                    {
+                                        if (point.Name.Contains("1"))
+                                        {
+                                            if (point.Name.Contains("外"))
+                                            {
+                                                if (point.Name.Contains("开"))
+                                                    retModel.OneFengjiWaifanZzControlModel = pointModel;
+                                                else
+                                                    retModel.OneFengjiWaifanFzControlModel = pointModel;
+                                            }
+                                            else if (point.Name.Contains("开"))
+                                                retModel.OneFengjiZzControlModel = pointModel;
+                                            else
+                                                retModel.OneFengjiFzControlModel = pointModel;
+                                        }
+                                        else if (point.Name.Contains("2"))
+                                        {
+                                            if (point.Name.Contains("外"))
+                                            {
+                                                if (point.Name.Contains("开"))
+                                                    retModel.TwoFengjiWaifanZzControlModel = pointModel;
+                                                else
+                                                    retModel.TwoFengjiWaifanFzControlModel = pointModel;
+                                            }
+                                            else if (point.Name.Contains("开"))
+                                                retModel.TwoFengjiZzControlModel = pointModel;
+                                            else
+                                                retModel.TwoFengjiFzControlModel = pointModel;
+                                        }
+                                        else
+                                        {
+                                            retModel.AutoHandleControl = pointModel;
+                                        }
+                                    }
                                     break;
                             }
                             ++index;

@@ -157,7 +157,7 @@ namespace StubDevice
             {
                 case Label l:
                     return string.IsNullOrEmpty(l.DisplayText) && name == "" ? null : $"Label{name} \"{l.DisplayText}\"{tap}";
-                case Button b: return $"Button{name} \"{b.Text}\"";
+                case Button b: return $"Button{name} \"{b.Text}\"" + (b.ImageSource == null ? "" : $" {b.ImageSource}");
                 case ImageButton ib: return $"ImageButton{name} \"{ib.Source}\"";
                 case Entry en: return $"{e.GetType().Name}{name} \"{(en.IsPassword && !string.IsNullOrEmpty(en.Text) ? new string('*', en.Text.Length) : en.Text)}\"" + (string.IsNullOrEmpty(en.Text) ? $" ({en.Placeholder})" : "");
                 case Editor ed: return $"Editor{name} \"{ed.Text}\"";

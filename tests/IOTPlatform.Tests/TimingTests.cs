@@ -91,5 +91,10 @@ public class TimingTests : IClassFixture<AppFixture>
         var program = ServerHost.StoreOf(m_app.Server).All(TimingApi.Programs).Single();
         Assert.Equal(1, program.Value<int>("status"));
         Assert.Equal(2 + 8, program.Value<int>("weekMode"));
+
+        using var guest = m_app.LoggedIn("guest");
+        Run(guest, "tab 我的", "tap PLC定时程序", "item lvwDevices 0");
+        Assert.Contains("您无权限进行此操作", guest.Run("tap week_layout[2] BtnMonday"));
+        Assert.Contains("Button BtnMonday \"\" Tuesday.png", guest.Run("answer 确定"));
     }
 }

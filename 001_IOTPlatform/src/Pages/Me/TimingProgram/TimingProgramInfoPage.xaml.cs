@@ -243,6 +243,8 @@ namespace IOTPlatform.Pages.Me.TimingProgram
             if (ApiClient.GetInstance().Level > 3)
             {
                 await DisplayAlert(string.Empty, "您无权限进行此操作", "确定");
+                // 未修改，恢复星期显示
+                await Inin();
                 return;
             }
 
@@ -254,7 +256,11 @@ namespace IOTPlatform.Pages.Me.TimingProgram
                     DependencyService.Get<IMessage>().ShortAlert("修改成功");
                     ResetStart();
                 }
-                else DependencyService.Get<IMessage>().ShortAlert("修改失败");
+                else
+                {
+                    DependencyService.Get<IMessage>().ShortAlert("修改失败");
+                    await Inin();
+                }
             }
             catch (Exception)
             {

@@ -23,6 +23,7 @@ namespace IOTPlatform.Pages.Setting
         List<SFJDevicePoint> m_selectPoints = new List<SFJDevicePoint>();
         List<SFJLandPoint> m_finalSelectPoints = new List<SFJLandPoint>();
         IDataUpdatable m_parentReload;
+        int m_status;
         public AddLandPage(int devId, IDataUpdatable dataUpdatable)
         {
             InitializeComponent();
@@ -129,7 +130,7 @@ namespace IOTPlatform.Pages.Setting
                 LowHumi = min_humi,
                 HighHumi = max_humi,
                 OrderNo = 1,
-                Status = 0,
+                Status = m_status,
                 Points = m_finalSelectPoints.ToArray()
             };
 
@@ -285,7 +286,8 @@ namespace IOTPlatform.Pages.Setting
 
         {
             ShowConditionPopView(false);
-            _ = e.SelectedItem as ConditionName;
+            if (e.SelectedItem is ConditionName condition)
+                m_status = condition.Id;
         }
 
         private void AddPoint_Click(object sender, EventArgs e)

@@ -331,8 +331,8 @@ namespace IOTPlatform.Pages.Device.ShuifeiJi.set
             if (e.SelectedItem == null)
                 return;
 
-            // 获得选中警报等级
-            string level = (string)e.SelectedItem;
+            // 获得选中警报等级(一级警报为1、二级警报为2，与编辑时显示的等级数一致，保存时按数字读取)
+            string level = (e.SelectedItemIndex + 1).ToString();
             alarm_entry_level.Text = level;
 
             isConditon = false;

@@ -503,7 +503,9 @@ namespace IOTPlatform.Droid.Renderer
 			{
 				m_BaiduMap.HideInfoWindow();
 				m_selectedMarker.Icon = GetNormalMarker(m_selectedMarker.ExtraInfo.GetString(Key_name), m_selectedMarker.ExtraInfo.GetBoolean(Key_offAlm), m_selectedMarker.ExtraInfo.GetBoolean(Key_datAlm), m_selectedMarker.ExtraInfo.GetString(Key_des));
-				m_selectedMarker.Position = p0;
+				// 首页地图的设备标注不随点击移动，选点地图的标注移到点击处
+				if (!m_view.IsMainMap)
+					m_selectedMarker.Position = p0;
 			}
 
             m_view.OnMapClicked(new MapClickedEventArgs(p0.Latitude,p0.Longitude));
